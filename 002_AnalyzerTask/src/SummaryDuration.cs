@@ -1,0 +1,8 @@
+namespace AnalyzerTask
+{
+    public enum SummaryDuration
+    {
+        Daily,
+        Hourly
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace BelleZo.Interop
+{
+    public partial class DeviceEnumerator
+    {
+        private string _filter;
+
+        private uint _flags = 0;
+
+        public DeviceEnumerator(string Filter, uint Flags)
+        {
+            _filter = Filter;
+            _flags = Flags;
+        }
+
+        public DeviceEnumerator()
+        {
+            _flags = 0;
+        }
+
+        public List<Device> EnumerateDevices()
+        {
+            return EnumerateDevices(new List<Exception>());
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.ServiceModel;
+using DSARestService.ClientModels;
+
+namespace DSAExternalService
+{
+    [ServiceContract]
+    public interface ISelfUpdate
+    {
+        [OperationContract]
+        IsLatestResult IsLatest();
+    }
+}

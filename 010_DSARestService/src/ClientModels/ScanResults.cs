@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using BelleZo.Models;
+
+namespace DSARestService.ClientModels
+{
+    /// <summary>
+    /// Response sent to the web client in response to a get request for ScanResults
+    /// </summary>
+    public class ScanResults
+    {
+        public bool AutoStartInstall { get; set; }
+
+        public List<int> AutoStartAvailableUpdateIds { get; set; }
+
+        public bool AnyApplicableSoftware { get; set; }
+
+        public string ManufacturerName { get; set; }
+
+        public string ManufacturerSupportLink { get; set; }
+
+        public string ManufacturerSoftwareLink { get; set; }
+
+        public string LastUpdatedDate { get; set; }
+
+        public List<AvailableUpdate> AvailableUpdates { get; set; }
+
+        public List<AvailableUpdate> HiddenUpdates { get; set; }
+
+        public List<InstallHistoryEntry> InstallHistory { get; set; }
+
+        public List<DownloadStatus> DownloadProgress { get; set; }
+
+        public List<InstallStatus> InstallProgress { get; set; }
+
+        public int TotalInstallHistoryPages { get; set; }
+                
+        public List<UiMessage> Messages { get; set; }
+
+        public List<UiMessage> HiddenMessages { get; set;}
+
+        public ThisPc ThisPc { get; set; }
+
+        public DevicesAndDrivers DevicesAndDrivers { get; set; }
+
+        public List<IntelSoftware> IntelSoftware { get; set; }
+
+        public bool IsSelfUpdating { get; set; }
+
+        public bool IsWaitingForReboot { get; set; }
+
+        public bool IsOutOfDate { get; set; }
+
+        /// <summary>
+        /// Provide stringified object for .NET implementation
+        /// </summary>
+        /// <returns>JSON</returns>
+        public override string ToString()
+        {
+            return JsonSerializer.Serialize(this);
+        }
+
+        /// <summary>
+        /// Reserializes a Json string into a .NET object.
+        /// </summary>
+        /// <param name="json">The Json string to reserialize.</param>
+        /// <returns>The resulting object.</returns>
+        public static ScanResults FromJson(string json)
+        {
+            ScanResults returnValue = null;
+            if (!string.IsNullOrWhiteSpace(json))
+            {
+                var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+                returnValue = JsonSerializer.Deserialize<ScanResults>(json, options);
+            }
+
+            return returnValue;
+        }
+    }
+}

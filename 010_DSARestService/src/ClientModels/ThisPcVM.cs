@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace DSARestService.ClientModels
+{
+    public class ThisPcVM
+    {
+        public ThisPcVM()
+        {
+            Bios = new Dictionary<string, string>();
+            Motherboard = new Dictionary<string, string>();
+            OperatingSystem = new Dictionary<string, string>();
+        }
+        public string Name { get; set; }
+
+        public Dictionary<string, string> Bios { get; set; }
+
+        public Dictionary<string, string> Motherboard { get; set; }
+
+        public Dictionary<string, string> OperatingSystem { get; set; }
+    }
+}

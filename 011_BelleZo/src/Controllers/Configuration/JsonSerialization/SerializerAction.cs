@@ -1,0 +1,7 @@
+namespace BelleZo.Controllers.Configuration.JsonSerialization
+{
+    public enum SerializerAction
+    {
+        Deserialize, Serialize
+    }
+}

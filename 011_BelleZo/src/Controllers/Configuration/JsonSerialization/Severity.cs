@@ -1,0 +1,9 @@
+namespace BelleZo.Controllers.Configuration.JsonSerialization
+{
+    public enum Severity
+    {
+        Information,
+        Warning,
+        Error
+    }
+}

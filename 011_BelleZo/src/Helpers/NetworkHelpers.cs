@@ -1,0 +1,30 @@
+using System;
+
+using Intel.DSA.CommonCore.Interfaces;
+using Intel.DSA.CommonCore.Controllers;
+using Newtonsoft.Json;
+using Intel.DSA.CommonCore.Models;
+using Intel.DSA.CommonCore.Global;
+using BelleZo.Controllers.Network;
+
+namespace BelleZo.Helpers
+{
+    public class NetworkHelpers
+    {
+        public static bool IsInternetAvailable()
+        {
+            try
+            {
+                var controller = new DsaConfigurationController();
+                var uri = controller.GetVersionUri();
+
+                return Download.IsUriAvailable(uri).Result;
+            }
+            catch (Exception e)
+            {
+                Logging.TraceError(e, typeof(NetworkHelpers), nameof(IsInternetAvailable));
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BelleZo.Interfaces
+{
+    public interface IArcDetect
+    {
+        string GetOutputJson(string manufacturerName);
+    }
+}

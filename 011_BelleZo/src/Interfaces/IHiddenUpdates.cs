@@ -1,0 +1,16 @@
+using Intel.DSA.CrossCommonCore.Rules.Enums;
+using BelleZo.Models;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace BelleZo.Interfaces
+{
+    public interface IHiddenUpdates
+    {
+        int SetUpdateHiddenStatus(string updateId, string isHidden, string hiddenUntil, UserLanguage userLanguage, out string hiddenUntilString);
+
+        List<HiddenUpdateConfig> GetAndRefreshMutedIdentifiers();
+
+        List<MutableUpdate> CategorizeUpdatesByHiddenStatus(ReadOnlyCollection<Update> updates, UserLanguage userLanguage);
+    }
+}

@@ -1,0 +1,11 @@
+namespace BelleZo.Interfaces
+{
+    public interface IUserRestrictions
+    {
+        bool IsMeteredConnection();
+
+        bool IsBatterySaver();
+
+        bool IsLowBattery();
+    }
+}

@@ -1,0 +1,9 @@
+using BelleZo.Models;
+
+namespace BelleZo.Interfaces
+{
+    public interface IWebSocketMessageAdapter
+    {
+        WebSocketMessage GetMessage(WebSocketMessageType messageName, object data);
+    }
+}

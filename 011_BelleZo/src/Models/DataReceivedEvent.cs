@@ -1,0 +1,4 @@
+namespace BelleZo.Models
+{
+    public delegate void DataReceivedEvent(object sender, DataReceivedEventArgs e);
+}

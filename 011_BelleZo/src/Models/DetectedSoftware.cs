@@ -1,0 +1,8 @@
+namespace BelleZo.Models
+{
+    public class DetectedSoftware
+    {
+        public int RecordId { get; set; }
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace BelleZo.Models
+{
+    internal delegate void DownloadDataReceivedEvent(object sender, DownloadDataReceivedEventArgs e);
+}

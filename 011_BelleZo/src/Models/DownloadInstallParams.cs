@@ -1,0 +1,12 @@
+namespace BelleZo.Models
+{
+    public enum DownloadInitiationType
+    {
+        Manual, Automatic, Api
+    }
+
+    public enum InstallInitiationType
+    {
+        Manual, Automatic, Api
+    }
+}

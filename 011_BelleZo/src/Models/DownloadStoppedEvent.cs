@@ -1,0 +1,4 @@
+namespace BelleZo.Models
+{
+    internal delegate void DownloadStoppedEvent(object sender, DownloadStoppedEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace BelleZo.Models
+{
+    public enum EventNotificationTypes
+    {
+        None,
+        UnableToCheckForUpdates,
+        AutomaticUpdateFailed
+    }
+}

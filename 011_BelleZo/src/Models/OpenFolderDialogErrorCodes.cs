@@ -1,0 +1,8 @@
+namespace BelleZo.Models
+{
+    public enum OpenFolderDialogErrorCodes
+    {
+        NoError = 0,
+        TrayRequestFailed = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace BelleZo.Models
+{
+    public enum ScanningSessionStateDetail
+    {
+        Populating,
+        Updating
+    }
+}

@@ -1,0 +1,11 @@
+namespace BelleZo.Models
+{
+    public enum SelectFolderResult
+    {
+        Cancelled,
+        FolderSelected,
+        ErrorDialogOpen,
+        ErrorServiceHelper,
+        InvalidFolderSelected
+    };
+}

@@ -1,0 +1,12 @@
+namespace BelleZo.Models
+{
+    public enum SelfUpdateResult
+    {
+        Success,
+        NoUpdateNeeded,
+        FailedToGetServerVersion,
+        FailedToDownloadFile,
+        FailedToStartInstaller,
+        WrongInstallerVersion
+    }
+}

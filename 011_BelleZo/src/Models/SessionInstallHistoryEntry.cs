@@ -1,0 +1,13 @@
+using System;
+
+namespace BelleZo.Models
+{
+    public class SessionInstallHistoryEntry : PersistentInstallHistoryEntry
+    {
+        public SessionInstallHistoryEntry() : base() { }
+        
+        public Int64 InstallationDuration { get; set; }
+        
+        public UpdateInstall Update { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+namespace BelleZo.Models
+{
+    public enum SystemGatherQueryType
+    {
+        Unknown,
+
+        Resources,
+
+        WmiProperties,
+
+        WmiProperty,
+
+        WmiComputerSystem,
+
+        WmiDriverProperty,
+
+        RegistryValue,
+
+        RegistryDotNetFrameworkVersions,
+
+        RegistryInstalledInternetBrowsers,
+
+        ThunderboltControllerProperty,
+
+        ThunderboltDeviceProperties
+    }
+}

@@ -1,0 +1,17 @@
+namespace BelleZo.Models
+{
+    public enum SystemReportCategory
+    {
+        Unknown,
+        Computer,
+        OperatingSystem,
+        Processor,
+        Chipset,
+        Graphics,
+        Audio,
+        NetworkingAndIo,
+        Memory,
+        Storage,
+        Other
+    }
+}

@@ -1,0 +1,8 @@
+namespace BelleZo.Models
+{
+    public enum SystemReportOutputType
+    {
+        Unknown,
+        Html
+    }
+}

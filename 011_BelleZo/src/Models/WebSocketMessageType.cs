@@ -1,0 +1,9 @@
+namespace BelleZo.Models
+{
+    public enum WebSocketMessageType
+    {
+        Test = 0,
+        OpenDialogFolderResult,
+        IcipDialogResult,
+    }
+}

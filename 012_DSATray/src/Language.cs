@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using DSACommunicationServiceProxy;
+using WPFLocalizeExtension.Extensions;
+
+namespace DSATray
+{
+    public class Language
+    {
+        public string Name { get; set; }
+
+        public LanguageSetting LanguageEnum { get; set; }
+
+        public string NativeName { get; set; }
+        public override string ToString()
+        {
+            return Name + " - " + NativeName;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using DSACommunicationServiceProxy;
+using WPFLocalizeExtension.Extensions;
+
+namespace DSATray
+{
+    public class SourceEnvironment
+    {
+        public DSACommunicationServiceProxy.SourceEnvironment EnvironmentEnum { get; set; }
+
+        public override string ToString()
+        {
+            return EnvironmentEnum.ToString();
+        }
+    }
+}

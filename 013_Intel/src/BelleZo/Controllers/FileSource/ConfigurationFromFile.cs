@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using BelleZo.Interfaces;
+using BelleZo.WcfModels;
+
+namespace BelleZo.Controllers.FileSource
+{
+    public class ConfigurationFromFile : IConfiguration
+    {
+        readonly string _directory;
+
+        public string OperatingSystemsFilename { private get; set; }
+        public string VersionFilename { private get; set; }
+
+        public ConfigurationFromFile(string directory) 
+        {
+            _directory = directory;
+        }
+
+        public DsaVersionDetails GetVersion()
+        {
+            return GetVersionFromFile();
+        }
+
+        public Uri GetVersionUri()
+        {
+            throw new NotSupportedException();
+        }
+
+        DsaVersionDetails GetVersionFromFile()
+        {
+            string versionFile = Path.Combine(_directory, VersionFilename);
+            if (!File.Exists(versionFile))
+            {
+                throw new FileNotFoundException();
+            }
+
+            var versionJson = File.ReadAllText(versionFile);
+            return DsaVersionController.ParseVersionDetails(versionJson);
+        }
+    }
+}

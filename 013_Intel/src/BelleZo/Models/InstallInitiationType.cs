@@ -1,0 +1,9 @@
+namespace BelleZo.Models
+{
+    public enum InstallInitiationType
+    {
+        Manual,
+        Automatic,
+        Api
+    }
+}

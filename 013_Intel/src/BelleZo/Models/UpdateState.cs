@@ -1,0 +1,7 @@
+namespace BelleZo.Models
+{
+    public enum UpdateState
+    {
+        TestState
+    }
+}

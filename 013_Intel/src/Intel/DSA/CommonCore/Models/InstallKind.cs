@@ -1,0 +1,11 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum InstallKind
+    {
+        Driver,
+        Software,
+        Bios,
+        Firmware,
+        Reg
+    }
+}

@@ -1,0 +1,10 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum InstallMode
+    {
+        Default,
+        Clean,
+        Express,
+        Custom
+    }
+}

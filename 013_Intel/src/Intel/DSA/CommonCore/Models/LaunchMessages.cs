@@ -1,0 +1,7 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum LaunchMessages
+    {
+        Imas = 1
+    }
+}

@@ -1,0 +1,11 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum MessageCategories
+    {
+        None,
+        ArcGraphicsCheck,
+        ConfigurationDataError,
+        StaleConfigurationData,
+        ScanFailure,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum MessageMappingTypes
+    {
+        None,
+        Device,
+        Application,
+    }
+}

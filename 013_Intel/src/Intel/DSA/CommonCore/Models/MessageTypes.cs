@@ -1,0 +1,10 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum MessageTypes
+    {
+        None,
+        Error,
+        Warning,
+        Success,
+    }
+}

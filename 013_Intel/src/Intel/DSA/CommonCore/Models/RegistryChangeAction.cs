@@ -1,0 +1,10 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum RegistryChangeAction
+    {
+        AddKey,
+        DeleteKey,
+        SetValue,
+        DeleteValue
+    }
+}

@@ -1,0 +1,11 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum SetSettingsErrorCodes
+    {
+        NoError,
+        InvalidName,
+        InvalidType,
+        NoFlag,
+        SetFailed
+    }
+}

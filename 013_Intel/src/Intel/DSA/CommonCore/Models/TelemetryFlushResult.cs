@@ -1,0 +1,12 @@
+namespace Intel.DSA.CommonCore.Models
+{
+    public enum TelemetryFlushResult
+    {
+        Success,
+        FailureFlush,
+        FailureNotInitialized,
+        FailureOpenSessions,
+        FailureException,
+        OptedOut
+    }
+}

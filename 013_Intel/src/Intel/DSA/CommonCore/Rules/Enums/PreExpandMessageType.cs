@@ -1,0 +1,9 @@
+namespace Intel.DSA.CommonCore.Rules.Enums
+{
+    public enum PreExpandMessageType
+    {
+        None = 0,
+        WithoutOptIn,
+        WithOptIn,
+    }
+}

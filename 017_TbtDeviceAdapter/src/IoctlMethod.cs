@@ -1,0 +1,11 @@
+using System;
+
+namespace TbtDeviceAdapter {
+[Flags]
+public enum IoctlMethod : ushort {
+  Buffered = 0,
+  Indirect,
+  Outdirect,
+  Neither
+}
+} // namespace TbtDeviceAdapter

@@ -1,0 +1,8 @@
+namespace TbtDeviceAdapter {
+public enum OpenStatus {
+  Success,
+  AccessDenied,
+  DeviceNotFound,
+  UnknownError
+}
+} // namespace TbtDeviceAdapter

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+#pragma warning disable 1591
+
+namespace BelleZo.Models
+{
+    public class DriveDetails
+    {
+        public string Caption { get; set; }
+
+        public List<Dictionary<string, string>> Properties { get; }
+
+        public DriveDetails()
+        {
+            Properties = new List<Dictionary<string, string>>();
+        }
+    }
+}

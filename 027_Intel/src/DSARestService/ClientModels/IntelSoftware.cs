@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace DSARestService.ClientModels
+{
+    public class IntelSoftware
+    {
+        public string Name { get; set; }
+        public List<int> UpdateIds { get; }
+        public bool UpdateApplicable { get; set; }
+        public bool UpToDate { get; set; }
+        public string Version { get; set; }
+        public long Size { get; set; }
+        public string InstallDate { get; set; }
+
+        public IntelSoftware()
+        {
+            UpdateIds = new List<int>();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using Intel.DSA.CommonCore.Models;
+using Intel.DSA.CommonCore.Rules.Enums;
+
+namespace DSARestService.ClientModels
+{
+    public class UiMessage
+    {
+        public MessageIds Id { get; set; }
+        public MessageCategories Category { get; set; }
+        public MessageTypes Type { get; set; }
+        public string Title { get; set; }
+        public MessageMappingTypes AppliesToType { get; set; }
+        public List<string> AppliesToIds { get; set; }
+        public string Description { get; set; }
+        public string ButtonText { get; set; }
+        public string ButtonLink { get; set; }
+        public bool IsHidden { get; set; }
+        public string HiddenDuration { get; set; }
+        public string HiddenUntil { get; set; }
+        public bool CanBeHidden { get; set; }
+        
+    }
+}

@@ -1,0 +1,22 @@
+using System.ComponentModel;
+
+namespace Intel.DSA.CrossCommonCore.Enums
+{
+    /// <summary>
+    /// Enum for file extension type
+    /// </summary>
+    public enum FileExtensionType
+    {
+        Unsupported,
+        [Description(".exe")]
+        Exe,
+        [Description(".zip")]
+        Zip,
+        [Description(".msi")]
+        Msi,
+        [Description(".reg")]
+        Reg,
+        [Description(".drg")]
+        Drg,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Intel.DCA.OSPerfCounterAnalyzerTasks
+{
+    public interface ISummaryReport
+    {
+        string ReportHeaders();
+        string Report();
+    }
+}

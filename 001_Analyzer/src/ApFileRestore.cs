@@ -46,7 +46,7 @@ namespace Analyzer {
         #region main program functions
         public void ReadFile(Interval.dtConfigInfo DtConfig) {
 
-            string file = DtConfig.DirName + "\\" + DtConfig.ApFileName;
+            string file = Path.Combine(DtConfig.DirName, DtConfig.ApFileName);
             StreamReader sr = null;
 
             try {

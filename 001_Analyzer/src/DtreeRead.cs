@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.IO;
-using Interval;
+using static Analyzer.Interval;
 
 namespace Analyzer
 {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 
-using Interval;
+using static Analyzer.Interval;
 
 namespace Analyzer
 {

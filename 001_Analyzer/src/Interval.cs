@@ -2516,7 +2516,7 @@ namespace Analyzer {
 				FindQnRFiles = UnknownName;
 			}
 			public string FullPathname(string fileName) {
-				return DirName + "\\" + fileName;
+				return DirName + Path.DirectorySeparatorChar + fileName;
 			}
 		}
 		#endregion

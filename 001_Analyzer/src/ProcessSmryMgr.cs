@@ -6,8 +6,8 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Threading.Tasks;
-using FgndTimeTdtReader;
-using Interval;
+using static Analyzer.FgndTimeTdtReader;
+using static Analyzer.Interval;
 
 
 namespace Analyzer
@@ -281,7 +281,8 @@ namespace Analyzer
             // these files were created with versions of smgr that contain proc array sort routines.
             // the files contain (mostly) sorted proc arrays, some with discontinuities in the
             // sort order. tihs will stress the block locator logic. 
-            smgr.summary_t[] filelist = aSmplFlMgr.samplefiles(@"C:\COLLSVCDATA");
+            string directory = args.Length > 0 ? args[0] : @"C:\COLLSVCDATA";
+            smgr.summary_t[] filelist = aSmplFlMgr.samplefiles(directory);
             Console.WriteLine("# of files read: " + filelist.Length);
             for (int ii = 0; ii < filelist.Length; ++ii)
             {
@@ -304,9 +305,9 @@ namespace Analyzer
             }
 
             FgndReports fgndReports = new FgndReports();
-            psMgr.saveProcessSummary(@"C:\COLLSVCDATA", default(dtSysInfo), fgndReports, null);
+            psMgr.saveProcessSummary(directory, default(dtSysInfo), fgndReports, new dtConfigInfo(dtConfigInfo.SaveDtreeFlag.No, dtConfigInfo.SaveForUploadFlag.No, dtConfigInfo.SaveAsPreviousFlag.No, ""));
 
-            Console.ReadKey();
+            if (!Console.IsInputRedirected) Console.ReadKey();
         }
 
         private TextWriter createWriterInDir(string directory, string filePostfix)
@@ -320,7 +321,7 @@ namespace Analyzer
             pListFileName = serialNum.ToString("yyyy_MM_dd_hh_mm_ss") + (filePostfix != null ? filePostfix : "");
             try
             {
-                TextWriter tw = new StreamWriter(new FileStream(directory + "\\" + pListFileName,
+                TextWriter tw = new StreamWriter(new FileStream(Path.Combine(directory, pListFileName),
                     FileMode.OpenOrCreate, FileAccess.ReadWrite), new UTF8Encoding());
                 return tw;
             }

@@ -385,7 +385,7 @@ namespace Analyzer
 		{
 			try
 			{
-				if (sample.type != sampleTypes.sampleCtr)
+				if (sample.type != SampleDataType.NUM)
 				{
 					return;
 				}
@@ -417,7 +417,7 @@ namespace Analyzer
 				{
 					return;
 				}
-				if (sample.type != sampleTypes.sampleCtr)
+				if (sample.type != SampleDataType.NUM)
 				{
 					return;
 				}

@@ -381,7 +381,7 @@ namespace Analyzer
             // to date while we collect all new Ap!!!
 
             // make sure platformism object is correct, must also happen on each WiFi::Summary call
-            string[] strg = filesamples[0].path.Split('\\');
+            string[] strg = filesamples[0].path.Split('\\', '/');
             string platform = strg[strg.Length - 1].Substring(0, 1);
             if (platform == "a")
                 fromPlatform = new AndroidPlatformisms();

@@ -121,6 +121,7 @@ namespace Analyzer
         sampleString,
         sampleIntCtr,
         sampleIntCtrV6,
-        sampleLast
+        sampleLast,
+        sampleHeader = sampleHdr
     };
 }

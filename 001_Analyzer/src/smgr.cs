@@ -97,7 +97,7 @@ namespace Analyzer
             for (int i = 0; i < ctrpaths.Length; i++)
                 ctrpaths[i] = strin(br);
             samples = new sample_t[hdr.ntotsamples];
-            string [] pathfrag = filename.Split('\\');
+            string [] pathfrag = filename.Split('\\', '/');
             if (pathfrag[pathfrag.Length - 1].StartsWith("w")) // bigfile check
             {
                 // bigfile case

@@ -11,6 +11,7 @@ using Intel.DSA.CommonCore.Enums;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Exceptions;
+using PathSafetyEnum = Intel.DSA.CommonCore.Models.PathSafetyEnum;
 
 namespace Intel.DSA.CommonCore.Controllers
 {
@@ -28,6 +29,8 @@ namespace Intel.DSA.CommonCore.Controllers
     private bool _isSecure;
 
     public bool IsActive => _logger != null;
+
+    public string LogDirectory => _logDirectory;
 
     public ISettingsRead ReadOnlySettings { private get; set; }
 
@@ -56,6 +59,7 @@ namespace Intel.DSA.CommonCore.Controllers
         var safety = _fileSystemSafety.IsDirectorySafe(_logDirectory);
         if (safety != PathSafetyEnum.SafeDirectory)
           throw new DirectoryNotSafeException($"{_logDirectory} is not safe: {safety}");
+        Directory.CreateDirectory(_logDirectory);
 
         _logFilename = fileName ?? DEFAULT_LOG_FILENAME;
         var logFilePath = Path.Combine(_logDirectory, _logFilename);

@@ -13,6 +13,7 @@ namespace Intel.DSA.CommonCore.Controllers
     }
 
     public bool IsActive => true;
+    public string LogDirectory => null;
     public void TraceInformation(string message, Type type, string callingMemberName)
     {
     }

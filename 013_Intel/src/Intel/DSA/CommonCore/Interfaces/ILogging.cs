@@ -25,6 +25,11 @@ namespace Intel.DSA.CommonCore.Interfaces
         bool IsActive { get; }
 
         /// <summary>
+        /// Gets the directory the log is written to.
+        /// </summary>
+        string LogDirectory { get; }
+
+        /// <summary>
         /// Traces the information.
         /// </summary>
         /// <param name="message">The message.</param>

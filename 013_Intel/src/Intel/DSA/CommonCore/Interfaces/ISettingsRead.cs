@@ -17,6 +17,7 @@ namespace Intel.DSA.CommonCore.Interfaces
         NotificationFrequencyEnum GetNotificationFrequency();
         bool GetAutoDownload();
         bool GetBetaOptIn();
+        int GetConcurrentDownloads();
 
         string GetDsaDirectory();
         string GetDsaDirectoryNoFallback();
@@ -26,8 +27,10 @@ namespace Intel.DSA.CommonCore.Interfaces
         string GetDownloadsDirectoryBase();
         bool GetDownloadsDirectoryFallback();
         bool IsCustomDownloadsDirectory();
+        string GetDsaDownloadDirectory();
 
         string GetDsaDataDirectory();
+        string GetDataSourceDirectory();
 
         // Logs
         string GetDsaLogDirectory();

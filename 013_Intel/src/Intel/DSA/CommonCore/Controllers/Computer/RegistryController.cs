@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Exceptions;
 using Microsoft.Win32;
@@ -11,6 +12,68 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
     /// </summary>
     public class RegistryController : BaseRegistryController, IRegistry
     {
+        public static readonly Dictionary<string, RegistryHive> RegistryHives = new Dictionary<string, RegistryHive>()
+        {
+            {"HKEY_CLASSES_ROOT", RegistryHive.ClassesRoot },
+            {"HKEY_CURRENT_USER", RegistryHive.CurrentUser },
+            {"HKEY_LOCAL_MACHINE", RegistryHive.LocalMachine},
+            {"HKEY_USERS", RegistryHive.Users},
+            {"HKEY_CURRENT_CONFIG", RegistryHive.CurrentConfig }
+        };
+
+        /// <summary>
+        /// Display adapters' driver keys
+        /// </summary>
+        public const string DISPLAY_ADAPTER_CLASS_SUBKEY = @"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}";
+
+        private static readonly RegistryController _instance = new RegistryController();
+
+        /// <summary>
+        /// The registry controller that the program shares
+        /// </summary>
+        public static RegistryController GetInstance()
+        {
+            return _instance;
+        }
+
+        public bool DoesValueExist(RegistryHive hive, string subkey, string valueName, out object value)
+        {
+            bool exists = false;
+            value = null;
+
+            try
+            {
+                using (var key = OpenBaseKey(hive)?.OpenSubKey(subkey))
+                {
+                    value = key?.GetValue(valueName);
+                    exists = value != null;
+                }
+            }
+            catch
+            {
+            }
+            return exists;
+        }
+
+        /// <summary>
+        /// Checks if an installed display driver is a DCH driver (its key has the value DCHUVen)
+        /// </summary>
+        /// <returns>True if a DCH display driver is installed</returns>
+        public bool IsGraphicsDch()
+        {
+            using (var classKey = GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, DISPLAY_ADAPTER_CLASS_SUBKEY))
+            {
+                foreach (var adapterName in classKey?.GetSubKeyNames() ?? new string[0])
+                {
+                    if (DoesValueExist(RegistryHive.LocalMachine, DISPLAY_ADAPTER_CLASS_SUBKEY + "\\" + adapterName, "DCHUVen", out _))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
         /// <summary>
         /// Deletes the part of registry
         /// </summary>

@@ -12,6 +12,7 @@ using System.Xml;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Models;
+using Intel.DSA.CrossCommonCore.Models;
 using static Intel.DSA.CommonCore.Controllers.Network.DownloadCacheController;
 
 namespace Intel.DSA.CommonCore.Controllers.Network

@@ -13,7 +13,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
             _loggingController?.TraceInformation(eventData, GetType(), nameof(WriteEvent));
         }
 
-        public void WriteSnapshot(string snapshot)
+        public void WriteSnapshot(string snapshot, bool secureDirectory)
         {
             _loggingController?.TraceInformation(snapshot, GetType(), nameof(WriteSnapshot));
         }
@@ -22,7 +22,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
         {
             var telemetryFile = Assembly.GetEntryAssembly().GetName().Name + "-" + appVersion + "-Telemetry.log";
 
-            _loggingController = new LoggingController();
+            _loggingController = new LoggingController(false);
             _loggingController.Initialize(telemetryFolder, telemetryFile, false, true);
         }
     }

@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Intel.DSA.CommonCore.Controllers.Computer;
-using Intel.DSA.CommonCore.Events.Telemetry;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
 using Microsoft.Win32;
 
 namespace Intel.DSA.CommonCore.Controllers.Telemetry
 {
-    public class LanternRockTelemetry : ITelemetry
+    public class LanternRockTelemetry
     {
         /// <summary>
         /// Lock object for session ID generation
@@ -92,7 +91,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
             // If we are not in a flushable state, do nothing
             if (!IsInitialized())
             {
-                return optedIn ? TelemetryFlushResult.NotInitialized : TelemetryFlushResult.OptedOut;
+                return optedIn ? TelemetryFlushResult.FailureNotInitialized : TelemetryFlushResult.OptedOut;
             }
             
             // If we still have open sessions, we can't flush
@@ -100,7 +99,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
             {
                 if (_sessions.Count > 0)
                 {
-                    return optedIn ? TelemetryFlushResult.OpenSessions : TelemetryFlushResult.OptedOut;
+                    return optedIn ? TelemetryFlushResult.FailureOpenSessions : TelemetryFlushResult.OptedOut;
                 }
             }
             
@@ -112,12 +111,12 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                 }
                 else
                 {
-                    return optedIn ? TelemetryFlushResult.Failed : TelemetryFlushResult.OptedOut;
+                    return optedIn ? TelemetryFlushResult.FailureFlush : TelemetryFlushResult.OptedOut;
                 }
             }
             catch (Exception)
             {
-                return optedIn ? TelemetryFlushResult.Exception : TelemetryFlushResult.OptedOut;
+                return optedIn ? TelemetryFlushResult.FailureException : TelemetryFlushResult.OptedOut;
             }
         }
 

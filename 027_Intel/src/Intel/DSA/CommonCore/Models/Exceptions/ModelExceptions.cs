@@ -1,5 +1,4 @@
 #pragma warning disable 1591
-using Intel.DSA.CommonCore.Models.Logging;
 using System;
 
 namespace Intel.DSA.CommonCore.Models.Exceptions

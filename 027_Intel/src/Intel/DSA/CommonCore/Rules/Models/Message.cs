@@ -1,5 +1,4 @@
 #pragma warning disable 1591
-using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Rules.Enums;
 using System.Collections.Generic;
 using System.Resources;

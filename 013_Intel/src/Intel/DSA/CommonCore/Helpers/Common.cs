@@ -1,0 +1,62 @@
+using System;
+using Microsoft.Win32;
+
+namespace Intel.DSA.CommonCore.Helpers
+{
+    /// <summary>
+    /// What kind of build this is, and the version of the running DSA program.
+    /// </summary>
+    public static class Common
+    {
+        /// <summary>
+        /// .NET Framework 4.8: the lowest "Release" value under NDP\v4\Full.
+        /// </summary>
+        private const int REQUIRED_DOT_NET_RELEASE = 528040;
+
+        public static Version DsaVersion { get; set; }
+
+        public static string DsaVersionString { get; set; }
+
+        public static bool IsDevBuild()
+        {
+#if DEBUG
+            return true;
+#else
+            return false;
+#endif
+        }
+
+        public static bool IsBetaBuild()
+        {
+#if BETA
+            return !IsDevBuild();
+#else
+            return false;
+#endif
+        }
+
+        public static bool IsProdBuild()
+        {
+            return !IsDevBuild() && !IsBetaBuild();
+        }
+
+        /// <summary>
+        /// True if .NET Framework 4.8 or later is installed, or if this runs on Mono, which brings its own.
+        /// </summary>
+        public static bool IsRequiredDotNetVersionInstalled()
+        {
+            int? release = null;
+            try
+            {
+                release = new Controllers.Computer.BaseRegistryController().GetIntValue(RegistryHive.LocalMachine,
+                    Controllers.Computer.BaseRegistryController.DOT_NET_FRAMEWORK_VERSIONS_SUBKEY + @"v4\Full", "Release");
+            }
+            catch
+            {
+                // not installed or not readable
+            }
+
+            return release.HasValue ? release.Value >= REQUIRED_DOT_NET_RELEASE : Type.GetType("Mono.Runtime") != null;
+        }
+    }
+}

@@ -1,6 +1,6 @@
 using System;
 using Intel.DSA.CommonCore.Controllers;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CrossCommonCore.Rules.Enums;
 using System.Threading.Tasks;
 using BelleZo.Controllers.Computer;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Models;
 

@@ -2,7 +2,7 @@ using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Controllers.Network;
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using System;

@@ -6,7 +6,7 @@ using System.Net.Http;
 using DSARestService.ClientModels;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using Intel.DSA.CommonCore.Rules.Enums;
 using Intel.DSA.CommonCore.Utility;

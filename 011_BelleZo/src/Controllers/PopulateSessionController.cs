@@ -16,7 +16,7 @@ using Intel.DSA.CommonCore.Interfaces;
 using BelleZo.Interfaces;
 using BelleZo.Models;
 using BelleZo.Helpers;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using DSACommonHelpers = Intel.DSA.CommonCore.Helpers.Common;
 using ComponentType = Intel.DSA.CommonCore.Models.ManifestTypes.ComponentType;
 

@@ -4,7 +4,7 @@ using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Controllers;
 using Newtonsoft.Json;
 using Intel.DSA.CommonCore.Models;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using BelleZo.Controllers.Network;
 
 namespace BelleZo.Helpers

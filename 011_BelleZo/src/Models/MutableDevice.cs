@@ -1,5 +1,5 @@
 using DSACoreInterop;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.SystemComponentContract;
 using System;

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using BelleZo.Controllers;
 using BelleZo.Controllers.Network;
 using Intel.DSA.CommonCore.Controllers.DownloadCenter;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Models;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using Intel.DSA.CommonCore.Models;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 
 namespace BelleZo.Models
 {

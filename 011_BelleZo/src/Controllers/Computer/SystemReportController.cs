@@ -1,6 +1,6 @@
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CrossCommonCore.Rules.Enums;
 using BelleZo.Controllers.Configuration;

@@ -12,7 +12,7 @@ using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Controllers.Feature;
 using Intel.DSA.CommonCore.Controllers.Network;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Services;

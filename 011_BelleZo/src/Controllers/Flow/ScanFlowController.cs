@@ -4,7 +4,7 @@ using BelleZo.Interfaces;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Models;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,7 @@ using BelleZo.Controllers.FileSource;
 using BelleZo.Interfaces;
 using BelleZo.Models;
 using BelleZo.WcfModels;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 

@@ -1,7 +1,7 @@
 using System.Xml;
 
 using Intel.DSA.CommonCore.Controllers;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using System;
 using BelleZo.Interfaces;
 using BelleZo.Helpers;

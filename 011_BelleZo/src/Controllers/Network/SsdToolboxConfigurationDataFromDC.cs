@@ -5,7 +5,7 @@ using System.Xml;
 using BelleZo.Interfaces;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Controllers.DownloadCenter;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 
 namespace BelleZo.Controllers.Network
 {

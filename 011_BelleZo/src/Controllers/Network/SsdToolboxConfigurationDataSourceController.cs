@@ -2,7 +2,7 @@ using System;
 using BelleZo.Controllers.FileSource;
 using BelleZo.Interfaces;
 using BelleZo.Models;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 
 namespace BelleZo.Controllers.Network

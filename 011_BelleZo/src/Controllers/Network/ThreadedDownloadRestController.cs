@@ -7,7 +7,7 @@ using System.Threading;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Network;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 
 namespace BelleZo.Controllers.Network

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http;
 using Intel.DSA.CommonCore.Controllers;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Newtonsoft.Json;
 
 using BelleZo.WcfModels;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using BelleZo.Models;
 using DSABridge.Managed.Models;
 using Result = DSABridge.Managed.Models.Result;

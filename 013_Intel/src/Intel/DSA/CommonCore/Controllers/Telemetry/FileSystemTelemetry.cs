@@ -20,7 +20,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
 
         public FileSystemTelemetry(string telemetryFolder, string appVersion)
         {
-            var telemetryFile = Assembly.GetEntryAssembly().GetName().Name + "-" + appVersion + "-Telemetry.log";
+            var telemetryFile = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name + "-" + appVersion + "-Telemetry.log";
 
             _loggingController = new LoggingController(false);
             _loggingController.Initialize(telemetryFolder, telemetryFile, false, true);

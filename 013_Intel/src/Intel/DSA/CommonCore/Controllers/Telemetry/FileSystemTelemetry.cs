@@ -13,16 +13,16 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
             _loggingController?.TraceInformation(eventData, GetType(), nameof(WriteEvent));
         }
 
-        public void WriteSnapshot(string snapshot)
+        public void WriteSnapshot(string snapshot, bool secureDirectory)
         {
             _loggingController?.TraceInformation(snapshot, GetType(), nameof(WriteSnapshot));
         }
 
         public FileSystemTelemetry(string telemetryFolder, string appVersion)
         {
-            var telemetryFile = Assembly.GetEntryAssembly().GetName().Name + "-" + appVersion + "-Telemetry.log";
+            var telemetryFile = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name + "-" + appVersion + "-Telemetry.log";
 
-            _loggingController = new LoggingController();
+            _loggingController = new LoggingController(false);
             _loggingController.Initialize(telemetryFolder, telemetryFile, false, true);
         }
     }

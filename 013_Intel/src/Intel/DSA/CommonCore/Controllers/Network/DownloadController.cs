@@ -149,6 +149,33 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             }
         }
 
+        public async Task<bool> IsUriAvailable(Uri uri)
+        {
+            if (!SecurityController.ValidateUri(uri))
+            {
+                return false;
+            }
+
+            // Run over the list of HTTP clients until one of them gets an answer
+            foreach (HttpClient httpClient in HttpClients)
+            {
+                try
+                {
+                    using (var request = new HttpRequestMessage(HttpMethod.Head, uri))
+                    using (var response = await httpClient.SendAsync(request))
+                    {
+                        return response.IsSuccessStatusCode;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Global.NetworkLogging.TraceWarning($"{uri} is not available", ex, GetType(), nameof(IsUriAvailable));
+                }
+            }
+
+            return false;
+        }
+
         public async Task DownloadToFile(Uri uri, string filename, long expectedSize, string expectedHash, CancellationToken cancellationToken)
         {
             if (!SecurityController.ValidateUri(uri))

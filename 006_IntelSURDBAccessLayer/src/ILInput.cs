@@ -1,14 +1,5 @@
 namespace Intel.SUR.DBAccessLayer
 {
-    public enum ILDataTypes
-    {
-        Counter = 0,
-        Event = 1,
-        PowerMeasurement = 2,
-        Temperature = 3,
-        Undefined = 99
-    }
-
     public class ILInput
     {
         public string ILName { get; private set; }

@@ -1,0 +1,32 @@
+using System.Runtime.Serialization;
+
+namespace Intel.SUR.Common
+{
+    /// <summary>
+    /// The SUR policy: which analyzer tasks run, how many at once, and the tasks' settings.
+    /// </summary>
+    [DataContract]
+    public class PolicyContent
+    {
+        [DataMember]
+        public ATLConfigs ATLConfiguration { get; set; }
+
+        /// <summary>
+        /// single, quarter, half, all or no_throttle (see AnalyzerTaskScheduler.GetMaxATLWorkerThreadCount).
+        /// </summary>
+        [DataMember]
+        public string ATLDegreeOfParallelism { get; set; }
+
+        [DataMember]
+        public int ATLExecutionDelayOffsetInMs { get; set; }
+
+        [DataMember]
+        public int ATLExecutionDelayJitterInMs { get; set; }
+
+        /// <summary>
+        /// Parameters of ConcatenateFiles, e.g. "inoutfiles=sampler;".
+        /// </summary>
+        [DataMember]
+        public string concatetaskparams { get; set; }
+    }
+}

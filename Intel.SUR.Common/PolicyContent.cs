@@ -28,5 +28,20 @@ namespace Intel.SUR.Common
         /// </summary>
         [DataMember]
         public string concatetaskparams { get; set; }
+
+        [DataMember]
+        public CapiConfig CapiConfig { get; set; }
+
+        [DataMember]
+        public DttConfig DttConfig { get; set; }
+
+        [DataMember]
+        public SleepStudyConfig SleepStudyConfig { get; set; }
+
+        [DataMember]
+        public textFileExtractorConfig TextExtractConfig { get; set; }
+
+        [DataMember]
+        public System.Collections.Generic.List<Intel.SUR.Common.EventLogCollection.EventInfo> EventLogCollection { get; set; }
     }
 }

@@ -7,7 +7,7 @@ using System.Text;
 using System.Data;
 using Intel.SUR.Common;
 using AnalyzerTask;
-using Intel.SUR.Common.SvcLogger;
+using static Intel.SUR.Common.SvcLogger;
 
 namespace CapiEtlAnalyzer
 {

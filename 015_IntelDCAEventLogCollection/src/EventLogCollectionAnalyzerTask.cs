@@ -30,7 +30,7 @@ namespace Intel.DCA.EventLogCollection
             {
                 var logs = new Analyzer(m_Config.EventLogCollection, options);
                 string eventLogcollectionResultFilePath;
-                eventLogcollectionResultFilePath = string.Format("{0}\\\\{1}_{2}_{3}_{4}.json", options.UploadDataLocation, "SURV8_", Id, options.SystemGuid, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
+                eventLogcollectionResultFilePath = Path.Combine(options.UploadDataLocation, string.Format("{0}_{1}_{2}_{3}.json", "SURV8_", Id, options.SystemGuid, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss")));
 
                 options.Logger.Log(SvcLogger.LogLevel.Information, "Events analysis started");
                 AnalysisReport analysis = logs.Analysis;

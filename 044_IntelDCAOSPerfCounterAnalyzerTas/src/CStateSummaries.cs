@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 
 using Intel.SUR.DBAccessLayer;
 using Intel.SUR.Common;
-using Intel.SUR.AnalyzerTask;
+using AnalyzerTask;
 
 namespace Intel.DCA.OSPerfCounterAnalyzerTasks
 {

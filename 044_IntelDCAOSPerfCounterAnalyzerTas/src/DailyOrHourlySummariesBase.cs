@@ -3,7 +3,7 @@ using System.Linq;
 
 using Intel.SUR.Common;
 using Intel.SUR.DBAccessLayer;
-using Intel.SUR.AnalyzerTask;
+using AnalyzerTask;
 
 namespace Intel.DCA.OSPerfCounterAnalyzerTasks
 {

@@ -4,7 +4,7 @@ using System.Linq;
 
 using Intel.SUR.Common;
 using Intel.SUR.DBAccessLayer;
-using Intel.SUR.AnalyzerTask;
+using AnalyzerTask;
 
 namespace Intel.DCA.OSPerfCounterAnalyzerTasks
 {

@@ -1,6 +1,6 @@
 using Intel.SUR.DBAccessLayer;
 using Intel.SUR.Common;
-using Intel.SUR.AnalyzerTask;
+using AnalyzerTask;
 
 namespace Intel.DCA.OSPerfCounterAnalyzerTasks
 {

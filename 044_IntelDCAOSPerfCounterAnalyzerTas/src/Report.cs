@@ -8,12 +8,6 @@ using Intel.SUR.DBAccessLayer;
 
 namespace Intel.DCA.OSPerfCounterAnalyzerTasks
 {
-    public interface ISummaryReport
-    {
-        string ReportHeaders();
-        string Report();
-    }
-
     public class Report<TSummary> where TSummary : ISummaryReport
     {
         public string FilePrefix { get; protected set; }
@@ -29,7 +23,7 @@ namespace Intel.DCA.OSPerfCounterAnalyzerTasks
         {
             if (Summaries == null || Summaries.Count() == 0)
             {
-                DCADBHelper.Logger.Log(Common.SvcLogger.LogLevel.Warning, "No Available Memory Summary.  Nothing to report.");
+                DCADBHelper.Logger.Log(Intel.SUR.Common.SvcLogger.LogLevel.Warning, "No Available Memory Summary.  Nothing to report.");
             }
 
             using (StreamWriter streamWriter = new StreamWriter(DCADBHelper.GetReportFileName(this.FilePrefix), false, new UTF8Encoding()))

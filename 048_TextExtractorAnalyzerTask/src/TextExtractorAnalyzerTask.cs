@@ -231,7 +231,7 @@ namespace TextExtractorAnalyzerTask
 
 	    // file name is tagged with destination filename, and a timestamp
 	    string outputFileDSC = outputFileName.ToUpper() + "_" + string.Format("{0:yyyy-MM-dd-H-mm-ss}", DateTime.Now);
-	    string outputFilePath = options.CollectorDataLocation + "\\" + outputFileDSC + WRITE_V8_EXT;
+	    string outputFilePath = Path.Combine(options.CollectorDataLocation, outputFileDSC + WRITE_V8_EXT);
 
 
 	    if (File.Exists(outputFilePath)) {

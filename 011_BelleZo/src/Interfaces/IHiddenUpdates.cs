@@ -1,4 +1,5 @@
 using Intel.DSA.CrossCommonCore.Rules.Enums;
+using HiddenUpdateConfig = Intel.DSA.CommonCore.Models.HiddenUpdateConfig;
 using BelleZo.Models;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

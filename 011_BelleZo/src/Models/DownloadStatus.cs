@@ -16,6 +16,11 @@ namespace BelleZo.Models
         Failed = 1,
 
         /// <summary>
+        /// Queued, waiting for a download thread.
+        /// </summary>
+        Queued = 2,
+
+        /// <summary>
         /// Downloading.
         /// </summary>
         Downloading = 3,
@@ -27,6 +32,18 @@ namespace BelleZo.Models
         /// Downloaded.
         /// </summary>
         Downloaded = 5,
+        /// <summary>
+        /// Paused.
+        /// </summary>
+        Paused = 6,
+        /// <summary>
+        /// Completed.
+        /// </summary>
+        Completed = 7,
+        /// <summary>
+        /// Not downloaded.
+        /// </summary>
+        NotDownloaded = 8,
         /// <summary>
         /// Cancelled.
         /// </summary>

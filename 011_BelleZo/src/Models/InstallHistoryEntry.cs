@@ -86,14 +86,14 @@ namespace BelleZo.Models
 
             switch (userLanguage)
             {
-                case UserLanguage.Korean:
-                case UserLanguage.Japanese: dateComponent = localDateTime.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
+                case UserLanguage.Ko:
+                case UserLanguage.Ja: dateComponent = localDateTime.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                                             timeComponent = localDateTime.ToString("tt h:mm", cultureInfo);
                                             break;
                 
                 // https://en.wikipedia.org/wiki/Thai_calendar
                 // Old date format (MM/dd/yyyy) to Thai date format (dd/M/yyyy)
-                case UserLanguage.Thai: dateComponent = localDateTime.ToString("dd/M/yyyy", CultureInfo.InvariantCulture);
+                case UserLanguage.Th: dateComponent = localDateTime.ToString("dd/M/yyyy", CultureInfo.InvariantCulture);
                                         timeComponent = string.Format("{0:H:mm} น", localDateTime);
                                         break;
             }

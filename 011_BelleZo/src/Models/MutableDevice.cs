@@ -1,7 +1,6 @@
 using DSACoreInterop;
 using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
-using Intel.DSA.CommonCore.SystemComponentContract;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Intel.DSA.CommonCore.SystemComponentContract;
 
 namespace BelleZo.Models
 {

@@ -1,4 +1,3 @@
-using BelleZo.Models.CustomDetection;
 using Intel.DSA.CommonCore.Controllers.Telemetry;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;

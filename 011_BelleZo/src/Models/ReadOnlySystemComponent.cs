@@ -29,7 +29,7 @@ namespace BelleZo.Models
 
             this.Name = systemComponent.Name;
             this.UpdateStatus = systemComponent.UpdateStatus;
-            this.UpdateId = systemComponent.UpdateId;
+            this.UpdateId = (uint)systemComponent.UpdateId;
 
             var attributes = new List<ReadOnlyComponentAttribute>(systemComponent.Attributes.Count);
             foreach (ComponentAttribute attribute in systemComponent.Attributes)

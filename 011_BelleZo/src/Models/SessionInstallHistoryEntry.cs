@@ -2,7 +2,7 @@ using System;
 
 namespace BelleZo.Models
 {
-    public class SessionInstallHistoryEntry : PersistentInstallHistoryEntry
+    internal class SessionInstallHistoryEntry : PersistentInstallHistoryEntry
     {
         public SessionInstallHistoryEntry() : base() { }
         

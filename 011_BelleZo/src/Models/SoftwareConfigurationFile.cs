@@ -44,7 +44,7 @@ namespace BelleZo.Models
             {
                 if (Name == null)
                 {
-                    return FileExtensionType.Unknown;
+                    return FileExtensionType.Unsupported;
                 }
                 else if (Name.EndsWith(@".exe", true, CultureInfo.InvariantCulture))
                 {
@@ -62,7 +62,7 @@ namespace BelleZo.Models
                 {
                     return FileExtensionType.Xml;
                 }
-                return FileExtensionType.Unknown;
+                return FileExtensionType.Unsupported;
             }
 
         }

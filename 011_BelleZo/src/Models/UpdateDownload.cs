@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using BelleZo.PresentationLogic;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;
 

@@ -1,4 +1,3 @@
-using BelleZo.Models.CustomDetection;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using System.Runtime.Serialization;

@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace BelleZo.WcfModels
 {
-    [DataContract]
+    [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/Intel.DSA.CommonCore.WcfModels")]
     public class InstallDetail
     {
         [DataMember]

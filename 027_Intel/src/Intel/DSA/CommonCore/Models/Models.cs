@@ -6,6 +6,7 @@ namespace Intel.DSA.CommonCore.Models
     public enum AdditionalUpdateMessages
     {
         None = 0,
+        KeepPcOnMessage = 1,
         ToolboxEol = 2,
         InstallImas = 5,
         InstallImasFirmware = 6,
@@ -51,6 +52,8 @@ namespace Intel.DSA.CommonCore.Models
         Reg = 4,
         [Description(".drg")]
         Drg = 5,
+        [Description(".xml")]
+        Xml = 6,
     }
 
     /// <summary>
@@ -131,7 +134,8 @@ namespace Intel.DSA.CommonCore.Models
         Default = 0,
         Clean,
         Express,
-        Custom
+        Custom,
+        Install = Default
     }
 
     /// <summary>
@@ -178,7 +182,9 @@ namespace Intel.DSA.CommonCore.Models
 
     public enum LaunchMessages
     {
-        Imas = 1
+        Default = 0,
+        Imas = 1,
+        SSDMessage = 2
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Controllers;
+using Intel.DSA.CommonCore.Controllers.Computer;
 using Newtonsoft.Json;
 using Intel.DSA.CommonCore.Models;
 using static Intel.DSA.CommonCore.Global;
@@ -15,7 +16,7 @@ namespace BelleZo.Helpers
         {
             try
             {
-                var controller = new DsaConfigurationController();
+                var controller = new ConfigurationController(new SettingsReadController());
                 var uri = controller.GetVersionUri();
 
                 return Download.IsUriAvailable(uri).Result;

@@ -1,4 +1,4 @@
-using BelleZo.Controllers.Network;
+using Intel.DSA.CommonCore.Controllers.Network;
 
 namespace BelleZo
 {
@@ -7,7 +7,7 @@ namespace BelleZo
         public static DownloadController Download { get; private set; }
         static DsaApp()
         {
-            Download = new DownloadController(null);
+            Download = new DownloadController();
         }
 
     }

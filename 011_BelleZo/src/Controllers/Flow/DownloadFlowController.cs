@@ -4,20 +4,18 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using BelleZo.Controllers.Connectivity;
 using BelleZo.Controllers.Network;
 using BelleZo.Controllers.Session;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
-using Intel.DSA.CommonCore.Controllers.Feature;
 using Intel.DSA.CommonCore.Controllers.Network;
 using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
-using Intel.DSA.CommonCore.Models.Services;
 using Intel.DSA.CommonCore.Models.Telemetry;
-using Telemetry = Intel.DSA.CommonCore.Global.Telemetry;
+using SourceEnvironment = Intel.DSA.CommonCore.Enums.SourceEnvironment;
+using DownloadJobController = BelleZo.Controllers.Network.ThreadedDownloadController;
 
 
 namespace BelleZo.Controllers.Flow
@@ -268,7 +266,7 @@ namespace BelleZo.Controllers.Flow
 
             string updatePath = Path.Combine(downloadDirectory, fileName);
 
-            if (new FileSystemSafetyController(new FileSystemController()).IsFileSafe(updatePath) != PathSafetyEnum.Valid)
+            if (new FileSystemSafetyController(new FileSystemController()).IsFileSafe(updatePath) != PathSafetyEnum.SafeFile)
             {
                 return false;
             }

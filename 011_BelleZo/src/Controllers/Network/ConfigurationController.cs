@@ -55,7 +55,7 @@ namespace BelleZo.Controllers.Network
                 url = new Uri("https://www.support.example/content/dam/support/us/en/include/dsa/config/version.json", UriKind.Absolute);
             }
 
-            return url;
+            return FromDataSource(url);
         }
 
         public void SetGetVersion(Func<DsaVersionDetails> getVersion)
@@ -125,7 +125,7 @@ namespace BelleZo.Controllers.Network
             return dsaVersionDetails;
         }
 
-        private static Uri CreateOsListUrl()
+        private Uri CreateOsListUrl()
         {
             Uri url;
             if (Common.IsDevBuild())
@@ -139,6 +139,20 @@ namespace BelleZo.Controllers.Network
             else
             {
                 url = new Uri("https://www.support.example/content/dam/support/us/en/include/dsa/config/os-list.json", UriKind.Absolute);
+            }
+
+            return FromDataSource(url);
+        }
+
+        /// <summary>
+        /// When the data source setting is a web address rather than a folder, the configuration files are
+        /// downloaded from there instead of the support site.
+        /// </summary>
+        private Uri FromDataSource(Uri url)
+        {
+            if (Uri.TryCreate(_readOnlySettings.GetDataSourceDirectory(), UriKind.Absolute, out Uri dataSource) && !dataSource.IsFile)
+            {
+                return new Uri(dataSource, url.Segments[url.Segments.Length - 1] + url.Query);
             }
 
             return url;

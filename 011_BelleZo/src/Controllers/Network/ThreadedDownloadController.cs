@@ -11,6 +11,8 @@ using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;
+using DataReceivedEventArgs = BelleZo.Models.DataReceivedEventArgs;
+using SourceEnvironment = Intel.DSA.CommonCore.Enums.SourceEnvironment;
 
 namespace BelleZo.Controllers.Network
 {
@@ -209,7 +211,7 @@ namespace BelleZo.Controllers.Network
                     string downloadsDirectory = settingsRead.GetDsaDownloadDirectory();
 
                     var fileSystemSafetyController = new FileSystemSafetyController(new FileSystemController());
-                    if (fileSystemSafetyController.IsDirectorySafe(downloadsDirectory) != PathSafetyEnum.SAFE)
+                    if (fileSystemSafetyController.IsDirectorySafe(downloadsDirectory) != PathSafetyEnum.SafeDirectory)
                     {
                         throw new Exception("Downloads directory is not safe");
                     }
@@ -225,7 +227,7 @@ namespace BelleZo.Controllers.Network
 
                     var outputFileName = Path.Combine(downloadsDirectory, _downloadInfo.FileName);
 
-                    if (fileSystemSafetyController.IsFileSafe(outputFileName) != PathSafetyEnum.SAFE_FILE)
+                    if (fileSystemSafetyController.IsFileSafe(outputFileName) != PathSafetyEnum.SafeFile)
                     {
                         throw new Exception(_downloadInfo.FileName + " is not safe");
                     }

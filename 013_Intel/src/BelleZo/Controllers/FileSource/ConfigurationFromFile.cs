@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using BelleZo.Models;
 using BelleZo.Interfaces;
 using BelleZo.WcfModels;
 
@@ -25,6 +27,17 @@ namespace BelleZo.Controllers.FileSource
         public Uri GetVersionUri()
         {
             throw new NotSupportedException();
+        }
+
+        public List<DownloadCenterOperatingSystem> GetOperatingSystems()
+        {
+            string operatingSystemsFile = Path.Combine(_directory, OperatingSystemsFilename);
+            if (!File.Exists(operatingSystemsFile))
+            {
+                throw new FileNotFoundException();
+            }
+
+            return DownloadCenterOperatingSystemController.ParseOperatingSystems(File.ReadAllText(operatingSystemsFile));
         }
 
         DsaVersionDetails GetVersionFromFile()

@@ -27,7 +27,7 @@ namespace BelleZo.Controllers.SelfUpdate
                     return true;
                 }
 
-                if (Common.BuildKind.IsDevBuild() && currentIsLatest < 0)
+                if (Common.IsDevBuild() && currentIsLatest < 0)
                 {
                     // For dev build, the latest released version may be less than the current build version
                     CrossSolutionCommon.SafeLogInfo("This version is newer than the latest released version.", typeof(DsaVersionController), nameof(IsUpToDate));

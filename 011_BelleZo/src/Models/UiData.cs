@@ -65,5 +65,6 @@ namespace BelleZo.Models
         public bool IsSelfUpdating { get; set; }
         public bool IsWaitingForReboot { get; set; }
         public bool IsOutOfDate { get; set; }
+        public bool IsIntelSystem { get; set; }
     }
 }

@@ -43,6 +43,9 @@ namespace BelleZo.Models
         [DataMember]
         internal string ConfigurationVersion { get; private set; }
 
+        [DataMember]
+        internal string HashSha1 { get; private set; }
+
         /// <summary>
         /// Gets or sets the install telemetry action to record.  Telemetry recorded upon installation.
         /// </summary>
@@ -88,6 +91,7 @@ namespace BelleZo.Models
             RunDism = mutableUpdate.RunDism;
             InstallOptions = mutableUpdate.InstallOptions;
             ConfigurationVersion = mutableUpdate.ConfigurationVersion;
+            HashSha1 = mutableUpdate.HashSha1;
             TelemetryInstallAction = mutableUpdate.TelemetryInstallAction;
             InstallMode = mutableUpdate.InstallMode;
         }

@@ -1,4 +1,3 @@
-using BelleZo.Models.CustomDetection;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using System.Runtime.Serialization;
@@ -43,6 +42,9 @@ namespace BelleZo.Models
         /// </summary>
         [DataMember]
         internal string ConfigurationVersion { get; private set; }
+
+        [DataMember]
+        internal string HashSha1 { get; private set; }
 
         /// <summary>
         /// Gets or sets the install telemetry action to record.  Telemetry recorded upon installation.
@@ -89,6 +91,7 @@ namespace BelleZo.Models
             RunDism = mutableUpdate.RunDism;
             InstallOptions = mutableUpdate.InstallOptions;
             ConfigurationVersion = mutableUpdate.ConfigurationVersion;
+            HashSha1 = mutableUpdate.HashSha1;
             TelemetryInstallAction = mutableUpdate.TelemetryInstallAction;
             InstallMode = mutableUpdate.InstallMode;
         }

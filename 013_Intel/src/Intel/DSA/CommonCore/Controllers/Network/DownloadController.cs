@@ -66,20 +66,6 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             return (await DownloadAsString(contentUri)).Contents;
         }
 
-        public async Task<bool> IsUriAvailable(Uri uri)
-        {
-            try
-            {
-                await DownloadAsString(uri);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Global.NetworkLogging.TraceWarning($"{uri} is not available", ex, GetType(), nameof(IsUriAvailable));
-                return false;
-            }
-        }
-
         public async Task<XmlDocument> DownloadXml(Uri contentUri)
         {
             DownloadCacheXml cache = DownloadCache.GetXmlDownloadFromCache(contentUri);

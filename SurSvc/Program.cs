@@ -47,6 +47,11 @@ namespace SurSvc
             Directory.CreateDirectory(outputFolder);
 
             var logger = new SvcLogger(outputFolder, "SurSvc", LogFileName);
+            // The analyzer tasks build their scratch databases (*.atldb) in the output folder afresh on every run.
+            foreach (string scratchDatabase in Directory.GetFiles(outputFolder, "*.atldb"))
+            {
+                CommonHelper.SafeDeleteFile(scratchDatabase, logger);
+            }
             AnalyzerTaskScheduler.AnalyzerTaskSetLogger(logger);
             var scheduler = AnalyzerTaskScheduler.Instance;
 

@@ -30,7 +30,6 @@ namespace UPNPAnalyzer
                 string attachQuery = @"ATTACH '" + (options.IdcDatabaseFilename ?? string.Empty).Replace("'", "''") + @"' AS IDC_DATABASE";
                 dbQueryEngine.RunQuery(attachQuery);
 
-                dbQueryEngine.InitDBConnection(options.IdcDatabaseFilename, options.Logger);
               
                // create intervals for every session id
             string createInterval = @"create table tmp_all_session_ids

@@ -28,5 +28,20 @@ namespace Intel.SUR.Common
         /// </summary>
         [DataMember]
         public string concatetaskparams { get; set; }
+
+        [DataMember]
+        public HWMetaDataConfig HWMetaConfig { get; set; }
+
+        [DataMember]
+        public FgndBackgndDataConfig FgndBackgndConfig { get; set; }
+
+        [DataMember]
+        public FpsDataConfig FpsConfig { get; set; }
+
+        [DataMember]
+        public HWPowerStatsDataConfig HWPowerStatsConfig { get; set; }
+
+        [DataMember]
+        public SystemUsagebyFgndAppDataConfig SystemUsagebyFgndAppConfig { get; set; }
     }
 }

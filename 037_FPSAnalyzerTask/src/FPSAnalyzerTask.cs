@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AnalyzerTask;
 using Intel.SUR.Common;
-using Intel.SUR.Common.Consts;
 using System.Data;
 
 
@@ -251,7 +250,7 @@ namespace FPSAnalyzerTask
             fps_resultRows["duration"] = Totalseconds;
             fps_resultRows["pid"] = fgnd_dat["private_data"];
             fps_resultRows["proc_name"] = fgnd_dat["ForegroundAppName"];
-            fps_resultRows["display"] = fgnd_dat["DisplayName"];
+            fps_resultRows["display"] = fgnd_dat["DisplayPixelSize"];
             fps_resultRows["window_width"] = fgnd_dat["Window_width"];
             fps_resultRows["window_height"] = fgnd_dat["Window_height"];
             fps_resultRows["desktopsize"] = fgnd_dat["DesktopSurfacePixel"];

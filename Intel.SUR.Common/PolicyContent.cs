@@ -43,5 +43,20 @@ namespace Intel.SUR.Common
 
         [DataMember]
         public System.Collections.Generic.List<Intel.SUR.Common.EventLogCollection.EventInfo> EventLogCollection { get; set; }
+
+        [DataMember]
+        public HWMetaDataConfig HWMetaConfig { get; set; }
+
+        [DataMember]
+        public FgndBackgndDataConfig FgndBackgndConfig { get; set; }
+
+        [DataMember]
+        public FpsDataConfig FpsConfig { get; set; }
+
+        [DataMember]
+        public HWPowerStatsDataConfig HWPowerStatsConfig { get; set; }
+
+        [DataMember]
+        public SystemUsagebyFgndAppDataConfig SystemUsagebyFgndAppConfig { get; set; }
     }
 }

@@ -3,7 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using AnalyzerTask;
 using Intel.SUR.Common;
-using Intel.SUR.Common.SvcLogger;
+using static Intel.SUR.Common.SvcLogger;
 
 namespace AudioAnalyzer
 {

@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using AnalyzerTask;
 using Intel.SUR.Common;
+using ProcessAnalyzer;
+using WifiAnalyzer;
 using Xunit;
 
 namespace Tests
@@ -25,6 +27,7 @@ namespace Tests
             "ProcessAnalyzer.ProcessAnalyzerTask ProcessAnalyzer", "CSMEAnalyzerTask.CSMEAnalyzerTask CSMEAnalyzerTask", "AudioAnalyzer.AudioAnalyzerTask AudioAnalyzer"
         };
         private const string Header = "2024-05-06 08:00:00,2024-05-06 13:00:00,2024-05-06 10:00:00,2024-05-06 15:00:00,";
+        private const string ShortSession2 = "UPDATE DB_META_DATA SET VALUE = '2024-05-06 12:02:00' WHERE SESSION_ID = 2 AND KEY = 'CLOSE_TIME_UTC';";
         private readonly SurSvcRuns _runs;
 
         public SurSqlAnalyzerTests(SurSvcRuns runs)
@@ -93,6 +96,21 @@ namespace Tests
         private string[] Rows(string filePrefix)
         {
             return Rows(Path.Combine(_runs.Dir, "out"), filePrefix);
+        }
+
+        /// <summary>
+        /// Runs the task as the scheduler does, over the example database with the given inputs; returns its output folder.
+        /// </summary>
+        private string Execute(AnalyzerTaskBase task, string inputs)
+        {
+            string dir = Path.Combine(_runs.Dir, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            CreateDatabase(Path.Combine(dir, "idc.db"), Example("idc-example.sql") + inputs);
+            task.Execute(new AnalyzerTaskExecutionOptions
+            {
+                Logger = new SvcLogger(dir, "tests", "log.txt"), IdcDatabaseFilename = Path.Combine(dir, "idc.db"), CollectorDataLocation = dir, SystemGuid = "guid-1"
+            });
+            return dir;
         }
 
         [Fact]
@@ -175,6 +193,39 @@ namespace Tests
             string log = File.ReadAllText(Path.Combine(output, "SURV8_log_SurSvc.txt"));
             Assert.Equal(Tasks.Length, log.Split('\n').Count(l => l.Contains("Task completed: ")));
             Assert.DoesNotContain("Exception", log);
+        }
+
+        [Fact]
+        public void DynamicBattery_DropsAcDcChangeWithinTenSecondsOfSleep()
+        {
+            string dir = Execute(new DynamicBatteryAnalyzerTask(new List<string>()),
+                "INSERT INTO INPUTS (ID_INPUT, ID_INPUT_LIBRARY, INPUT_DESCRIPTION, SESSION_ID) VALUES (50, 2, 'ACPI-BATTERY:::AC_DC::', 1);" +
+                "INSERT INTO COUNTERS_ULL_TIME_DATA VALUES ('2024-05-06 08:29:55.000', 50, 0, '0', 1);");
+
+            const string header = "2024-05-06 08:00:00,2024-05-06 09:00:00,2024-05-06 10:00:00,2024-05-06 11:00:00,";
+            Assert.Equal(new[] { header + "2024-05-06 08:30:00,POWEROFF,DC,600,-1,-1", header + "2024-05-06 08:40:00,POWERON,UN,8400,-1,-1" },
+                Rows(dir, "V8BATTEVENTS"));
+        }
+
+        [Fact]
+        public void SessionsUnderThreeMinutes_AreLeftOutOfProcessSummaryButKeptInBatteryInfo()
+        {
+            string dir = Execute(new ProcessAnalyzerTask(new List<string>()), Example("idc-example-inputs.sql") + ShortSession2);
+            Assert.Equal(new[] { "1" }, Rows(dir, "V8PLIST").Select(r => r.Split(',')[7]));
+
+            dir = Execute(new StaticBatteryAnalyzerTask(new List<string>()), Example("idc-example-inputs.sql") + ShortSession2);
+            Assert.Equal(2, Rows(dir, "V8BATTINFO").Length);
+        }
+
+        [Fact]
+        public void Wifi_WithAnUnknownStateReportsNoStatesOrAccessPoints()
+        {
+            string dir = Execute(new WifiAnalyzerTask(new List<string>()),
+                Example("idc-example-inputs.sql") + "UPDATE COUNTERS_STRING_TIME_DATA SET VALUE = 'ROAMING' WHERE VALUE = 'DISCONNECTED';");
+
+            Assert.Empty(Directory.GetFiles(dir, "V8WIFISTATE_*").Concat(Directory.GetFiles(dir, "V8WIFIAP_*")));
+            Assert.Single(Rows(dir, "V8WIFICARD"));
+            Assert.Single(Rows(dir, "V8WIFIERROR"));
         }
     }
 }

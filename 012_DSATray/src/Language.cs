@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using DSACommunicationServiceProxy;
-using WPFLocalizeExtension.Extensions;
 
 namespace DSATray
 {

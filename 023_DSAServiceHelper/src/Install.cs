@@ -2,6 +2,7 @@ using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Controllers.Network;
 using Intel.DSA.CommonCore.Enums;
+using PathSafetyEnum = Intel.DSA.CommonCore.Models.PathSafetyEnum;
 using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Telemetry;
@@ -41,7 +42,7 @@ namespace DSAServiceHelper
             ServiceProxyModels.InstallDetail installDetail;
             try
             {
-                using (var client = new DsaClient())
+                using (var client = new DsaClient(ServiceEndpoints.CreateBinding(), ServiceEndpoints.DsaAddress))
                 {
                     installDetail = client.GetInstallDetail(downloadCenterRecordId);
                 }

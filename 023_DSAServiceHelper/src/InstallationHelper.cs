@@ -1,6 +1,7 @@
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Enums;
+using PathSafetyEnum = Intel.DSA.CommonCore.Models.PathSafetyEnum;
 using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using System;
@@ -281,7 +282,7 @@ namespace DSAServiceHelper
                 }
 
                 var parentSafety = safety.IsDirectorySafe(zipParentDirectory);
-                if (parentSafety != PathSafetyEnum.Safe)
+                if (parentSafety != PathSafetyEnum.SafeDirectory)
                 {
                     Logging.TraceError($"Parent directory is not safe {parentSafety}", GetType());
                     return null;
@@ -289,8 +290,8 @@ namespace DSAServiceHelper
 
                 string destination = Path.Combine(zipParentDirectory, Path.GetFileNameWithoutExtension(filePath));
                 var safetyResponse = safety.IsDirectorySafe(destination);
-                bool pathSafe = safetyResponse == PathSafetyEnum.Safe;
-                if (safetyResponse != PathSafetyEnum.Safe)
+                bool pathSafe = safetyResponse == PathSafetyEnum.SafeDirectory;
+                if (safetyResponse != PathSafetyEnum.SafeDirectory)
                 {
                     Logging.TraceWarning($"Extract path is not safe {safetyResponse}, will retry with modified path", GetType());
                 }
@@ -315,7 +316,7 @@ namespace DSAServiceHelper
                     {
                         string destination2 = $"{destination}_{i}";
                         safety2 = safety.IsDirectorySafe(destination2);
-                        safety2Safe = safety2 == PathSafetyEnum.Safe;
+                        safety2Safe = safety2 == PathSafetyEnum.SafeDirectory;
                         safety2Exists = Directory.Exists(destination2);
                         if (safety2Safe == true && safety2Exists != true)
                         {

@@ -132,8 +132,8 @@ namespace DSAServiceHelper
                                         {
                                             Global.Logging.TraceInformation("Install: running as admin", typeof(Program), "Main");
 
-                                            Intel.DSA.CommonCore.Controllers.Computer.Install installer = new Intel.DSA.CommonCore.Controllers.Computer.Install(Global.Logging, Global.Telemetry);
-                                            exitCode = installer.Start(updateId, GetInstallDetail(updateId));
+                                            Install installer = new Install();
+                                            exitCode = installer.Start(updateId);
 
                                             Global.Logging.TraceInformation(string.Format("Install: Already elevated. Installer process id is {0}", exitCode), typeof(Program), "Main");
                                             // Success: ok, >0: downloaded (not installed), <0: ServiceHelper error
@@ -157,8 +157,8 @@ namespace DSAServiceHelper
                                             {
                                                 Global.Logging.TraceWarning("Install: Elevation attempt returned null. Using initial process", typeof(Program), "Main");
 
-                                                Intel.DSA.CommonCore.Controllers.Computer.Install installer = new Intel.DSA.CommonCore.Controllers.Computer.Install(Global.Logging, Global.Telemetry);
-                                                exitCode = installer.Start(updateId, GetInstallDetail(updateId));
+                                                Install installer = new Install();
+                                                exitCode = installer.Start(updateId);
 
                                                 Global.Logging.TraceInformation(string.Format("Installer process id is {0}", exitCode), typeof(Program), "Main");
                                                 // Success: ok, >0: downloaded (not installed), <0: ServiceHelper error
@@ -198,7 +198,7 @@ namespace DSAServiceHelper
                     case "installstartup":
                         try
                         {
-                            string dsaTrayPath = System.IO.Path.Combine(Intel.DSA.CommonCore.Helpers.CommonConstants.ProgramFilesDir, "Intel\\Driver and Support Assistant", "DSATray.exe");
+                            string dsaTrayPath = System.IO.Path.Combine(Intel.DSA.CommonCore.Helpers.CommonConstants.ProgramFilesDir, "Intel", "Driver and Support Assistant", "DSATray.exe");
                             Process.Start(dsaTrayPath);
 
                             if (Common.IsRequiredDotNetVersionInstalled())
@@ -222,7 +222,7 @@ namespace DSAServiceHelper
                                 {
                                     using (factory = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(
                                         new ServiceEndpoint(
-                                            ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), new EndpointAddress("net.pipe://localhost/dsatray/tray"))))
+                                            ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), DSACommunicationServiceProxy.ServiceEndpoints.CreateBinding(), DSACommunicationServiceProxy.ServiceEndpoints.TrayAddress)))
                                     {
                                         DSATrayCommunicationServiceProxy.ITray proxy = factory.CreateChannel();
                                         proxy.Stop();
@@ -290,7 +290,7 @@ namespace DSAServiceHelper
                                 {
                                     using (factory = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(
                                     new ServiceEndpoint(
-                                        ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), new EndpointAddress("net.pipe://localhost/dsatray/tray"))))
+                                        ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), DSACommunicationServiceProxy.ServiceEndpoints.CreateBinding(), DSACommunicationServiceProxy.ServiceEndpoints.TrayAddress)))
                                     {
                                         DSATrayCommunicationServiceProxy.ITray proxy = factory.CreateChannel();
                                         proxy.OpenFolderDialog();
@@ -304,9 +304,9 @@ namespace DSAServiceHelper
                                     // Tell the DSA service that the OpenFolderDialog request could not be processed
                                     try
                                     {
-                                        using (var client = new DSACommunicationServiceProxy.DsaClient())
+                                        using (var client = new DSACommunicationServiceProxy.DsaClient(DSACommunicationServiceProxy.ServiceEndpoints.CreateBinding(), DSACommunicationServiceProxy.ServiceEndpoints.DsaAddress))
                                         {
-                                            client.OpenFolderDialogResult(DSACommunicationServiceProxy.SelectFolderResult.Error, null);
+                                            client.OpenFolderDialogResult(DSACommunicationServiceProxy.SelectFolderResult.ErrorServiceHelper, null);
                                         }
                                     }
                                     catch (Exception ex2)
@@ -340,7 +340,7 @@ namespace DSAServiceHelper
                                 {
                                     using (factory = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(
                                     new ServiceEndpoint(
-                                        ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), new EndpointAddress("net.pipe://localhost/dsatray/tray"))))
+                                        ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), DSACommunicationServiceProxy.ServiceEndpoints.CreateBinding(), DSACommunicationServiceProxy.ServiceEndpoints.TrayAddress)))
                                     {
                                         DSATrayCommunicationServiceProxy.ITray proxy = factory.CreateChannel();
                                         proxy.RestartLogging();
@@ -378,7 +378,7 @@ namespace DSAServiceHelper
                                     int languageResult = 0;
                                     using (factory = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(
                                     new ServiceEndpoint(
-                                        ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), new EndpointAddress("net.pipe://localhost/dsatray/tray"))))
+                                        ContractDescription.GetContract(typeof(DSATrayCommunicationServiceProxy.ITray)), DSACommunicationServiceProxy.ServiceEndpoints.CreateBinding(), DSACommunicationServiceProxy.ServiceEndpoints.TrayAddress)))
                                     {
                                         DSATrayCommunicationServiceProxy.ITray proxy = factory.CreateChannel();
                                         languageResult = proxy.UpdateLanguage();
@@ -438,38 +438,6 @@ namespace DSAServiceHelper
                 }
             }
             return Exit(exitCode);
-        }
-
-        private static Intel.DSA.CommonCore.WcfModels.InstallDetail GetInstallDetail(int updateId)
-        {
-            try
-            {
-                DSACommunicationServiceProxy.InstallDetail installDetail;
-                using (var client = new DSACommunicationServiceProxy.DsaClient())
-                {
-                    installDetail = client.GetInstallDetail(updateId);
-                }
-
-                if (installDetail != null)
-                {
-                    return new Intel.DSA.CommonCore.WcfModels.InstallDetail()
-                    {
-                        FileHash = installDetail.FileHash,
-                        FileHashSha1 = installDetail.FileHashSha1,
-                        FileName = installDetail.FileName,
-                        FileSize = installDetail.FileSize,
-                        FileUrl = installDetail.FileUrl,
-                        FirstHardwareId = installDetail.FirstHardwareId,
-                        FromIntegrationBridge = installDetail.FromIntegrationBridge,
-                        InstallOptions = installDetail.InstallOptions
-                    };
-                }
-            }
-            catch (Exception ex)
-            {
-                Global.Logging.TraceError(ex, typeof(Program), "GetInstallDetail");
-            }
-            return null;
         }
 
         private static bool IsProcessRunningAsAdmin()

@@ -14,7 +14,7 @@ namespace DSAArcDetect64
 
         public ResizableBarDetection()
         {
-            using (FileStream sr = File.OpenRead($@".\{REBAR_CONFIG_FILENAME}"))
+            using (FileStream sr = File.OpenRead(Path.Combine(".", REBAR_CONFIG_FILENAME)))
             {
                 Config = Config.LoadFromJsonStream(sr);
             }
@@ -49,7 +49,7 @@ namespace DSAArcDetect64
             if (!os.IsCompatible())
             {
                 output.ShowMessage = true;
-                output.MessageId = MessageIds.OsNotCompatibleForArc;
+                output.MessageId = MessageIds.ArcOsNotCompatible;
                 return;
             }
 
@@ -60,14 +60,14 @@ namespace DSAArcDetect64
                 if (!isReBarSupported)
                 {
                     output.ShowMessage = true;
-                    output.MessageId = MessageIds.ReBarNotSupportedByDriver;
+                    output.MessageId = MessageIds.ArcResizableBarNotSupported;
                     return;
                 }
 
                 if(!isReBarEnabled)
                 {
                     output.ShowMessage = true;
-                    output.MessageId = MessageIds.ReBarNotEnabled;
+                    output.MessageId = MessageIds.ArcResizableBarNotEnabled;
                     return;
                 }
             }
@@ -77,13 +77,13 @@ namespace DSAArcDetect64
                 if (!firmware.IsRunningInUefiMode())
                 {
                     output.ShowMessage = true;
-                    output.MessageId = MessageIds.FirmwareInLegacyMode;
+                    output.MessageId = MessageIds.ArcNotRunningInUefiMode;
                     return;
                 }
                 else
                 {
                     output.ShowMessage = true;
-                    output.MessageId = MessageIds.GraphicsDriverNotLoaded;
+                    output.MessageId = MessageIds.ArcCheckResizableBarError;
                     return;
                 }
             }
@@ -104,7 +104,7 @@ namespace DSAArcDetect64
             if (!isIntelProcessor)
             {
                 output.ShowMessage = true;
-                output.MessageId = MessageIds.ProcessorNotIntel;
+                output.MessageId = MessageIds.CheckAmdPlatform;
                 return;
             }
 
@@ -114,7 +114,7 @@ namespace DSAArcDetect64
             {
                 output.ChipsetDevices = matched12thGenChipsetDevices.Select(o => (o.Description)).ToList();
                 output.ShowMessage = true;
-                output.MessageId = MessageIds.TwelfthGenNotSupported;
+                output.MessageId = MessageIds.IntelArcReady;
                 return;
             }
 
@@ -147,22 +147,22 @@ namespace DSAArcDetect64
                             break;
                         case Config.ReBarSupported.No:
                             output.ShowMessage = true;
-                            output.MessageId = MessageIds.NoToOemConfigSetting;
+                            output.MessageId = MessageIds.PlatformFwWithoutReBar;
                             return;
                         case Config.ReBarSupported.Partial:
                             output.ShowMessage = true;
-                            output.MessageId = MessageIds.PartialToOemConfigSetting;
+                            output.MessageId = MessageIds.PlatformFwOnOdm;
                             return;
                         case Config.ReBarSupported.Yes:
                             output.ShowMessage = true;
-                            output.MessageId = MessageIds.YesToOemConfigSetting;
+                            output.MessageId = MessageIds.PlatformFwUpdateAvailable;
                             return;
                     }
                 }
             }
 
             output.ShowMessage = true;
-            output.MessageId = MessageIds.ConfigNotSureReBarSupport;
+            output.MessageId = MessageIds.CheckPlatformError;
         }
     }
 }

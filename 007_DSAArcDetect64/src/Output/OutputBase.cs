@@ -56,7 +56,7 @@ namespace DSAArcDetect64.Output
 
         protected bool LoadConfigFromFile()
         {
-            using (FileStream sr = File.OpenRead($@".\{REBAR_CONFIG_FILENAME}"))
+            using (FileStream sr = File.OpenRead(Path.Combine(".", REBAR_CONFIG_FILENAME)))
             {
                 Config = Config.LoadFromJsonStream(sr);
             }

@@ -13,6 +13,7 @@ using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using Intel.DSA.CommonCore.Remoting.Inspection;
+using PathSafetyEnum = Intel.DSA.CommonCore.Models.PathSafetyEnum;
 
 namespace BelleZo.Controllers.Network
 {

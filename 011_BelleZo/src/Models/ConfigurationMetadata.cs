@@ -1,0 +1,9 @@
+namespace BelleZo.Models
+{
+    /// <summary>
+    /// Metadata of a configuration data bundle (<see cref="Interfaces.IConfigurationDataSource.GetConfigurationMetadata"/>).
+    /// </summary>
+    public class ConfigurationMetadata
+    {
+    }
+}

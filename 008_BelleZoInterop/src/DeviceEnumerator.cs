@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-namespace BelleZo.Interop
+namespace DSACoreInterop
 {
     public partial class DeviceEnumerator
     {

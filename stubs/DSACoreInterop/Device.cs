@@ -14,7 +14,7 @@ namespace DSACoreInterop
     /// </summary>
     public class Device
     {
-        private const string PciDevicesDirectory = "/sys/bus/pci/devices";
+        internal const string PciDevicesDirectory = "/sys/bus/pci/devices";
 
         private static readonly Dictionary<string, string> ClassGuids = new Dictionary<string, string>
         {
@@ -75,6 +75,36 @@ namespace DSACoreInterop
             {
                 Exceptions.Add(e);
             }
+        }
+
+        /// <summary>
+        /// Returns the driver bound to this device (none if no driver is bound).
+        /// </summary>
+        public List<DeviceDriver> EnumerateDrivers(List<Exception> Exceptions)
+        {
+            var drivers = new List<DeviceDriver>();
+            try
+            {
+                DeviceDriver driver = DeviceDriver.FromDeviceFolder(DeviceId, Path.Combine(PciDevicesDirectory, DeviceId.Substring(DeviceId.LastIndexOf('\\') + 1)));
+                if (driver != null)
+                {
+                    drivers.Add(driver);
+                }
+            }
+            catch (Exception e)
+            {
+                Exceptions.Add(e);
+            }
+            return drivers;
+        }
+
+        /// <summary>
+        /// The device id Windows gives the PCI device of a slot: "PCI\VEN_v&amp;DEV_d&amp;SUBSYS_s&amp;REV_r\slot".
+        /// </summary>
+        internal static string PciDeviceId(string slot)
+        {
+            string folder = Path.Combine(PciDevicesDirectory, slot);
+            return $"PCI\\VEN_{ReadHex(folder, "vendor", 4)}&DEV_{ReadHex(folder, "device", 4)}&SUBSYS_{ReadHex(folder, "subsystem_device", 4)}{ReadHex(folder, "subsystem_vendor", 4)}&REV_{ReadHex(folder, "revision", 2)}\\{slot}";
         }
 
         public void ClearExceptions()

@@ -44,5 +44,13 @@ namespace BelleZo.Models
             IsInstalled = driver.IsInstalled;
             IsOemCustomizedNoDetect = driver.IsOemCustomizedNoDetect;
         }
+
+        /// <summary>
+        /// Gets whether this driver is an OEM customized one.
+        /// </summary>
+        public bool IsOemCustomized()
+        {
+            return IsOemCustomizedNoDetect == true;
+        }
     }
 }

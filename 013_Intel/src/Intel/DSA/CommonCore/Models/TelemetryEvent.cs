@@ -9,6 +9,7 @@ namespace Intel.DSA.CommonCore.Models
         HandledException,
         HandledExceptionOccurred,
         TelemetryEvent_HandledException,
-        UnexpectedData
+        UnexpectedData,
+        Device
     }
 }

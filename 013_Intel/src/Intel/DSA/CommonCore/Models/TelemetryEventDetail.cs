@@ -14,6 +14,7 @@ namespace Intel.DSA.CommonCore.Models
         Model,
         Number,
         TelemetryEventDetail_TypeOfHandledException,
-        TelemetryEventDetail_KindOfHandledException
+        TelemetryEventDetail_KindOfHandledException,
+        HardwareId
     }
 }

@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Controllers;
+using Intel.DSA.CrossCommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Models;
@@ -19,6 +20,7 @@ using BelleZo.Helpers;
 using BelleZo.Interfaces;
 using BelleZo.Models;
 using BelleZo.Resources;
+using SystemGatherNodeCategory = BelleZo.Models.SystemReportCategory;
 
 namespace BelleZo.Controllers
 {
@@ -332,7 +334,7 @@ namespace BelleZo.Controllers
                 result = ExecuteResourcesQuery(query.DefaultResourceKey);
             }
 
-            result = Common.FixSymbols(result);
+            result = CrossSolutionCommon.FixSymbols(result);
 
             return result;
         }

@@ -7,7 +7,6 @@ using Intel.DSA.CommonCore.Models;
 using System.IO;
 using System.Net;
 using Intel.DSA.CommonCore.Controllers.Computer;
-using Intel.DSA.CommonCore.Models.FileSystem;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Interfaces;
@@ -38,7 +37,7 @@ namespace BelleZo.Controllers
 
             // Setup the Template and Report file paths
             TemplateFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SystemReportTemplate.html");
-            ReportFilePath = Path.Combine(readOnlySettings.GetLogDirectory(), "Detailed-System-Report.html");
+            ReportFilePath = Path.Combine(readOnlySettings.GetDsaLogDirectory(), "Detailed-System-Report.html");
         }
 
         /// <summary>
@@ -85,7 +84,7 @@ namespace BelleZo.Controllers
                     contents = contents.Replace(SCAN_NODES_MARKER, scanNodeStringBuilder.ToString());
 
                     FileSystemSafetyController fileSystemSafetyController = new FileSystemSafetyController(new FileSystemController());
-                    if (fileSystemSafetyController.IsFileSafe(reportFileName) != PathSafetyEnum.Valid)
+                    if (fileSystemSafetyController.IsFileSafe(reportFileName) != PathSafetyEnum.SafeFile)
                     {
                         TraceMethodEnd(false);
                         return false;
@@ -236,7 +235,7 @@ namespace BelleZo.Controllers
 
             template = string.Empty;
             FileSystemSafetyController fileSystemSafetyController = new FileSystemSafetyController(new FileSystemController());
-            if (fileSystemSafetyController.IsFileSafe(templateFileName) != PathSafetyEnum.Valid)
+            if (fileSystemSafetyController.IsFileSafe(templateFileName) != PathSafetyEnum.SafeFile)
             {
                 TraceMethodEnd(false);
                 return false;

@@ -20,6 +20,8 @@ namespace BelleZo.Models
 
         RegistryInstalledInternetBrowsers,
 
+        RegistryDefaultInternetBrowser,
+
         ThunderboltControllerProperty,
 
         ThunderboltDeviceProperties

@@ -35,5 +35,7 @@ namespace BelleZo.Models
         Revision,
 
         ProcessorId,
+
+        NucFix,
     }
 }

@@ -3,6 +3,7 @@ namespace BelleZo.Models
     public enum SystemReportCategory
     {
         Unknown,
+        Undefined = Unknown,
         Computer,
         OperatingSystem,
         Processor,

@@ -37,7 +37,7 @@ namespace BelleZo.Controllers.FileSource
             throw new Exception();
         }
 
-        public string GetIntelSystemBiosVersion(int intelSystemId)
+        public string GetIntelSystemBiosVersion(uint intelSystemId)
         {
             throw new NotSupportedException();
         }

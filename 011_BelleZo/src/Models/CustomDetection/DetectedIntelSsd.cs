@@ -84,7 +84,7 @@ namespace BelleZo.Models.CustomDetection
             SupportedOses = new List<SsdFirmwareToolOs>();
         }
 
-        public Boolean IsActive(DSAShared.OsDetails computerDsaOperatingSystem)
+        public Boolean IsActive(Intel.DSA.CrossCommonCore.Models.OsDetails computerDsaOperatingSystem)
         {
             return this.SupportedOses.Any(os => computerDsaOperatingSystem.DsaId == os.DsaId && os.Status == SsdFirmwareToolStatus.Active);
         }

@@ -1,0 +1,52 @@
+using System;
+using BelleZo.Models;
+using Intel.DSA.CommonCore.Models;
+
+namespace BelleZo.Helpers
+{
+    /// <summary>
+    /// Reads the attribute values of SystemGather.xml as their enums.
+    /// </summary>
+    public static class SystemReportHelper
+    {
+        public static SystemReportCategory CategoryFromString(string value)
+        {
+            return FromString(value, SystemReportCategory.Unknown);
+        }
+
+        public static SystemGatherNodeType SystemGatherNodeTypeFromString(string value)
+        {
+            return FromString(value, SystemGatherNodeType.Default);
+        }
+
+        public static SystemGatherNodeWmiFilterType SystemGatherNodeWmiFilterTypeFromString(string value)
+        {
+            return FromString(value, SystemGatherNodeWmiFilterType.None);
+        }
+
+        public static SystemGatherNodeFilterMatch SystemGatherNodeFilterMatchFromString(string value)
+        {
+            return FromString(value, SystemGatherNodeFilterMatch.Exact);
+        }
+
+        public static SystemGatherQueryType SystemGatherQueryTypeFromString(string value)
+        {
+            return FromString(value, SystemGatherQueryType.Unknown);
+        }
+
+        public static WmiDriverProperty WmiDriverPropertyFromString(string value)
+        {
+            return FromString(value, WmiDriverProperty.Unknown);
+        }
+
+        public static SystemGatherQueryValueConversionType SystemGatherQueryValueConversionTypeFromString(string value)
+        {
+            return FromString(value, SystemGatherQueryValueConversionType.None);
+        }
+
+        private static T FromString<T>(string value, T defaultValue) where T : struct
+        {
+            return Enum.TryParse(value, true, out T result) ? result : defaultValue;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelleZo.Models
+{
+    /// <summary>
+    /// The nodes read from SystemGather.xml.
+    /// </summary>
+    public class SystemGather
+    {
+        public SystemGatherNode RootNode { get; } = new SystemGatherNode();
+    }
+}

@@ -1,6 +1,6 @@
-// Stand-in for the device enumeration of Intel's native DSACoreInterop layer (SetupDiGetClassDevs over all
-// present devices). This one lists the PCI devices of this machine (/sys/bus/pci/devices) as Device objects
-// whose ids have the Windows form "PCI\VEN_v&DEV_d&SUBSYS_s&REV_r\<slot>".
+// Stand-in for the native part of Intel's DSACoreInterop DeviceEnumerator (SetupDiGetClassDevs); its managed part is
+// 008's DeviceEnumerator.cs, built here. It lists the PCI devices of this machine from /sys/bus/pci/devices.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,26 +8,28 @@ using System.Linq;
 namespace DSACoreInterop
 {
     /// <summary>
-    /// Enumerates the devices of this machine.
+    /// Enumerates the devices of this machine whose enumerator (the first part of the device id, e.g. "PCI") matches the filter.
     /// </summary>
-    public class DeviceEnumerator
+    public partial class DeviceEnumerator
     {
-        private const string PciDevicesDirectory = "/sys/bus/pci/devices";
-
-        public List<Device> EnumerateDevices()
+        public List<Device> EnumerateDevices(List<Exception> Exceptions)
         {
             var devices = new List<Device>();
-            if (!Directory.Exists(PciDevicesDirectory))
+            if (_filter != null && !_filter.Equals("PCI", StringComparison.OrdinalIgnoreCase))
             {
                 return devices;
             }
-
-            foreach (string slot in Directory.GetDirectories(PciDevicesDirectory).Select(Path.GetFileName).OrderBy(s => s))
+            try
             {
-                var device = new Device(slot);
-                devices.Add(device.HardwareIds.Count > 0 ? new Device($"{device.HardwareIds[0]}\\{slot}") : device);
+                foreach (string slot in Directory.GetDirectories(Device.PciDevicesDirectory).Select(Path.GetFileName).OrderBy(s => s))
+                {
+                    devices.Add(new Device(Device.PciDeviceId(slot)));
+                }
             }
-
+            catch (Exception e)
+            {
+                Exceptions.Add(e);
+            }
             return devices;
         }
     }

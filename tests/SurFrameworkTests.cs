@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -14,7 +12,6 @@ namespace Tests
 {
     public class SurFrameworkTests : IDisposable
     {
-        private static readonly string BinFolder = AppDomain.CurrentDomain.BaseDirectory;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "surtest_" + Guid.NewGuid().ToString("N"));
         private readonly SvcLogger _logger;
 
@@ -60,12 +57,7 @@ namespace Tests
         private string CreateIdcDatabase()
         {
             string db = Path.Combine(_dir, "idc.db");
-            using (var connection = new SQLiteConnection("Data Source=" + db))
-            using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(BinFolder, "..", "SurSvc", "idc-example.sql")), connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            SurSvcRun.CreateDatabase(db, SurSvcRun.Example("idc-example.sql"));
             return db;
         }
 
@@ -147,13 +139,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(_dir, "sursvc.json"),
                 "{\"ATLConfiguration\": {\"ATLs\": [{\"ClassName\": \"PelmeTec.RensaVo\", \"Path\": \"${sur_bin}\\\\PelmeTec.dll\", \"BypassDigitalSignatureCheck\": true}]}}");
 
-            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" \"{2}\" \"{3}\"",
-                Path.Combine(BinFolder, "SurSvc.exe"), Path.Combine(_dir, "sursvc.json"), db, output)) { UseShellExecute = false };
-            using (var process = Process.Start(start))
-            {
-                Assert.True(process.WaitForExit(60000));
-                Assert.Equal(0, process.ExitCode);
-            }
+            Assert.Equal(0, SurSvcRun.Start(Path.Combine(_dir, "sursvc.json"), db, output));
 
             string[] rows = File.ReadAllLines(Directory.GetFiles(output, "V8_3_Frgnd_*.V8").Single());
             Assert.Equal(3, rows.Length);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -52,12 +51,7 @@ INSERT INTO COUNTERS_DOUBLE_TIME_DATA VALUES ('2024-05-06 08:05:00', 10, 5, '', 
             AnalyzerTaskScheduler.Instance.UnregisterAllTasks();
 
             string db = Path.Combine(_dir, "idc.db");
-            using (var connection = new SQLiteConnection("Data Source=" + db))
-            using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(BinFolder, "..", "SurSvc", "idc-example.sql")) + OsilSql, connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            SurSvcRun.CreateDatabase(db, SurSvcRun.Example("idc-example.sql") + OsilSql);
             DCADBHelper.Initialize(_dir, "idc.db", _logger, "guid-1");
         }
 

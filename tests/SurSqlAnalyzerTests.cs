@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using AnalyzerTask;
@@ -18,7 +16,6 @@ namespace Tests
     /// </summary>
     public class SurSqlAnalyzerTests : IClassFixture<SurSqlAnalyzerTests.SurSvcRuns>
     {
-        private static readonly string BinFolder = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string[] Tasks =
         {
             "AnalyzerTask.StaticBatteryAnalyzerTask BatteryAnalyzerTask", "AnalyzerTask.DynamicBatteryAnalyzerTask BatteryAnalyzerTask",
@@ -47,40 +44,19 @@ namespace Tests
                 Directory.CreateDirectory(Dir);
                 File.WriteAllText(Path.Combine(Dir, "policy.json"), "{\"ATLConfiguration\": {\"ATLs\": [" + string.Join(", ", Tasks.Select(t => t.Split(' ')).Select(t =>
                     "{\"ClassName\": \"" + t[0] + "\", \"Path\": \"${sur_bin}\\\\" + t[1] + ".dll\", \"BypassDigitalSignatureCheck\": true}")) + "]}}");
-                RunSurSvc("idc.db", "out", Example("idc-example-inputs.sql"));
+                RunSurSvc("idc.db", "out", SurSvcRun.Example("idc-example-inputs.sql"));
                 RunSurSvc("empty.db", "empty", "DELETE FROM COUNTERS_ULL_TIME_DATA; DELETE FROM COUNTERS_STRING_TIME_DATA;");
             }
 
             private void RunSurSvc(string db, string output, string inputs)
             {
-                CreateDatabase(Path.Combine(Dir, db), Example("idc-example.sql") + inputs);
-                var start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" \"{2}\" \"{3}\"",
-                    Path.Combine(BinFolder, "SurSvc.exe"), Path.Combine(Dir, "policy.json"), Path.Combine(Dir, db), Path.Combine(Dir, output))) { UseShellExecute = false };
-                using (var process = Process.Start(start))
-                {
-                    Assert.True(process.WaitForExit(60000));
-                    Assert.Equal(0, process.ExitCode);
-                }
+                SurSvcRun.CreateDatabase(Path.Combine(Dir, db), SurSvcRun.Example("idc-example.sql") + inputs);
+                Assert.Equal(0, SurSvcRun.Start(Path.Combine(Dir, "policy.json"), Path.Combine(Dir, db), Path.Combine(Dir, output)));
             }
 
             public void Dispose()
             {
                 Directory.Delete(Dir, true);
-            }
-        }
-
-        private static string Example(string file)
-        {
-            return File.ReadAllText(Path.Combine(BinFolder, "..", "SurSvc", file));
-        }
-
-        private static void CreateDatabase(string file, string sql)
-        {
-            using (var connection = new SQLiteConnection("Data Source=" + file))
-            using (var command = new SQLiteCommand(sql, connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
             }
         }
 
@@ -105,7 +81,7 @@ namespace Tests
         {
             string dir = Path.Combine(_runs.Dir, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            CreateDatabase(Path.Combine(dir, "idc.db"), Example("idc-example.sql") + inputs);
+            SurSvcRun.CreateDatabase(Path.Combine(dir, "idc.db"), SurSvcRun.Example("idc-example.sql") + inputs);
             task.Execute(new AnalyzerTaskExecutionOptions
             {
                 Logger = new SvcLogger(dir, "tests", "log.txt"), IdcDatabaseFilename = Path.Combine(dir, "idc.db"), CollectorDataLocation = dir, SystemGuid = "guid-1"
@@ -210,10 +186,10 @@ namespace Tests
         [Fact]
         public void SessionsUnderThreeMinutes_AreLeftOutOfProcessSummaryButKeptInBatteryInfo()
         {
-            string dir = Execute(new ProcessAnalyzerTask(new List<string>()), Example("idc-example-inputs.sql") + ShortSession2);
+            string dir = Execute(new ProcessAnalyzerTask(new List<string>()), SurSvcRun.Example("idc-example-inputs.sql") + ShortSession2);
             Assert.Equal(new[] { "1" }, Rows(dir, "V8PLIST").Select(r => r.Split(',')[7]));
 
-            dir = Execute(new StaticBatteryAnalyzerTask(new List<string>()), Example("idc-example-inputs.sql") + ShortSession2);
+            dir = Execute(new StaticBatteryAnalyzerTask(new List<string>()), SurSvcRun.Example("idc-example-inputs.sql") + ShortSession2);
             Assert.Equal(2, Rows(dir, "V8BATTINFO").Length);
         }
 
@@ -221,7 +197,7 @@ namespace Tests
         public void Wifi_WithAnUnknownStateReportsNoStatesOrAccessPoints()
         {
             string dir = Execute(new WifiAnalyzerTask(new List<string>()),
-                Example("idc-example-inputs.sql") + "UPDATE COUNTERS_STRING_TIME_DATA SET VALUE = 'ROAMING' WHERE VALUE = 'DISCONNECTED';");
+                SurSvcRun.Example("idc-example-inputs.sql") + "UPDATE COUNTERS_STRING_TIME_DATA SET VALUE = 'ROAMING' WHERE VALUE = 'DISCONNECTED';");
 
             Assert.Empty(Directory.GetFiles(dir, "V8WIFISTATE_*").Concat(Directory.GetFiles(dir, "V8WIFIAP_*")));
             Assert.Single(Rows(dir, "V8WIFICARD"));

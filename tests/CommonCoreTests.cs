@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using DsaWebServer;
 using Intel.DSA.CommonCore;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
@@ -160,13 +161,18 @@ namespace Tests
         [Fact]
         public void DownloadController_DownloadsJsonAndAsksAgainOnlyIfModified()
         {
-            using (var server = new LocalServer("{\"version\":\"1.0\"}"))
+            using (var server = Serve("version.json", "{\"version\":\"1.0\"}"))
             using (var download = new DownloadController())
             {
                 var uri = new Uri(server.Prefix + "version.json");
                 Assert.Equal("{\"version\":\"1.0\"}", download.DownloadJson(uri).Result);
+
+                // Not modified since (the same time stamp): the server answers 304 and the cached text comes back.
+                string file = Path.Combine(_dir, "web", "version.json");
+                DateTime stamp = File.GetLastWriteTimeUtc(file);
+                File.WriteAllText(file, "{\"version\":\"2.0\"}");
+                File.SetLastWriteTimeUtc(file, stamp);
                 Assert.Equal("{\"version\":\"1.0\"}", download.DownloadJson(uri).Result);
-                Assert.Equal(1, server.NotModifiedAnswers);
             }
         }
 
@@ -174,7 +180,7 @@ namespace Tests
         public void DownloadController_DownloadsToFileWithSizeAndHash()
         {
             var content = "installer bytes";
-            using (var server = new LocalServer(content))
+            using (var server = Serve("installer.exe", content))
             using (var download = new DownloadController())
             {
                 var file = Path.Combine(_dir, "installer.exe");
@@ -187,7 +193,7 @@ namespace Tests
         public void DownloadController_RefusesAWrongHashOrSize()
         {
             var content = "installer bytes";
-            using (var server = new LocalServer(content))
+            using (var server = Serve("installer.exe", content))
             using (var download = new DownloadController())
             {
                 var file = Path.Combine(_dir, "installer.exe");
@@ -265,62 +271,19 @@ namespace Tests
         /// <summary>
         /// Serves one body on 127.0.0.1, with a Last-Modified date, and answers 304 to If-Modified-Since.
         /// </summary>
-        private sealed class LocalServer : IDisposable
+        /// <summary>
+        /// The web-server stand-in, serving one file with the given content on a free loopback port.
+        /// </summary>
+        private WebServer Serve(string name, string content)
         {
-            private static readonly DateTime LastModified = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
-            private readonly HttpListener _listener = new HttpListener();
-            private readonly byte[] _body;
-
-            public LocalServer(string body)
-            {
-                _body = Encoding.UTF8.GetBytes(body);
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
-                _listener.Prefixes.Add(Prefix);
-                _listener.Start();
-                Task.Run(() => Serve());
-            }
-
-            public string Prefix { get; }
-
-            public int NotModifiedAnswers { get; private set; }
-
-            public void Dispose()
-            {
-                _listener.Close();
-            }
-
-            private void Serve()
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = _listener.GetContext();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-
-                    var since = context.Request.Headers["If-Modified-Since"];
-                    if (since != null && DateTime.Parse(since).ToUniversalTime() >= LastModified)
-                    {
-                        NotModifiedAnswers++;
-                        context.Response.StatusCode = 304;
-                    }
-                    else
-                    {
-                        context.Response.Headers["Last-Modified"] = LastModified.ToString("R");
-                        context.Response.ContentLength64 = _body.Length;
-                        context.Response.OutputStream.Write(_body, 0, _body.Length);
-                    }
-                    context.Response.Close();
-                }
-            }
+            string folder = Path.Combine(_dir, "web");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), content);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return new WebServer(port, folder);
         }
     }
 }

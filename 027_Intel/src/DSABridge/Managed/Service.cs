@@ -1,3 +1,4 @@
+using System;
 using System.ServiceProcess;
 
 namespace DSABridge.Managed
@@ -31,6 +32,11 @@ namespace DSABridge.Managed
                 }
 
                 isInstalled = true;
+            }
+            catch (NotImplementedException)
+            {
+                // No service controller here (Mono): the service is there and running when its REST port answers ping.
+                isInstalled = isRunning = new RestClient().ServicePort.HasValue;
             }
             catch
             {

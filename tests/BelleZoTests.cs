@@ -130,6 +130,25 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(_downloads, "driver-9.zip")));
         }
 
+        [Fact]
+        public void DownloadCenter_AnswersTheRecordsOfAnOperatingSystemAndTheProductOfABoard()
+        {
+            WriteData("api/dsa/products.json", "{\"NUC8i7BEH\":4242}");
+            WriteData("api/dsa/records.json", "[" +
+                "{\"Id\":1,\"Name\":\"Graphics\",\"Files\":[{\"Url\":\"http://127.0.0.1/gfx.zip\",\"OperatingSystems\":[\"88002\"]}]}," +
+                "{\"Id\":2,\"Name\":\"Wi-Fi 32-bit\",\"Files\":[{\"Url\":\"http://127.0.0.1/wifi.zip\",\"OperatingSystems\":[\"88001\"]}]}," +
+                "{\"Id\":3,\"Name\":\"BIOS\",\"IntelSystemOnly\":true,\"BoardNumbers\":[\"4242\"],\"Files\":[{\"Url\":\"http://127.0.0.1/bios.zip\"}]}]");
+            var source = new DownloadCenterSourceController(Intel.DSA.CommonCore.Enums.SourceEnvironment.Production);
+            var english = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage.En;
+
+            Assert.Equal(new[] { 1 }, source.GetRecords(88002, english).Result.Select(r => r.Id));
+            Assert.Equal("Graphics", source.GetRecords(88002, english).Result[0].Name);
+            uint? product = source.GetProductId("NUC8i7BEH").Result;
+            Assert.Equal(4242u, product);
+            Assert.Equal(new[] { 1, 3 }, source.GetIntelSystemRecords(product.Value, 88002, english).Result.Select(r => r.Id));
+            Assert.Null(source.GetProductId("Z390 AORUS").Result);
+        }
+
         private DownloadStoppedRestEventArgs StartDownload(int id, byte[] payload, string hash, Action<ThreadedDownloadController, DataReceivedEventArgs> onProgress)
         {
             WriteData($"payload/driver-{id}.zip", payload);

@@ -1,5 +1,6 @@
 // Stand-in for Intel's web servers (the support site's DSA configuration files version.json and os-list.json, and
-// the download center's payload files), which cannot be reached from here. It serves the files of a local data
+// the download center's record and product look-ups (DownloadCenterLookups.cs) and payload files), which cannot be
+// reached from here. It serves the files of a local data
 // folder on http://127.0.0.1:<port>/: the URL path is the path under the folder. DSA is pointed at it by its own
 // DataSourceDirectory setting (a web address instead of a folder) and by the download URLs in the data.
 using System;
@@ -55,6 +56,16 @@ namespace DsaWebServer
             var response = context.Response;
             try
             {
+                string lookup = DownloadCenterLookups.Answer(context.Request, _dataFolder);
+                if (lookup != null)
+                {
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(lookup);
+                    response.ContentType = "application/json";
+                    response.ContentLength64 = body.Length;
+                    response.OutputStream.Write(body, 0, body.Length);
+                    return;
+                }
+
                 string file = Path.GetFullPath(Path.Combine(_dataFolder, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/')));
                 if (!file.StartsWith(_dataFolder + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(file))
                 {

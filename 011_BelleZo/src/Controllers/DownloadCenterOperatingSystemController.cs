@@ -7,7 +7,7 @@ namespace BelleZo.Controllers
     /// <summary>
     /// The operating systems of the download center.
     /// </summary>
-    public class DownloadCenterOperatingSystemController
+    public partial class DownloadCenterOperatingSystemController
     {
         /// <summary>
         /// Parses the OS list (os-list.json): an array of operating systems with Id, Name, Version, Is64Bit and IsServer.

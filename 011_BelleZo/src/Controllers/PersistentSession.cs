@@ -15,8 +15,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using RebootType = Intel.DSA.CommonCore.Enums.RebootReason;
+using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
-namespace BelleZo.Controllers
+namespace BelleZo.Controllers.Session
 {
     public class PersistentSession
     {
@@ -48,7 +50,7 @@ namespace BelleZo.Controllers
             if (NetworkHelpers.IsInternetAvailable())
             {
                 var operatingSystemController =
-                    new DownloadCenterOperatingSystemController(new DsaConfigurationController(),
+                    new DownloadCenterOperatingSystemController(new ConfigurationController(settings),
                         new SystemInformationController(), telemetrySessionId);
                 await _sessionController.OnStart(settings, operatingSystemController);
             }
@@ -60,7 +62,7 @@ namespace BelleZo.Controllers
                 }
 
                 var operatingSystemController =
-                    new DownloadCenterOperatingSystemController(new DsaConfigurationController(),
+                    new DownloadCenterOperatingSystemController(new ConfigurationController(settings),
                         new SystemInformationController(), telemetrySessionId);
                 await _sessionController.OnStart(settings, operatingSystemController);
             }

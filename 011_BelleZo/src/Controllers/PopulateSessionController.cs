@@ -19,6 +19,11 @@ using BelleZo.Helpers;
 using static Intel.DSA.CommonCore.Global;
 using DSACommonHelpers = Intel.DSA.CommonCore.Helpers.Common;
 using ComponentType = Intel.DSA.CommonCore.Models.ManifestTypes.ComponentType;
+using ManifestComponent = BelleZo.Models.SoftwareConfigurationComponent;
+using Intel.DSA.CommonCore;
+using Intel.DSA.CommonCore.Controllers.Computer;
+using ComponentCategory = BelleZo.Models.ComponentCategory;
+using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
 namespace BelleZo.Controllers
 {
@@ -64,7 +69,7 @@ namespace BelleZo.Controllers
 
             _sessionController.SetState(SessionState.Scanning);
 
-            var downloadCenterOperatingSystemController = new DownloadCenterOperatingSystemController(new DsaConfigurationController(), SystemInformation, _telemetrySessionId);
+            var downloadCenterOperatingSystemController = new DownloadCenterOperatingSystemController(new ConfigurationController(settings), SystemInformation, _telemetrySessionId);
             var matchedOs = downloadCenterOperatingSystemController.GetDownloadCenterOs();
             if (matchedOs == null)
                 return false;
@@ -924,7 +929,7 @@ namespace BelleZo.Controllers
                         }
                         var driverConfigVersion = customGraphicsDriverVersion ?? SoftwareConfigurationHelper.GetVersion(potentialUpdate.Configuration, potentialUpdate.MatchedComponent);
                         var driverDisplayVersion = customGraphicsDriverVersion ?? MaskController.ApplyDisplayMask(driverConfigVersion, potentialUpdate.MatchedComponent.VersionDisplayMask);
-                        var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.File, _sessionController.GetDownloadDirectory());
+                        var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.Id, potentialUpdate.Configuration.PickedFile, _sessionController.GetDownloadDirectory(), false);
                         var releaseDate = LocalizeReleaseDate(potentialUpdate.Configuration.ReleaseDate, _sessionController.GetUserLanguage());
                         var showGraphicsOemCustomizedMessage = potentialUpdate.MatchedComponent.Type == ComponentType.GenericGraphics &&
                                                                potentialUpdate.MostRecentNonMicrosoftDriver != null &&
@@ -932,7 +937,7 @@ namespace BelleZo.Controllers
                                                                potentialUpdate.MostRecentNonMicrosoftDriver.IsOemCustomized() &&
                                                                potentialUpdate.MatchedComponent.Overwrite4Id &&
                                                                Global.Registry.IsGraphicsDch();
-                        var mutableUpdate = new MutableUpdate(potentialUpdate.Configuration, driverDisplayVersion, driverConfigVersion, releaseDate, isAlreadyDownloaded, potentialUpdate.Device.HardwareIds.FirstOrDefault(), showGraphicsOemCustomizedMessage);
+                        var mutableUpdate = new MutableUpdate(potentialUpdate.Configuration, driverDisplayVersion, driverConfigVersion, releaseDate, isAlreadyDownloaded, potentialUpdate.Device.HardwareIds.FirstOrDefault(), showGraphicsOemCustomizedMessage, potentialUpdate.MatchedComponent.Category);
                         updatesList.Add(mutableUpdate);
                         if (potentialUpdate.MatchedComponent.Type == ComponentType.GenericGraphics)
                         {
@@ -964,7 +969,7 @@ namespace BelleZo.Controllers
 
         private List<ProgramProgramConfigurationPair> MatchProgramsAndProgramConfigurations(IReadOnlyCollection<SoftwareConfiguration> programConfigurations)
         {
-            var programDetectionController = new ProgramDetectionController(VersionDetection);
+            var programDetectionController = new ProgramDetectionController(VersionDetection, Logging);
             var matchedProgramConfigPairs = new List<ProgramProgramConfigurationPair>();
             foreach (var programConfiguration in programConfigurations)
             {
@@ -1007,9 +1012,9 @@ namespace BelleZo.Controllers
             if (isUpdate)
             {
                 var programConfigDisplayVersion = MaskController.ApplyDisplayMask(programConfigVersion, potentialUpdate.MatchedComponent.VersionDisplayMask);
-                var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.File, _sessionController.GetDownloadDirectory());
+                var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.Id, potentialUpdate.Configuration.PickedFile, _sessionController.GetDownloadDirectory(), false);
                 var releaseDate = LocalizeReleaseDate(potentialUpdate.Configuration.ReleaseDate, _sessionController.GetUserLanguage());
-                return new MutableUpdate(potentialUpdate.Configuration, programConfigDisplayVersion, programConfigVersion, releaseDate, isAlreadyDownloaded);
+                return new MutableUpdate(potentialUpdate.Configuration, programConfigDisplayVersion, programConfigVersion, releaseDate, isAlreadyDownloaded, potentialUpdate.MatchedComponent.Category);
             }
             return null;
         }
@@ -1103,9 +1108,9 @@ namespace BelleZo.Controllers
             {
                 potentialUpdate.IsAnUpdate = true;
                 var biosConfigDisplayVersion = MaskController.ApplyDisplayMask(biosConfigVersion, potentialUpdate.MatchedComponent.VersionDisplayMask);
-                var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.File, _sessionController.GetDownloadDirectory());
+                var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.Id, potentialUpdate.Configuration.PickedFile, _sessionController.GetDownloadDirectory(), false);
                 var releaseDate = LocalizeReleaseDate(potentialUpdate.Configuration.ReleaseDate, _sessionController.GetUserLanguage());
-                return new UpdateInstall(potentialUpdate.Configuration, biosConfigDisplayVersion, biosConfigVersion, releaseDate, isAlreadyDownloaded);
+                return new UpdateInstall(potentialUpdate.Configuration, biosConfigDisplayVersion, biosConfigVersion, releaseDate, isAlreadyDownloaded, potentialUpdate.MatchedComponent.Category);
             }
             else
             {
@@ -1118,8 +1123,8 @@ namespace BelleZo.Controllers
             if (ssdToolboxConfiguration == null)
                 return null;
             
-            var programDetectionController = new ProgramDetectionController(VersionDetection);
-            var installedVersion = programDetectionController.DetectProgram(ssdToolboxConfiguration);
+            var programDetectionController = new ProgramDetectionController(VersionDetection, Logging);
+            var installedVersion = programDetectionController.DetectProgram(ssdToolboxConfiguration, out _);
             if (installedVersion == null && !detectedIntelSsds)
                 return null;
 
@@ -1152,9 +1157,9 @@ namespace BelleZo.Controllers
             {
                 potentialUpdate.IsAnUpdate = true;
                 var programConfigDisplayVersion = MaskController.ApplyDisplayMask(programConfigVersion, potentialUpdate.MatchedComponent.VersionDisplayMask);
-                var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.File, _sessionController.GetDownloadDirectory());
+                var isAlreadyDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(potentialUpdate.Configuration.Id, potentialUpdate.Configuration.PickedFile, _sessionController.GetDownloadDirectory(), false);
                 var releaseDate = LocalizeReleaseDate(potentialUpdate.Configuration.ReleaseDate, _sessionController.GetUserLanguage());
-                return new UpdateInstall(potentialUpdate.Configuration, programConfigDisplayVersion, programConfigVersion, releaseDate, isAlreadyDownloaded);
+                return new UpdateInstall(potentialUpdate.Configuration, programConfigDisplayVersion, programConfigVersion, releaseDate, isAlreadyDownloaded, potentialUpdate.MatchedComponent.Category);
             }
             else
             {
@@ -1181,7 +1186,7 @@ namespace BelleZo.Controllers
                 {
                     potentialUpdate.IsAnUpdate = true;
                     var releaseDate = LocalizeReleaseDate(potentialUpdate.Configuration.ReleaseDate, _sessionController.GetUserLanguage());
-                    var mutableUpdate = new MutableUpdate(potentialUpdate.SsdToolboxConfiguration, potentialUpdate.DetectedIntelSsd, potentialUpdate.DetectedIntelSsd.AvailableFirmwareVersion, potentialUpdate.DetectedIntelSsd.AvailableFirmwareVersion, releaseDate);
+                    var mutableUpdate = new MutableUpdate(potentialUpdate.SsdToolboxConfiguration, potentialUpdate.DetectedIntelSsd, potentialUpdate.DetectedIntelSsd.AvailableFirmwareVersion, potentialUpdate.DetectedIntelSsd.AvailableFirmwareVersion, releaseDate, ComponentCategory.RAID);
                     updatesList.Add(mutableUpdate);
                 }
             }

@@ -17,6 +17,9 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Globalization;
+using InstallationStatus = BelleZo.Models.InstallationStatus;
+using SourceEnvironment = Intel.DSA.CommonCore.Enums.SourceEnvironment;
+using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
 namespace BelleZo.Controllers
 {
@@ -194,7 +197,7 @@ namespace BelleZo.Controllers
         {
             try
             {
-                string filePath = Path.Combine(readOnlySettings.GetLogDirectory(), SESSION_FILENAME);
+                string filePath = Path.Combine(readOnlySettings.GetDsaLogDirectory(), SESSION_FILENAME);
                 try
                 {
                     if (_fileSystemSafety.IsFileSafe(filePath) != PathSafetyEnum.SafeFile)
@@ -248,7 +251,7 @@ namespace BelleZo.Controllers
                     bool fileSaveAttempted = false;
                     try
                     {
-                        filePath = Path.Combine(readOnlySettings.GetLogDirectory(), SESSION_FILENAME);
+                        filePath = Path.Combine(readOnlySettings.GetDsaLogDirectory(), SESSION_FILENAME);
 
                         try
                         {
@@ -551,7 +554,7 @@ namespace BelleZo.Controllers
 
             // In case the user hit 'stop or 'pause' on the tray app we need to
             // initialize our downloads back to uncompleted and restart them
-            downloadFlowController.InitializeDownloadProgress(ids);
+            downloadFlowController.InitializeDownloadProgress(ids.Select(id => (int)id).ToList());
 
             if (GetState() == SessionState.Scanning)
             {
@@ -634,11 +637,11 @@ namespace BelleZo.Controllers
         internal void CancelDownload(uint? id)
         {
             var downloadFlowController = GetDownloadFlowController();
-            if (id.HasValue && downloadFlowController.DownloadProgressByRecordId.ContainsKey(id.Value) == false)
+            if (id.HasValue && downloadFlowController.DownloadProgressByRecordId.ContainsKey((int)id.Value) == false)
             {
                 throw new ArgumentException($"unknown id {id.Value}", nameof(id.Value));
             }
-            downloadFlowController.CancelDownload(id);
+            downloadFlowController.CancelDownload((int?)id);
         }
 
         internal Dictionary<string, object> GetDownloadProgress()
@@ -667,7 +670,7 @@ namespace BelleZo.Controllers
 
                 success = true;
 
-                string downloadDir = DsaApp.Settings.GetDownloadDirectory();
+                string downloadDir = DsaApp.Settings.GetDsaDownloadDirectory();
                 if (String.IsNullOrWhiteSpace(downloadDir) == false)
                 {
                     return downloadDir;
@@ -706,7 +709,7 @@ namespace BelleZo.Controllers
             try
             {
                 // If the user specified a download directory, try to use it
-                string downloadDirectory = DsaApp.Settings.GetDownloadDirectory();
+                string downloadDirectory = DsaApp.Settings.GetDsaDownloadDirectory();
                 if (!String.IsNullOrWhiteSpace(downloadDirectory))
                 {
                     if (IsValidDownloadDirectory(downloadDirectory))
@@ -807,7 +810,7 @@ namespace BelleZo.Controllers
                 if (id == null)
                 {
                     mu.IsDownloaded = DownloadFlowController.IsUpdateAlreadyDownloaded(
-                        mu.FileName, mu.Size, mu.Hash, mu.HashSha1, mu.DownloadUrl, downloadDirectory);
+                        mu.Id, mu.FileName, mu.Size, mu.Hash, downloadDirectory, false);
                 }
                 else if(mu.Id == id.Value)
                 {
@@ -825,7 +828,7 @@ namespace BelleZo.Controllers
         internal bool IsValidDownloadDirectory(string downloadDirectory)
         {
             return string.IsNullOrWhiteSpace(downloadDirectory) == false &&
-                _fileSystemSafety.IsDirectorySafe(downloadDirectory) == PathSafetyEnum.Safe &&
+                _fileSystemSafety.IsDirectorySafe(downloadDirectory) == PathSafetyEnum.SafeDirectory &&
                 Directory.Exists(downloadDirectory) &&
                 _fileSystemSafety.IsValidDirectoryWriteAccess(downloadDirectory, out _);
         }
@@ -944,7 +947,7 @@ namespace BelleZo.Controllers
                     FileHash = update.Hash,
                     FileHashSha1 = update.HashSha1,
                     FileUrl = update.DownloadUrl,
-                    CommandParameters = update.CommandParameters,
+                    InstallOptions = update.InstallOptions,
                     FirstHardwareId = update.FirstHardwareId
                 };
             }

@@ -2,6 +2,7 @@ using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
 using BelleZo.Interfaces;
+using Intel.DSA.CrossCommonCore.Controllers;
 using BelleZo.Models;
 using System;
 using System.Collections.Generic;

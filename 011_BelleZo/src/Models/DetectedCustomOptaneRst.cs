@@ -12,7 +12,7 @@ namespace BelleZo.Models
 
         public SoftwareConfiguration Configuration { get; set; }
 
-        public Intel.DSA.CommonCore.Models.ManifestComponent MatchedComponent { get; set; }
+        public SoftwareConfigurationComponent MatchedComponent { get; set; }
 
         internal string Type { get; set; }
 

@@ -1,6 +1,7 @@
 using Intel.DSA.CommonCore.Models;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace BelleZo.Models
@@ -62,14 +63,62 @@ namespace BelleZo.Models
         [IgnoreDataMember]
         public UserLanguage Language { get; private set; }
 
-        [IgnoreDataMember]
+        [DataMember(Order=18)]
         public SoftwareConfigurationFile PickedFile { get; set; }
+
+        /// <summary>
+        /// The download center's name for <see cref="Id"/>.
+        /// </summary>
+        [IgnoreDataMember]
+        public int RecordId => Id;
+
+        /// <summary>
+        /// The download center's name for <see cref="DisplayReleaseDate"/>.
+        /// </summary>
+        [IgnoreDataMember]
+        public DateTime ReleaseDate => DisplayReleaseDate;
+
+        /// <summary>
+        /// The date of the record's file, which the download center releases with the record.
+        /// </summary>
+        [IgnoreDataMember]
+        public DateTime FileDate => DisplayReleaseDate;
 
         public SoftwareConfiguration()
         {
             Files = new List<SoftwareConfigurationFile>();
             BoardNumbers = new List<string>();
             Components = new List<SoftwareConfigurationComponent>();
+        }
+
+        /// <summary>
+        /// A copy of a download center record for one operating system: the picked file is the record's file for
+        /// that operating system (a file that names no operating system serves all).
+        /// </summary>
+        /// <param name="record">The download center record.</param>
+        /// <param name="osId">The download center's operating system id.</param>
+        public SoftwareConfiguration(SoftwareConfiguration record, uint osId)
+        {
+            Id = record.Id;
+            Version = record.Version;
+            DisplayReleaseDate = record.DisplayReleaseDate;
+            Details = record.Details;
+            ExtendedDetails = record.ExtendedDetails;
+            Name = record.Name;
+            Files = record.Files;
+            InstallOptions = record.InstallOptions;
+            ForceReboot = record.ForceReboot;
+            IntelSystemOnly = record.IntelSystemOnly;
+            IsCritical = record.IsCritical;
+            AllowSilentInstallation = record.AllowSilentInstallation;
+            AllowAutomaticInstallation = record.AllowAutomaticInstallation;
+            Url = record.Url;
+            GroupId = record.GroupId;
+            BoardNumbers = record.BoardNumbers;
+            Components = record.Components;
+            Language = record.Language;
+            PickedFile = record.Files.FirstOrDefault(f => f.OperatingSystems.Contains(osId.ToString())) ??
+                         record.Files.FirstOrDefault(f => f.OperatingSystems.Count == 0);
         }
     }
 }

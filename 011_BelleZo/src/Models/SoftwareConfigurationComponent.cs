@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using Intel.DSA.CommonCore.Models.ManifestTypes;
 
 namespace BelleZo.Models
 {
@@ -37,10 +38,32 @@ namespace BelleZo.Models
         [DataMember(Order = 10)]
         public int ManifestId { get; private set; }
 
+        [DataMember(Order = 11)]
+        public ComponentType Type { get; set; }
+
+        [DataMember(Order = 12)]
+        public List<string> CompatibleHardwareSignatures { get; private set; }
+
+        [DataMember(Order = 13)]
+        public bool Overwrite4Id { get; set; }
+
+        /// <summary>
+        /// The hardware ids of a component detected by hardware id (the detection values).
+        /// </summary>
+        [IgnoreDataMember]
+        public IEnumerable<string> HardwareSignatures => DetectionType == DetectionType.Default ? DetectionValues : new List<string>();
+
+        /// <summary>
+        /// The mask that versions are compared under (<see cref="VersionComparisonMask"/>).
+        /// </summary>
+        [IgnoreDataMember]
+        public string VersionDetectionMask => VersionComparisonMask;
+
         public SoftwareConfigurationComponent()
         {
             DetectionValues = new List<string>();
             OperatingSystemOverrides = new List<string>();
+            CompatibleHardwareSignatures = new List<string>();
         }
     }
 }

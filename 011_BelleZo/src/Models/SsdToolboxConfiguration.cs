@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 
 using Intel.DSA.CommonCore.Models;
 using static Intel.DSA.CommonCore.Global;
+using DownloadCenterFile = BelleZo.Models.SoftwareConfigurationFile;
 
 namespace BelleZo.Models
 {
@@ -18,8 +19,8 @@ namespace BelleZo.Models
         [DataMember]
         public DownloadCenterFile FirmwareMappingFile { get; private set; }
 
-        public SsdToolboxConfiguration(DownloadCenterRecord record, Manifest manifest, uint osId) 
-            : base(record, manifest, osId)
+        public SsdToolboxConfiguration(SoftwareConfiguration record, uint osId) 
+            : base(record, osId)
         {
             this.DriveDetectFile = record.Files.FirstOrDefault(f =>
                 f.Name.Equals("drive_detect.xml", StringComparison.OrdinalIgnoreCase));

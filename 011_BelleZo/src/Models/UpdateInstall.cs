@@ -1,5 +1,6 @@
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace BelleZo.Models
@@ -45,6 +46,11 @@ namespace BelleZo.Models
 
         [DataMember]
         internal string HashSha1 { get; private set; }
+
+        /// <summary>
+        /// Gets the first hardware id of the device the update matched, which an .inf install is found by.
+        /// </summary>
+        internal string FirstHardwareId => TelemetryMatchingHardware?.FirstOrDefault();
 
         /// <summary>
         /// Gets or sets the install telemetry action to record.  Telemetry recorded upon installation.

@@ -21,5 +21,7 @@ namespace BelleZo.WcfModels
         public string InstallOptions { get; set; }
         [DataMember]
         public bool FromIntegrationBridge { get; set; }
+        [DataMember]
+        public string DownloadDirectory { get; set; }
     }
 }

@@ -31,6 +31,7 @@ namespace BelleZo.Controllers.Flow
         public Dictionary<int, DownloadStatus> DownloadProgressByRecordId { get; private set; }
         private ReadOnlyCollection<UpdateDownload> _updatesToDownload;
         private Dictionary<int, DownloadJobController> _downloadJobControllersById;
+        private string _downloadDirectory;
 
 
         /// <summary>
@@ -40,6 +41,26 @@ namespace BelleZo.Controllers.Flow
         {
             System.Net.ServicePointManager.DefaultConnectionLimit = 5;
             _concurrentDownloadsLimit = 5;
+        }
+
+        /// <summary>
+        /// Constructor for DownloadFlowController
+        /// </summary>
+        /// <param name="concurrentDownloads">The number of downloads that run at the same time</param>
+        public DownloadFlowController(int concurrentDownloads)
+        {
+            System.Net.ServicePointManager.DefaultConnectionLimit = concurrentDownloads;
+            _concurrentDownloadsLimit = concurrentDownloads;
+        }
+
+        /// <summary>
+        /// Downloads the updates into the given folder, which is made if it does not exist.
+        /// </summary>
+        internal void DownloadDrivers(ReadOnlyCollection<UpdateDownload> updatesToDownload, string downloadDirectory)
+        {
+            Directory.CreateDirectory(downloadDirectory);
+            _downloadDirectory = downloadDirectory;
+            DownloadDrivers(updatesToDownload, DsaApp.Settings.GetSourceEnvironment());
         }
 
         internal List<int> InitializeDownloadProgress(IReadOnlyCollection<int> ids)
@@ -118,6 +139,7 @@ namespace BelleZo.Controllers.Flow
                     {
                         // Create a job controller
                         DownloadJobController downloadJobController = new DownloadJobController(updateToDownload, sourceEnvironment);
+                        downloadJobController.DownloadDirectory = _downloadDirectory;
                         downloadJobController.DownloadStopped += DownloadRecordStoppedDownloadingHandler;
                         downloadJobController.DownloadProgress += DownloadProgressHandler;
                         if (!_downloadJobControllersById.ContainsKey(updateToDownload.Id))
@@ -367,7 +389,7 @@ namespace BelleZo.Controllers.Flow
                             continue;
                         }
 
-                        string downloadDirectory = ((ISettingsRead)new SettingsReadController()).GetDsaDownloadDirectory();
+                        string downloadDirectory = _downloadDirectory ?? ((ISettingsRead)new SettingsReadController()).GetDsaDownloadDirectory();
                         
                         if (IsUpdateAlreadyDownloaded(updateToDownload.Id, updateToDownload.FileName, updateToDownload.Size, updateToDownload.Hash, downloadDirectory, isTelemetryInitiated))
                         {
@@ -491,7 +513,7 @@ namespace BelleZo.Controllers.Flow
                 }
                 if (downloadStoppedData.Status == DownloadState.Downloaded)
                 {
-                    PersistentSession.GetInstance().SetIsDownloaded(downloadStoppedData.DriverId);
+                    PersistentSession.GetInstance().SetIsDownloaded((uint)downloadStoppedData.DriverId);
                 }
                 
                 if (DownloadProgressByRecordId.Values.All(dp =>

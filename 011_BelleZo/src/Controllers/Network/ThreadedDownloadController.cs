@@ -54,6 +54,11 @@ namespace BelleZo.Controllers.Network
         public bool IsCanceled { get; set; }
 
         /// <summary>
+        /// The folder to download into; when null, the DSA download directory of the settings.
+        /// </summary>
+        internal string DownloadDirectory { get; set; }
+
+        /// <summary>
         ///     Begin the downloading the update
         /// </summary>
         public void StartDownload(bool fromIntegrationBridge)
@@ -208,7 +213,7 @@ namespace BelleZo.Controllers.Network
                     }
 
                     ISettingsRead settingsRead = new SettingsReadController();
-                    string downloadsDirectory = settingsRead.GetDsaDownloadDirectory();
+                    string downloadsDirectory = DownloadDirectory ?? settingsRead.GetDsaDownloadDirectory();
 
                     var fileSystemSafetyController = new FileSystemSafetyController(new FileSystemController());
                     if (fileSystemSafetyController.IsDirectorySafe(downloadsDirectory) != PathSafetyEnum.SafeDirectory)

@@ -36,6 +36,12 @@ namespace Intel.DSA.CommonCore.Controllers
       return true;
     }
 
+    public static int[] ApplyComparisonMask(Version versionNoMask, string versionDetectionMask) => ApplyComparisonMask(versionNoMask, versionDetectionMask, Global.Logging);
+
+    public static int[] ApplyComparisonMask(string versionNoMask, string versionDetectionMask) => ApplyComparisonMask(versionNoMask, versionDetectionMask, Global.Logging);
+
+    public static string ApplyDisplayMask(string versionNoMask, string versionDisplayMask) => ApplyDisplayMask(versionNoMask, versionDisplayMask, Global.Logging);
+
     public static int[] ApplyComparisonMask(Version versionNoMask, string versionDetectionMask, ILogging logging)
     {
       return ApplyComparisonMask(versionNoMask.ToString(), versionDetectionMask, logging);

@@ -41,6 +41,24 @@ namespace Intel.DSA.CommonCore.Helpers
         }
 
         /// <summary>
+        /// Compares two versions given as their numbers (as the masks give them); a missing number counts as 0.
+        /// </summary>
+        /// <returns>Less than 0 if the first is older, 0 if they are equal, more than 0 if the first is newer.</returns>
+        public static int CompareVersions(int[] first, int[] second)
+        {
+            for (int i = 0; i < Math.Max(first.Length, second.Length); i++)
+            {
+                int difference = (i < first.Length ? first[i] : 0).CompareTo(i < second.Length ? second[i] : 0);
+                if (difference != 0)
+                {
+                    return difference;
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>
         /// True if .NET Framework 4.8 or later is installed, or if this runs on Mono, which brings its own.
         /// </summary>
         public static bool IsRequiredDotNetVersionInstalled()

@@ -66,20 +66,6 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             return (await DownloadAsString(contentUri)).Contents;
         }
 
-        public async Task<bool> IsUriAvailable(Uri uri)
-        {
-            try
-            {
-                await DownloadAsString(uri);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Global.NetworkLogging.TraceWarning($"{uri} is not available", ex, GetType(), nameof(IsUriAvailable));
-                return false;
-            }
-        }
-
         public async Task<XmlDocument> DownloadXml(Uri contentUri)
         {
             DownloadCacheXml cache = DownloadCache.GetXmlDownloadFromCache(contentUri);
@@ -166,6 +152,33 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                     throw new Exception($"Failed to load {contentUri}", ex);
                 }
             }
+        }
+
+        public async Task<bool> IsUriAvailable(Uri uri)
+        {
+            if (!SecurityController.ValidateUri(uri))
+            {
+                return false;
+            }
+
+            // Run over the list of HTTP clients until one of them gets an answer
+            foreach (HttpClient httpClient in HttpClients)
+            {
+                try
+                {
+                    using (var request = new HttpRequestMessage(HttpMethod.Head, uri))
+                    using (var response = await httpClient.SendAsync(request))
+                    {
+                        return response.IsSuccessStatusCode;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Global.NetworkLogging.TraceWarning($"{uri} is not available", ex, GetType(), nameof(IsUriAvailable));
+                }
+            }
+
+            return false;
         }
 
         public async Task DownloadToFile(Uri uri, string filename, long expectedSize, string expectedHash, CancellationToken cancellationToken)

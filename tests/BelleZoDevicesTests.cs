@@ -8,7 +8,7 @@ using Intel.DSA.CommonCore;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Microsoft.Win32;
 using Xunit;
-using UserLanguage = Intel.DSA.CommonCore.Models.UserLanguage;
+using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
 namespace Tests
 {

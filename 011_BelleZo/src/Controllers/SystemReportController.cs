@@ -10,6 +10,7 @@ using Intel.DSA.CommonCore.Controllers.Computer;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Interfaces;
+using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
 namespace BelleZo.Controllers
 {

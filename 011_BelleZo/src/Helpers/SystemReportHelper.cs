@@ -1,6 +1,7 @@
 using System;
 using BelleZo.Models;
 using Intel.DSA.CommonCore.Models;
+using Intel.DSA.CommonCore.Models.ManifestTypes;
 
 namespace BelleZo.Helpers
 {
@@ -42,6 +43,16 @@ namespace BelleZo.Helpers
         public static SystemGatherQueryValueConversionType SystemGatherQueryValueConversionTypeFromString(string value)
         {
             return FromString(value, SystemGatherQueryValueConversionType.None);
+        }
+
+        public static SystemReportCategory CategoryFromComponentType(ComponentType componentType)
+        {
+            switch (componentType)
+            {
+                case ComponentType.GenericGraphics: return SystemReportCategory.Graphics;
+                case ComponentType.GenericHdAudio: return SystemReportCategory.Audio;
+                default: return SystemReportCategory.Other;
+            }
         }
 
         private static T FromString<T>(string value, T defaultValue) where T : struct

@@ -79,11 +79,6 @@ namespace Intel.DSA.CommonCore.Controllers
             return releaseDate.ToString(CleanShortDatePattern(userLanguage), CultureInfoFromUserLanguage(userLanguage));
         }
 
-        public void SetThreadCulture(Models.UserLanguage userLanguage)
-        {
-            SetThreadCulture((UserLanguage)userLanguage);
-        }
-
         public void SetThreadCulture(UserLanguage userLanguage)
         {
             var culture = CultureInfoFromUserLanguage(userLanguage);

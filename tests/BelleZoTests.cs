@@ -185,7 +185,11 @@ namespace Tests
 
         private void WriteData(string path, object content)
         {
-            string file = Path.Combine(_data, path);
+            WriteFile(Path.Combine(_data, path), content);
+        }
+
+        internal static void WriteFile(string file, object content)
+        {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             if (content is byte[] bytes)
             {
@@ -207,7 +211,7 @@ namespace Tests
             return Enumerable.Range(0, size).Select(i => (byte)(i * 7)).ToArray();
         }
 
-        private static string Sha1(byte[] bytes)
+        internal static string Sha1(byte[] bytes)
         {
             using (var sha1 = SHA1.Create())
             {

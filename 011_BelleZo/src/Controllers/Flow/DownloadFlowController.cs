@@ -428,7 +428,10 @@ namespace BelleZo.Controllers.Flow
                             }
                         }
 
+                        // Wait for a free slot without the lock that the running downloads report their progress under
+                        Monitor.Exit(_downloadProgressLock);
                         _jobsMaxNumLimitEvent.WaitOne();
+                        Monitor.Enter(_downloadProgressLock);
                     }
                 }
                 // All the download jobs are done

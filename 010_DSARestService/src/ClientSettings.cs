@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BelleZo.Controllers.Computer;
 using BelleZo.Controllers.DsaWebClient;
-using BelleZo.DsaApp;
+using static BelleZo.DsaApp;
 using BelleZo.Models;
 using Intel.DSA.CommonCore;
 using Intel.DSA.CommonCore.Controllers.Computer;
@@ -50,7 +50,7 @@ namespace DSARestService
             _cachedSettings = new Intel.DSA.CommonCore.Controllers.Computer.CachedSettingsController(settings);
             _logging = global::Intel.DSA.CommonCore.Global.Logging;
             _telemetry = global::Intel.DSA.CommonCore.Global.Telemetry;
-            OpenTargetFolder = ServiceHelper.OpenFolder;
+            OpenTargetFolder = ServiceHelperController.GetInstance().OpenFolder;
             OpenIcipDialog = OpenIcipResult;
             IcipHandler = HandleIcipOpt;
             _updateTrayLanguage = UpdateTrayLanguageViaHelper;
@@ -437,7 +437,7 @@ namespace DSARestService
                 try
                 {
                     // Open SurConsent.exe via DSAServiceHelper.exe
-                    var taskId = ServiceHelper.OpenIcip();
+                    var taskId = ServiceHelperController.GetInstance().OpenIcip();
                     // Wait for DSAServiceHelper.exe to finish
                     var dsaServiceHelperResult = ProcessController.GetInstance().WaitForProcess(taskId);
                     if (dsaServiceHelperResult == -1)
@@ -486,13 +486,13 @@ namespace DSARestService
             if (waitForProcess)
             {
                 // Open TrayMessageBox.exe via DSAServiceHelper.exe
-                var taskId = ServiceHelper.UpdateTrayLanguage();
+                var taskId = ServiceHelperController.GetInstance().UpdateTrayLanguage();
                 // Wait for DSAServiceHelper.exe to finish
                 return ProcessController.GetInstance().WaitForProcess(taskId);
             }
             else
             {
-                ServiceHelper.UpdateTrayLanguage();
+                ServiceHelperController.GetInstance().UpdateTrayLanguage();
                 return 0;
             }
         }
@@ -511,7 +511,7 @@ namespace DSARestService
 
         private void OpenFolderDialogViaTray()
         {
-            ServiceHelper.OpenFolderDialog();
+            ServiceHelperController.GetInstance().OpenFolderDialog();
         }
 
         private ClientSetting BuildSettingsObject(string settingName, string settingValue, string translatedValue = null)

@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using BelleZo.Controllers.Computer;
 using BelleZo.Controllers.Session;
 using BelleZo.Models;
+using BelleZo;
+using BelleZo.Interfaces;
 
 namespace DSARestService
 {
@@ -16,21 +18,21 @@ namespace DSARestService
     {
         public async Task<ScanResults> GetProductsAndDownloads(UserLanguage userLanguage, int historyPageSize, bool fromIntegrationBridge)
         {
-            return await GetProductsAndDownloadsCommon(userLanguage, historyPageSize, fromIntegrationBridge, PersistentSession.GetInstance().GetResults);
+            return await GetProductsAndDownloadsCommon(userLanguage, historyPageSize, fromIntegrationBridge, Adapt(PersistentSession.GetInstance().GetResults));
         }
 
 
         public async Task<ScanResults> GetProductsAndDownloadsRefresh(UserLanguage userLanguage, int historyPageSize,
             bool fromIntegrationBridge)
         {
-            return await GetProductsAndDownloadsCommon(userLanguage, historyPageSize, fromIntegrationBridge, PersistentSession.GetInstance().GetResultsRefresh);
+            return await GetProductsAndDownloadsCommon(userLanguage, historyPageSize, fromIntegrationBridge, Adapt(PersistentSession.GetInstance().GetResultsRefresh));
         }
 
         public async Task<ScanResults> GetProductsAndDownloadsAfterInstall(UserLanguage userLanguage, int historyPageSize,
             bool fromIntegrationBridge)
         {
             return await GetProductsAndDownloadsCommon(userLanguage, historyPageSize, fromIntegrationBridge,
-                PersistentSession.GetInstance().GetResultsAfterInstall);
+                Adapt(PersistentSession.GetInstance().GetResultsAfterInstall));
         }
 
 
@@ -40,9 +42,16 @@ namespace DSARestService
             Localization.SetThreadCulture(userLanguage);
            
             ScanResults returnVal = await getResults(userLanguage, historyPageSize, fromIntegrationBridge);
-            SystemReportController systemReportController = new SystemReportController(new SettingsController(), PersistentSession.GetInstance().GetSystemGatherTranslations());
-            systemReportController.GenerateReport(returnVal, userLanguage, PersistentSession.GetInstance().GetSystemReportTemplate(), SystemReportOutputType.Summary);
             return returnVal;
+        }
+
+        /// <summary>
+        /// The session's results for the DSA web client, through <see cref="ResponseAdapter"/>.
+        /// </summary>
+        private static Func<UserLanguage, int, bool, Task<ScanResults>> Adapt(Func<UserLanguage, ISettings, UiData> getResults)
+        {
+            return (userLanguage, historyPageSize, fromIntegrationBridge) =>
+                Task.Run(() => new ResponseAdapter().GetResponse(getResults(userLanguage, DsaApp.Settings), historyPageSize));
         }
     }
 }

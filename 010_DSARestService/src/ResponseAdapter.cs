@@ -4,8 +4,8 @@ using DSARestService.ClientModels;
 using BelleZo;
 using BelleZo.Controllers;
 using BelleZo.Models;
-using AvailableUpdate = DSARestService.ClientModels.AvailableUpdate;
-using IntelSoftware = DSARestService.ClientModels.IntelSoftware;
+using AvailableUpdate = BelleZo.Models.AvailableUpdate;
+using IntelSoftware = BelleZo.Models.IntelSoftware;
 using System;
 using Intel.DSA.CommonCore.Rules.Models;
 
@@ -86,7 +86,7 @@ namespace DSARestService
                 var softwareDetails = new IntelSoftware
                 {
                     Name = softwareComponent.Name,
-                    UpdateApplicable = softwareComponent.UpdateStatus != UpdateStatus.NotToScan,
+                    UpdateApplicable = softwareComponent.UpdateStatus != UpdateStatus.NotApplicable,
                     UpToDate = softwareComponent.UpdateStatus == UpdateStatus.UpToDate,
                     Version = softwareComponent.Attributes.FirstOrDefault(a => a.Name == "Version")?.Value
                 };
@@ -133,10 +133,8 @@ namespace DSARestService
             {
                 Name = deviceComponent.Name,
                 UpdateType = (int)deviceComponent.UpdateType,
-                UpdateApplicable = deviceComponent.UpdateStatus != UpdateStatus.NotToScan,
+                UpdateApplicable = deviceComponent.UpdateStatus != UpdateStatus.NotApplicable,
                 UpToDate = deviceComponent.UpdateStatus == UpdateStatus.UpToDate,
-                ShowMessage = deviceComponent.ShowMessage,
-                Message = deviceComponent.EncodedMessage
             };
             if (deviceComponent.UpdateId > 0)
             {
@@ -206,7 +204,7 @@ namespace DSARestService
                 returnValue.Bios.Add(attribute.Name, attribute.Value);
             }
 
-            returnValue.Bios.Add("UpdateSupported", computerComponent.UpdateStatus != UpdateStatus.NotToScan ? "true" : "false");
+            returnValue.Bios.Add("UpdateSupported", computerComponent.UpdateStatus != UpdateStatus.NotApplicable ? "true" : "false");
             returnValue.Bios.Add("UpToDate", computerComponent.UpdateStatus == UpdateStatus.UpToDate ? "true" : "false");
             foreach (var attribute in computerComponent.Attributes.Where(a => a.Category == "Motherboard"))
             {
@@ -242,21 +240,17 @@ namespace DSARestService
                         ReleaseDate = update.ReleaseDate,
                         FileSize = update.Size,
                         Description = update.Description,
-                        LongDescription = update.EncodedExtendedDetails,
+                        LongDescription = update.ExtendedDetails,
                         IsBlockedByDependency = update.IsBlocked,
                         PreviouslyDownloaded = update.IsDownloaded,
-                        ShowLaunchMessage = update.ShowLaunchMessage,
+                        ShowLaunchMessage = !string.IsNullOrEmpty(update.LaunchMessage),
                         LaunchMessage = update.LaunchMessage,
                         IsIgccUpdate = update.IsIgccUpdate,
                         DownloadUrl = update.DownloadUrl,
                         DcRecordUrl = update.PackageUrl,
-                        ShowMessagePreExpand = update.ShowMessagePreExpand,
-                        PreExpandMessageTitle = update.PreExpandMessageTitle,
-                        PreExpandMessageContent = update.EncodedPreExpandMessageContent,
-                        InstallOptInLabel = update.InstallOptInLabel,
+                        PreExpandMessageContent = update.PreInstallMessage,
                         HiddenDuration = update.HiddenDuration,
                         HiddenUntil = update.HiddenUntil,
-                        IsBeta = update.IsBeta
                     };
                     returnValue.Add(newUpdate);
                 }

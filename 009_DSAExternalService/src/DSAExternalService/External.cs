@@ -3,17 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.ServiceModel;
 using DSARestService.ClientModels;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Enums;
 using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using Intel.DSA.CommonCore.Rules.Enums;
-using Intel.DSA.CommonCore.Utility;
 using Intel.DSA.CrossCommonCore.Rules.Enums;
 using BelleZo.Models;
 using PersistentSession = BelleZo.Controllers.Session.PersistentSession;
 using DownloadStatus = DSARestService.ClientModels.DownloadStatus;
+using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
 namespace DSAExternalService
 {
@@ -103,7 +104,7 @@ namespace DSAExternalService
                 // Set the thread's culture to match the language we want to use
                 Localization.SetThreadCulture(userLanguage);
 
-                ScanResults results = PersistentSession.GetInstance().GetResults(userLanguage).Result;
+                ScanResults results = new DSARestService.Detect().GetProductsAndDownloads(userLanguage, 0, false).Result;
 
                 if (results == null)
                 {
@@ -209,7 +210,7 @@ namespace DSAExternalService
                 returnVal = new List<DownloadStatus>();
 
                 System.Collections.ObjectModel.ReadOnlyDictionary<int, BelleZo.Models.DownloadStatus> downloadStatus =
-                    PersistentSession.GetInstance().GetDownloadProgressExternalApi().Result;
+                    new System.Collections.ObjectModel.ReadOnlyDictionary<int, BelleZo.Models.DownloadStatus>(((List<BelleZo.Models.DownloadStatus>)PersistentSession.GetInstance().GetDownloadProgress()["Downloads"]).ToDictionary(d => d.Id));
 
                 if (downloadStatus != null)
                 {
@@ -286,7 +287,7 @@ namespace DSAExternalService
                     idList.Add((int)record);
                 }
 
-                installObj.Start(idList, InstallMode.Normal).Wait();
+                installObj.Start(idList, InstallMode.Default).Wait();
             }
             catch (ArgumentException argEx)
             {
@@ -313,7 +314,7 @@ namespace DSAExternalService
             try
             {
                 var returnVal = new List<DSARestService.ClientModels.InstallStatus>();
-                Dictionary<int, BelleZo.Models.InstallStatus> downloadStatus = PersistentSession.GetInstance().GetInstallProgressExternalApi().Result;
+                Dictionary<int, BelleZo.Models.InstallStatus> downloadStatus = ((List<BelleZo.Models.InstallStatus>)PersistentSession.GetInstance().GetInstallProgress()["Installs"]).ToDictionary(i => i.Id);
 
                 if (downloadStatus != null)
                 {

@@ -112,6 +112,11 @@ namespace BelleZo.Models
         public bool IsWaitingForReboot { get; set; }
 
         /// <summary>
+        /// Gets or sets a value indicating whether this DSA is older than the latest released version.
+        /// </summary>
+        public bool IsOutOfDate { get; set; }
+
+        /// <summary>
         /// Returns the serialized/raw JSON of this class.
         /// </summary>
         /// <returns>The serialized/raw JSON of this class.</returns>

@@ -9,5 +9,6 @@ namespace BelleZo.Models
         OpenFolderDialog_ErrorOpeningDialog, // = 4
 
         OpenIcipDialog_ErrorGettingResult, // = 5
+        TrayMessageBoxException, // = 6
     }
 }

@@ -9,6 +9,7 @@ namespace BelleZo
         public static DownloadController Download { get; private set; }
         public static ISettings Settings { get; set; } = new SettingsController();
         public static Controllers.Network.DownloadCacheController DownloadCache { get; } = new Controllers.Network.DownloadCacheController();
+        public static Controllers.InstallHistoryController InstallHistory { get; } = new Controllers.InstallHistoryController();
         static DsaApp()
         {
             Download = new DownloadController();

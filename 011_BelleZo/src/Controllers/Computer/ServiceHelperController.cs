@@ -44,6 +44,42 @@ namespace BelleZo.Controllers.Computer
             return Start("resolveuserdownloadsdirectory");
         }
 
+        /// <summary>
+        /// Starts the helper to open a folder for the user: "DSAServiceHelper.exe openfolder &lt;path&gt;".
+        /// </summary>
+        /// <returns>The helper's process id.</returns>
+        public int OpenFolder(string folderPath)
+        {
+            return Start("openfolder \"" + folderPath + "\"");
+        }
+
+        /// <summary>
+        /// Starts the helper to open the ICIP consent program; the helper's exit code is that program's process id.
+        /// </summary>
+        /// <returns>The helper's process id.</returns>
+        public int OpenIcip()
+        {
+            return Start("openicip");
+        }
+
+        /// <summary>
+        /// Starts the helper to have the tray take the language setting; the helper's exit code is the tray's language.
+        /// </summary>
+        /// <returns>The helper's process id.</returns>
+        public int UpdateTrayLanguage()
+        {
+            return Start("updatetraylanguage");
+        }
+
+        /// <summary>
+        /// Starts the helper to have the tray show the folder dialog, whose result the tray hands to the service.
+        /// </summary>
+        /// <returns>The helper's process id.</returns>
+        public int OpenFolderDialog()
+        {
+            return Start("openfolderdialog");
+        }
+
         private int Start(string arguments)
         {
             var helper = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SERVICE_HELPER_FILENAME);

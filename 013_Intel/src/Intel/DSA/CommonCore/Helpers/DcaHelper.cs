@@ -8,6 +8,14 @@ namespace Intel.DSA.CommonCore.Helpers
     public static class DcaHelper
     {
         /// <summary>
+        /// Whether the program is installed.
+        /// </summary>
+        public static bool IsDcaAvailable()
+        {
+            return File.Exists(DcaExecutablePath());
+        }
+
+        /// <summary>
         /// SurConsent.exe in the program's folder, Intel\SUR\QUEENCREEK under Program Files.
         /// </summary>
         public static string DcaExecutablePath()

@@ -20,6 +20,16 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
         }
 
         /// <summary>
+        /// Waits for a process to end, however long it takes.
+        /// </summary>
+        /// <param name="processId">The process id.</param>
+        /// <returns>The process's exit code, or -1 if it is not found.</returns>
+        public int WaitForProcess(int processId)
+        {
+            return WaitForProcessWithTimeout(processId, System.Threading.Timeout.Infinite);
+        }
+
+        /// <summary>
         /// Waits for a process to end.
         /// </summary>
         /// <param name="processId">The process id.</param>

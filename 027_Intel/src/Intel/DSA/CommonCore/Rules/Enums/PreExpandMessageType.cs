@@ -4,6 +4,7 @@ namespace Intel.DSA.CommonCore.Rules.Enums
     {
         None = 0,
         WithoutOptIn = 1,
-        WithOptIn = 2
+        WithOptIn = 2,
+        Is4IdRecord = 3
     }
 }

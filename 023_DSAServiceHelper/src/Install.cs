@@ -55,7 +55,7 @@ namespace DSAServiceHelper
 
             if (installDetail is not null)
             {
-                string downloadDirectory = ((ISettingsRead)new SettingsReadController()).GetDsaDownloadDirectory();
+                string downloadDirectory = installDetail.DownloadDirectory ?? ((ISettingsRead)new SettingsReadController()).GetDsaDownloadDirectory();
                 if (!string.IsNullOrWhiteSpace(downloadDirectory))
                 {
                     returnValue = ProcessInstallDetail(downloadCenterRecordId, installDetail, downloadDirectory);

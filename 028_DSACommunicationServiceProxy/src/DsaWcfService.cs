@@ -26,12 +26,24 @@ namespace DSACommunicationServiceProxy {
         
         private string InstallOptionsField;
         
+        private string DownloadDirectoryField;
+        
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
             get {
                 return this.extensionDataField;
             }
             set {
                 this.extensionDataField = value;
+            }
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string DownloadDirectory {
+            get {
+                return this.DownloadDirectoryField;
+            }
+            set {
+                this.DownloadDirectoryField = value;
             }
         }
         

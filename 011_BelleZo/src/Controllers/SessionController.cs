@@ -630,8 +630,8 @@ namespace BelleZo.Controllers
                 }
             }
 
-            downloadFlowController.DownloadDrivers(new ReadOnlyCollection<UpdateDownload>(updatesToStart), GetDownloadDirectory());
             SetState(SessionState.Downloading);
+            downloadFlowController.DownloadDrivers(new ReadOnlyCollection<UpdateDownload>(updatesToStart), GetDownloadDirectory());
         }
 
         internal void CancelDownload(uint? id)

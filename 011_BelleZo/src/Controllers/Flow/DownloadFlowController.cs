@@ -428,7 +428,10 @@ namespace BelleZo.Controllers.Flow
                             }
                         }
 
+                        // Wait for a free slot without the lock, which the running downloads' handlers take
+                        Monitor.Exit(_downloadProgressLock);
                         _jobsMaxNumLimitEvent.WaitOne();
+                        Monitor.Enter(_downloadProgressLock);
                     }
                 }
                 // All the download jobs are done

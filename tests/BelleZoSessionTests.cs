@@ -34,7 +34,7 @@ namespace Tests
         private readonly WebServer _server;
         private readonly RegistryController _registry = RegistryController.GetInstance();
         private readonly SettingsController _settings = new SettingsController();
-        private readonly Device _device;
+        private Device _device;
         private readonly byte[] _payload = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();
         private readonly PersistentSession _session = PersistentSession.GetInstance();
         private bool _started;
@@ -66,6 +66,7 @@ namespace Tests
                 _session.OnShutdown();
             }
             Global.Telemetry = null;
+            Environment.SetEnvironmentVariable("DSACOREINTEROP_SYSFS", null);
             if (_registry.DoesKeyExist(RegistryHive.LocalMachine, SettingsSourceController.SETTINGS_SUBKEY))
             {
                 _registry.DeleteKey(RegistryHive.LocalMachine, SettingsSourceController.SETTINGS_SUBKEY);
@@ -90,14 +91,15 @@ namespace Tests
         }
 
         [Fact]
-        public void GetResults_ListsAnOlderCatalogueVersionOnlyWhenTheDeviceHasNoDriver()
+        public void GetResults_ListsACatalogueVersionOnlyWhenItIsNewerThanTheDevicesDriver()
         {
-            WriteRecords(Record(101, "0.0.0.1", _server.Prefix + "payload/chipset.exe", _payload));
-            var driver = new DriverController().GetMostRecentNonMicrosoftDriver(_device);
+            _device = MadeUpDeviceWithDriver("lpc_ich", "10.1.18.0");
+            WriteRecords(Record(101, "10.1.17.0", _server.Prefix + "payload/chipset.exe", _payload));
 
-            UiData results = Start();
+            Assert.Empty(Start().Updates);
 
-            Assert.Equal(driver == null, results.Updates.Any(u => u.Id == 101));
+            WriteRecords(Record(102, "10.1.19.0", _server.Prefix + "payload/chipset.exe", _payload));
+            Assert.Equal(new[] { 102 }, _session.GetResultsRefresh(UserLanguage.En, _settings).Updates.Select(u => u.Id));
         }
 
         [Fact]
@@ -195,6 +197,23 @@ namespace Tests
             _session.OnStart(_settings, new Version(24, 1), Global.Localization, Global.Logging, 0).Wait();
             _started = true;
             return _session.GetResults(UserLanguage.En, _settings);
+        }
+
+        /// <summary>
+        /// Points the device stand-in at a made-up sysfs tree that holds one Intel PCI device bound to the driver of the
+        /// given module version, and returns that device as the scan gives it.
+        /// </summary>
+        private Device MadeUpDeviceWithDriver(string driver, string version)
+        {
+            string sysfs = Path.Combine(_dir, "sys"), folder = Path.Combine(sysfs, "bus", "pci", "devices", "0000:00:1f.0");
+            var files = new[] { "vendor=0x8086", "device=0xa3c8", "subsystem_vendor=0x8086", "subsystem_device=0x7270", "revision=0x00", "class=0x060100", "uevent=DRIVER=" + driver };
+            foreach (string file in files)
+            {
+                BelleZoTests.WriteFile(Path.Combine(folder, file.Substring(0, file.IndexOf('='))), file.Substring(file.IndexOf('=') + 1) + "\n");
+            }
+            BelleZoTests.WriteFile(Path.Combine(sysfs, "module", driver, "version"), version + "\n");
+            Environment.SetEnvironmentVariable("DSACOREINTEROP_SYSFS", sysfs);
+            return new DeviceController(0).GetDevices().Result.Single();
         }
 
         private DownloadStatus Download(int id)

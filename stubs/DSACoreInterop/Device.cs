@@ -1,7 +1,8 @@
 // Stand-in for Intel's native C++/CLI device layer DSACoreInterop (class DSACoreInterop.Device, built on
 // Windows SetupDi; 008 holds a decompiled part of it). This one reads a PCI device of this machine from
-// /sys/bus/pci/devices and gives it Windows-style ids: the device id is "PCI\VEN_v&DEV_d&SUBSYS_s&REV_r\<slot>",
-// the hardware ids are the four PCI forms Windows builds. Only the members BelleZo's MutableDevice calls.
+// /sys/bus/pci/devices (/sys, or the folder DSACOREINTEROP_SYSFS names) and gives it Windows-style ids: the device
+// id is "PCI\VEN_v&DEV_d&SUBSYS_s&REV_r\<slot>", the hardware ids are the four PCI forms Windows builds. Only the
+// members BelleZo's MutableDevice calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +15,12 @@ namespace DSACoreInterop
     /// </summary>
     public class Device
     {
-        internal const string PciDevicesDirectory = "/sys/bus/pci/devices";
+        /// <summary>
+        /// The sysfs root: the environment variable DSACOREINTEROP_SYSFS, or "/sys".
+        /// </summary>
+        internal static string SysfsDirectory => Environment.GetEnvironmentVariable("DSACOREINTEROP_SYSFS") ?? "/sys";
+
+        internal static string PciDevicesDirectory => Path.Combine(SysfsDirectory, "bus/pci/devices");
 
         private static readonly Dictionary<string, string> ClassGuids = new Dictionary<string, string>
         {

@@ -1,7 +1,7 @@
 // Stand-in for the DeviceDriver of Intel's native DSACoreInterop (SetupDiEnumDriverInfo; 008 holds its decompiled
 // form as BelleZo.Interop.DeviceDriver). It describes the Linux driver bound to a PCI device of this machine
 // (DRIVER= in /sys/bus/pci/devices/<slot>/uevent): its name, and the version of its module or else of the kernel
-// that holds it. Linux keeps no release date for a driver: ReleaseDate stays null.
+// that holds it; /sys is Device.SysfsDirectory. Linux keeps no release date for a driver: ReleaseDate stays null.
 using System;
 using System.IO;
 using System.Linq;
@@ -25,8 +25,8 @@ namespace DSACoreInterop
             DeviceId = deviceId;
             Description = name;
             Manufacturer = "Linux";
-            InfFile = "/sys/bus/pci/drivers/" + name;
-            string moduleVersion = Path.Combine("/sys/module", name.Replace('-', '_'), "version");
+            InfFile = Path.Combine(Device.SysfsDirectory, "bus/pci/drivers", name);
+            string moduleVersion = Path.Combine(Device.SysfsDirectory, "module", name.Replace('-', '_'), "version");
             string version = File.Exists(moduleVersion) ? File.ReadAllText(moduleVersion) : File.ReadAllText("/proc/sys/kernel/osrelease");
             Version = Version.TryParse(version.Trim().Split('-')[0], out Version parsed) ? parsed : null;
         }

@@ -129,6 +129,7 @@ namespace Tests
             Assert.True(WaitFor(() => Download(101).Status == DownloadState.Downloaded));
             Assert.Equal(_payload.Length, Download(101).BytesDownloaded);
             string folder = Path.Combine(_downloads, SessionController.DOWNLOAD_DIRECTORY_SUBFOLDER);
+            Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, "chipset.exe"))));
             Assert.Equal(_payload, File.ReadAllBytes(Path.Combine(folder, "chipset.exe")));
 
             WriteRecords(Record(102, "99.2", $"http://127.0.0.1:{((IPEndPoint)slow.LocalEndpoint).Port}/slow.exe", _payload));
@@ -151,7 +152,9 @@ namespace Tests
             _session.StartDownloads(new uint[] { 101 }).Wait();
             Assert.True(WaitFor(() => Download(101).Status == DownloadState.Downloaded));
 
-            _session.StartInstalls(new uint[] { 101 }).Wait();
+            // The progress reads Downloaded a moment before the session turns Ready for installs.
+            bool started = false;
+            Assert.True(WaitFor(() => started || (started = TryStartInstall(101))));
             var detail = _session.GetInstallDetail(101);
 
             Assert.Equal(Path.Combine(_downloads, SessionController.DOWNLOAD_DIRECTORY_SUBFOLDER), detail.DownloadDirectory);
@@ -260,6 +263,19 @@ namespace Tests
                 catch (IOException)
                 {
                 }
+            }
+        }
+
+        private bool TryStartInstall(uint id)
+        {
+            try
+            {
+                _session.StartInstalls(new[] { id }).Wait();
+                return true;
+            }
+            catch (AggregateException)
+            {
+                return false;
             }
         }
 

@@ -77,6 +77,10 @@ namespace Tests
             Assert.True((bool)_service.Get("settings/setsetting?settingname=NotificationFrequency&settingvalue=Weekly")["Success"]);
             Assert.Equal("Weekly", Setting("NotificationFrequency"));
 
+            Assert.True((bool)_service.Get("settings/setsetting?settingname=LanguageSetting&settingvalue=De")["Success"]);
+            Assert.Equal("De", Setting("LanguageSetting"));
+            _service.Get("settings/setsetting?settingname=LanguageSetting&settingvalue=SystemDefault");
+
             var refused = _service.Get("settings/setsetting?settingname=NoSuchSetting&settingvalue=1");
             Assert.False((bool)refused["Success"]);
             Assert.Equal(1, (int)refused["ErrorCode"]);

@@ -61,6 +61,7 @@ namespace DSARestService
         {
             try
             {
+                var _cachedSettings = new Intel.DSA.CommonCore.Controllers.Computer.CachedSettingsController(_settings);
                 global::Intel.DSA.CommonCore.Global.Localization.SetThreadCulture(userLanguage);
 
                 var notificationFrequency = _cachedSettings.GetNotificationFrequency().ToString();

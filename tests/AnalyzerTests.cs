@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Analyzer;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -12,6 +13,7 @@ namespace Tests
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "analyzer-" + Guid.NewGuid().ToString("N"));
         private static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 0, 0);
+        private const string EsrvKey = @"SYSTEM\CurrentControlSet\Services\ESRV_SVC_QUEENCREEK";
 
         public AnalyzerTests()
         {
@@ -20,11 +22,12 @@ namespace Tests
 
         public void Dispose()
         {
+            Registry.LocalMachine.DeleteSubKey(EsrvKey, false);
             Directory.Delete(dir, true);
         }
 
         // A version 7 collector sample file (as smgr reads it) holding one process per main module and one empty sample.
-        private static void WriteSampleFile(string path, DateTime start, DateTime end, params (string exe, DateTime? pstart, DateTime? pend, ulong kernel, ulong user)[] procs)
+        private static void WriteSampleFile(string path, DateTime start, DateTime end, params (string exe, DateTime? pstart, DateTime? pend, ulong kernel, ulong user, ulong memory)[] procs)
         {
             using (var bw = new BinaryWriter(File.Create(path)))
             {
@@ -37,7 +40,7 @@ namespace Tests
                     bw.Write(procs[i].pend.HasValue ? procs[i].pend.Value.ToFileTime() : 0L);
                     bw.Write(0);
                     for (int s = 0; s < 15; s++)
-                        bw.Write(s == 3 ? procs[i].kernel : s == 4 ? procs[i].user : 0UL);
+                        bw.Write(s == 3 ? procs[i].kernel : s == 4 ? procs[i].user : s >= 13 ? procs[i].memory : 0UL);
                     bw.Write(0); WriteString(bw, "S-1-5-18"); bw.Write(1u); bw.Write(i); bw.Write(0UL);
                 }
                 foreach (var p in procs)
@@ -59,14 +62,20 @@ namespace Tests
                 bw.Write((byte)0);
         }
 
+        // Two sample files: notepad.exe in both (memory 100, then 300), svchost.exe in the first (memory 100).
+        private void WriteTwoSampleFiles()
+        {
+            WriteSampleFile(Path.Combine(dir, "s1.da5"), T0, T0.AddHours(1),
+                ("notepad.exe", T0.AddMinutes(10), T0.AddMinutes(40), 20000000UL, 10000000UL, 100UL),
+                ("svchost.exe", T0.AddHours(-2), null, 5000000UL, 5000000UL, 100UL));
+            WriteSampleFile(Path.Combine(dir, "s2.da5"), T0.AddHours(2), T0.AddHours(3),
+                ("notepad.exe", T0.AddHours(2).AddMinutes(5), T0.AddHours(2).AddMinutes(20), 10000000UL, 0UL, 300UL));
+        }
+
         [Fact]
         public void ProcessSummary_ListsTheProcessesOfTheSampleFilesWithTheirTimes()
         {
-            WriteSampleFile(Path.Combine(dir, "s1.da5"), T0, T0.AddHours(1),
-                ("notepad.exe", T0.AddMinutes(10), T0.AddMinutes(40), 20000000UL, 10000000UL),
-                ("svchost.exe", T0.AddHours(-2), null, 5000000UL, 5000000UL));
-            WriteSampleFile(Path.Combine(dir, "s2.da5"), T0.AddHours(2), T0.AddHours(3),
-                ("notepad.exe", T0.AddHours(2).AddMinutes(5), T0.AddHours(2).AddMinutes(20), 10000000UL, 0UL));
+            WriteTwoSampleFiles();
             File.WriteAllText(Path.Combine(dir, "x.dat"), "not a sample file");
 
             var smry = new ProcessSmryMgr();
@@ -87,23 +96,45 @@ namespace Tests
             Assert.StartsWith("svchost.exe,1.2.3.4,S-1-5-18 ,03/05/2024 08:00:00,01:00:00,1,0.5,0.5,", lines.Single(l => l.StartsWith("svchost.exe")));
         }
 
-        [Fact]
-        public void AnalyzerExe_WritesThePlistOfTheFolderNamedOnTheCommandLine()
+        private string RunAnalyzerExe(string registry)
         {
-            WriteSampleFile(Path.Combine(dir, "s1.da5"), T0, T0.AddHours(1), ("notepad.exe", T0.AddMinutes(10), T0.AddMinutes(40), 20000000UL, 0UL));
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Path.GetDirectoryName(typeof(smgr).Assembly.Location), "Analyzer.exe") + "\" \"" + dir + "\"")
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Path.GetDirectoryName(typeof(smgr).Assembly.Location), "Analyzer.exe") + "\" \"" + dir + "\" /sysinfo/serialnum=sn42 /sysinfo/model=xps13 /configinfo/saveplistforupload=yes")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
             };
+            if (registry != null)
+                psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             using (Process p = Process.Start(psi))
             {
                 string output = p.StandardOutput.ReadToEnd();
                 Assert.True(p.WaitForExit(60000));
-                Assert.Contains("# of files read: 1", output);
+                return output;
             }
-            Assert.Contains(File.ReadAllLines(Directory.GetFiles(dir, "*.plist").Single()), l => l.StartsWith("notepad.exe,1.2.3.4,"));
+        }
+
+        [Fact]
+        public void AnalyzerExe_RunsTheEngineOnTheFolderWithItsOptionsOnlyWhenEnrolled()
+        {
+            WriteTwoSampleFiles();
+            string upload = Path.Combine(dir, "UpldReports");
+
+            // a registry of its own, without the collector's enrollment value: only Main's own plist in the folder
+            Assert.Contains("# of files read: 2", RunAnalyzerExe(Path.Combine(dir, "registry")));
+            Assert.False(Directory.Exists(upload));
+            Assert.Single(Directory.GetFiles(dir, "*.plist"));
+
+            // enrolled as the collector's installer does: the engine's plist, for upload, with the system info of the options
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(EsrvKey))
+                key.SetValue("run", 1, RegistryValueKind.DWord);
+            RunAnalyzerExe(null);
+            string[] lines = File.ReadAllLines(Directory.GetFiles(upload, "*.plist").Single());
+            Assert.Contains("serialNum=sn42", lines);
+            Assert.Contains("modelVersion=xps13", lines);
+            // ...,avgMemory,peakMemory,processDesc,processCompany: svchost.exe was seen in one file only
+            Assert.EndsWith(",200,300,,", lines.Single(l => l.StartsWith("notepad.exe,")));
+            Assert.EndsWith(",100,100,,", lines.Single(l => l.StartsWith("svchost.exe,")));
         }
 
         private static Interval.dtConfigInfo NoUpload()

@@ -153,7 +153,7 @@ namespace Analyzer
                         di.Create();
 
                     //now move the file in the upload dir for upload purpose
-                    File.Move(sourceDir + "\\" + pListFileName, Path.Combine(DTConfig.DirName, DtScpWifiConfigSetup.UPLOAD_DIR, pListFileName));
+                    File.Move(sourceDir + Path.DirectorySeparatorChar + pListFileName, Path.Combine(DTConfig.DirName, DtScpWifiConfigSetup.UPLOAD_DIR, pListFileName));
                 }
                 catch (Exception e1)
                 {
@@ -306,6 +306,12 @@ namespace Analyzer
 
             FgndReports fgndReports = new FgndReports();
             psMgr.saveProcessSummary(directory, default(dtSysInfo), fgndReports, new dtConfigInfo(dtConfigInfo.SaveDtreeFlag.No, dtConfigInfo.SaveForUploadFlag.No, dtConfigInfo.SaveAsPreviousFlag.No, ""));
+
+            // the analyzer engine over the folder's sample files, with the system and config info of the options
+            dtSysInfo sysInfo = default(dtSysInfo);
+            dtConfigInfo configInfo = new dtConfigInfo(dtConfigInfo.SaveDtreeFlag.No, dtConfigInfo.SaveForUploadFlag.No, dtConfigInfo.SaveAsPreviousFlag.No, "");
+            configInfo.SetFromOptions(sysInfo.SetFromOptions(args.Skip(1).ToList()));
+            new Interval(directory, DateTime.MinValue, DateTime.MaxValue, configInfo, sysInfo);
 
             if (!Console.IsInputRedirected) Console.ReadKey();
         }
@@ -510,7 +516,7 @@ namespace Analyzer
                         {
                             //Take the average of existing and new memory
                             int j = 13;
-                            procSmryData.stats[j] = (ulong)(procSmryData.stats[j] / 2.0 + oneProc.stats[j] / 2.0);
+                            procSmryData.stats[j] = _procListCurrDay.processList.ContainsKey(processKey) ? (ulong)(procSmryData.stats[j] / 2.0 + oneProc.stats[j] / 2.0) : oneProc.stats[j];
 
                             //Take the max of the peaks
                             j = 14;

@@ -85,7 +85,7 @@ namespace Analyzer
             readProcTable(filename);
 
             // Get SecurityIdentifier id for the account
-            sid = wid.User;
+            try { sid = wid.User; } catch (NotImplementedException) { } // Mono has no user SID (WindowsIdentity.User)
             username = wid.Name;
 
             CenterProcessorkey = HKLMLocalMachine.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor");

@@ -10,7 +10,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// DSAServiceHelper's commands, each run as its own process against a DSATray that the test starts.
+    /// DSAServiceHelper's commands, each run as its own process against a DSATray that the test starts on the X display
+    /// of DISPLAY (Xvfb :99 in .ci/run).
     /// </summary>
     public class TrayTests : IDisposable
     {
@@ -144,7 +145,6 @@ namespace Tests
             startInfo.EnvironmentVariables["ProgramData"] = _dir;
             startInfo.EnvironmentVariables["ProgramFiles"] = Path.Combine(_dir, "pf");
             startInfo.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(_dir, "local");
-            startInfo.EnvironmentVariables.Remove("DISPLAY");
             return startInfo;
         }
 

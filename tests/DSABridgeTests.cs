@@ -71,7 +71,8 @@ namespace Tests
             Assert.Equal(Result.Success, result);
             Assert.Equal(100u, percent);
 
-            Assert.Equal(Result.Success, session.StartInstallingUpdate(101));
+            // The service takes the install once the session turns Ready, a moment after the progress reads Downloaded
+            Assert.True(ServiceTests.Service.WaitFor(() => session.StartInstallingUpdate(101) == Result.Success));
             var progress = new List<Result>();
             Assert.True(ServiceTests.Service.WaitFor(() =>
             {

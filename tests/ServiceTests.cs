@@ -64,7 +64,7 @@ namespace Tests
             _service.Download(101);
             File.Delete(_service.BiosValues);
 
-            _service.Post("install", "{\"ids\":[101],\"mode\":0}");
+            _service.PostOnceTaken("install", "{\"ids\":[101],\"mode\":0}");
             _service.WaitForStatus("install/progress", "Installs", 101, 0);
             Assert.True(Service.WaitFor(() => File.Exists(_service.BiosValues)), "the installer did not run");
         }
@@ -251,16 +251,22 @@ namespace Tests
                 WaitForStatus("download/progress", "Downloads", id, 5);
             }
 
-            /// <summary>
-            /// Starts a download once the service takes it (it refuses one while the session is still downloading).
-            /// </summary>
             public void StartDownload(int id)
+            {
+                PostOnceTaken("download", $"{{\"ids\":[{id}]}}");
+            }
+
+            /// <summary>
+            /// Posts once the service takes it: it refuses a download while the session is still downloading, and an
+            /// install until the session turns Ready, a moment after the progress reads Downloaded.
+            /// </summary>
+            public void PostOnceTaken(string method, string body)
             {
                 Assert.True(WaitFor(() =>
                 {
                     try
                     {
-                        Post("download", $"{{\"ids\":[{id}]}}");
+                        Post(method, body);
                         return true;
                     }
                     catch (WebException)

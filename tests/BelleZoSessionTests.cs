@@ -45,7 +45,7 @@ namespace Tests
             _data = Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName;
             _downloads = Directory.CreateDirectory(Path.Combine(_dir, "Downloads")).FullName;
             Directory.CreateDirectory(Path.Combine(_dir, "Logs"));
-            _server = new WebServer(FreePort(), _data);
+            _server = new WebServer(BelleZoTests.FreePort(), _data);
             SetSetting("DataSourceDirectory", _server.Prefix + "config/");
             SetSetting("DsaDirectory", _dir);
             SetSetting("DownloadsDirectory", _downloads);
@@ -126,19 +126,19 @@ namespace Tests
             Start();
 
             _session.StartDownloads(new uint[] { 101 }).Wait();
-            Assert.True(WaitFor(() => Download(101).Status == DownloadState.Downloaded));
+            Assert.True(ServiceTests.Service.WaitFor(() => Download(101).Status == DownloadState.Downloaded));
             Assert.Equal(_payload.Length, Download(101).BytesDownloaded);
             string folder = Path.Combine(_downloads, SessionController.DOWNLOAD_DIRECTORY_SUBFOLDER);
-            Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, "chipset.exe"))));
+            Assert.True(ServiceTests.Service.WaitFor(() => File.Exists(Path.Combine(folder, "chipset.exe"))));
             Assert.Equal(_payload, File.ReadAllBytes(Path.Combine(folder, "chipset.exe")));
 
             WriteRecords(Record(102, "99.2", $"http://127.0.0.1:{((IPEndPoint)slow.LocalEndpoint).Port}/slow.exe", _payload));
             _session.GetResultsRefresh(UserLanguage.En, _settings);
             _session.StartDownloads(new uint[] { 102 }).Wait();
-            Assert.True(WaitFor(() => Download(102).BytesDownloaded > 0));
+            Assert.True(ServiceTests.Service.WaitFor(() => Download(102).BytesDownloaded > 0));
             _session.CancelDownload(102);
             release.Set();
-            Assert.True(WaitFor(() => Download(102).Status == DownloadState.Cancelled));
+            Assert.True(ServiceTests.Service.WaitFor(() => Download(102).Status == DownloadState.Cancelled));
             Assert.False(File.Exists(Path.Combine(folder, "slow.exe")));
             slow.Stop();
             serving.Wait();
@@ -150,11 +150,11 @@ namespace Tests
             WriteRecords(Record(101, "99.1", _server.Prefix + "payload/chipset.exe", _payload));
             Start();
             _session.StartDownloads(new uint[] { 101 }).Wait();
-            Assert.True(WaitFor(() => Download(101).Status == DownloadState.Downloaded));
+            Assert.True(ServiceTests.Service.WaitFor(() => Download(101).Status == DownloadState.Downloaded));
 
             // The progress reads Downloaded a moment before the session turns Ready for installs.
             bool started = false;
-            Assert.True(WaitFor(() => started || (started = TryStartInstall(101))));
+            Assert.True(ServiceTests.Service.WaitFor(() => started || (started = TryStartInstall(101))));
             var detail = _session.GetInstallDetail(101);
 
             Assert.Equal(Path.Combine(_downloads, SessionController.DOWNLOAD_DIRECTORY_SUBFOLDER), detail.DownloadDirectory);
@@ -279,15 +279,6 @@ namespace Tests
             }
         }
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            return condition();
-        }
-
         private string Record(int id, string version, string url, byte[] payload)
         {
             return $"{{\"Id\":{id},\"Name\":\"Intel Chipset Device Software\",\"Version\":\"{version}\",\"DisplayReleaseDate\":\"2024-02-01T00:00:00\",\"InstallOptions\":\"-s\"," +
@@ -309,15 +300,6 @@ namespace Tests
         private void WriteData(string path, object content)
         {
             BelleZoTests.WriteFile(Path.Combine(_data, path), content);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

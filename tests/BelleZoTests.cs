@@ -36,11 +36,7 @@ namespace Tests
         {
             _data = Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName;
             _downloads = Directory.CreateDirectory(Path.Combine(_dir, "downloads")).FullName;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server = new WebServer(port, _data);
+            _server = new WebServer(FreePort(), _data);
             SetSetting("DataSourceDirectory", _server.Prefix + "config/");
             SetSetting("DownloadsDirectory", _downloads);
             Global.Telemetry = new TelemetryController(new FileSystemTelemetry(_dir, "1.0"), "1.0");
@@ -217,6 +213,15 @@ namespace Tests
             {
                 return BitConverter.ToString(sha1.ComputeHash(bytes)).Replace("-", string.Empty).ToLowerInvariant();
             }
+        }
+
+        internal static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
     }
 }

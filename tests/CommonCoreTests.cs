@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -279,11 +278,7 @@ namespace Tests
             string folder = Path.Combine(_dir, "web");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, name), content);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return new WebServer(port, folder);
+            return new WebServer(BelleZoTests.FreePort(), folder);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -169,7 +168,7 @@ namespace Tests
             public Service()
             {
                 string web = Path.Combine(_dir, "web");
-                int webPort = FreePort();
+                int webPort = BelleZoTests.FreePort();
                 string slowPayload = $"http://127.0.0.1:{StartSlowServer()}/tool.exe";
                 Payload = File.ReadAllBytes(Path.Combine(BinDirectory, "WindowsRegistry.exe"));
                 DownloadFolder = Path.Combine(_dir, "downloads", "Intel Driver and Support Assistant");
@@ -183,7 +182,7 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(web, "payload"));
                 File.WriteAllBytes(Path.Combine(web, "payload", "chipset.exe"), Payload);
                 Write(web, "api/dsa/records.json", "[" +
-                    Record(101, "Intel Chipset Device Software", "10.1.2.3", $"http://127.0.0.1:{webPort}/payload/chipset.exe", Sha1(Payload), Payload.Length, $"\"Category\":4,\"DetectionType\":0,\"DetectionValues\":[\"{intelDevice}\"]") + "," +
+                    Record(101, "Intel Chipset Device Software", "10.1.2.3", $"http://127.0.0.1:{webPort}/payload/chipset.exe", BelleZoTests.Sha1(Payload), Payload.Length, $"\"Category\":4,\"DetectionType\":0,\"DetectionValues\":[\"{intelDevice}\"]") + "," +
                     Record(102, "Intel Tool", "2.0.0.0", slowPayload, "00", 100000, $"\"Category\":14,\"DetectionType\":1,\"DetectionValues\":[\"{ToolGuid}\"],\"Version\":\"2.0.0.0\"") + "]");
                 Write(_dir, "registry/LocalMachine/software/intel/dsa/values.xml", Values(("DataSourceDirectory", $"http://127.0.0.1:{webPort}/config/"), ("DownloadsDirectory", Path.Combine(_dir, "downloads"))));
                 Write(_dir, $"registry/LocalMachine/software/microsoft/windows/currentversion/uninstall/{ToolGuid}/values.xml", Values(("DisplayName", "Intel Tool"), ("DisplayVersion", "1.0.0.0")));
@@ -401,26 +400,7 @@ namespace Tests
 
             private static void Write(string folder, string path, string content)
             {
-                string file = Path.Combine(folder, path);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, content);
-            }
-
-            private static int FreePort()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                return port;
-            }
-
-            private static string Sha1(byte[] bytes)
-            {
-                using (var sha1 = SHA1.Create())
-                {
-                    return BitConverter.ToString(sha1.ComputeHash(bytes)).Replace("-", string.Empty).ToLowerInvariant();
-                }
+                BelleZoTests.WriteFile(Path.Combine(folder, path), content);
             }
         }
     }

@@ -31,6 +31,7 @@ namespace Analyzer {
 
                 foreach (KeyValuePair<int, int> kvp2 in kvp.Value) {
                     sparseSamples += kvp2.Value;
+                    sparseSum += (kvp2.Key + 5) * kvp2.Value;  // center of bin
                 }
 
                 sw.Write(
@@ -241,7 +242,7 @@ namespace Analyzer {
                     sparseSum += (kvp2.Key + (2.0 * kvp2.Key)) / 2 * kvp2.Value;
                 }
 
-                sw.Write("{0},{1},{2}", "LastRSS:", sparseSamples, sparseSum / sparseSamples);
+                sw.Write(",{0},{1},{2}", "LastRSS:", sparseSamples, sparseSum / sparseSamples);
 
                 brief0 = (brief ? ",{0},{1}" : ",  [{0},{1}]");
                 foreach (KeyValuePair<int, int> kvp2 in wifiConnectedTable.lastRssDict[kvp1.Key])
@@ -276,12 +277,10 @@ namespace Analyzer {
             foreach (KeyValuePair<DateTime, SortedDictionary<string, SortedDictionary<string, int>>> kvp1 in
                  wifiErrorTable.errorDict) {
 
-                sw.Write("{0},", kvp1.Key.Date.ToString(dateFormat));
-
                 foreach (KeyValuePair<string, SortedDictionary<string, int>> kvp2 in kvp1.Value) {
 
-                    sw.Write("{0}", kvp2.Key);
-                    string brief0 = (brief ? "{0},{1}," : ",  [{0},{1}]");
+                    sw.Write("{0},{1}", kvp1.Key.Date.ToString(dateFormat), kvp2.Key);
+                    string brief0 = (brief ? ",{0},{1}" : ",  [{0},{1}]");
                     foreach (KeyValuePair<string, int> kvp3 in kvp2.Value)
                         sw.Write(brief0, kvp3.Key, kvp3.Value);
                     sw.WriteLine();

@@ -153,7 +153,15 @@ namespace Analyzer
                     CurrDt.DtreeStatistics.LogDtStatNum3WaySplits = (int)ReadDoubleAttribute("LogDtStatNum3WaySplits");
 
                     // Copy just read dtree stats into the Dtree Statistics object
-                    DtreeStatistics = CurrDt.DtreeStatistics;
+                    DtreeStatistics.LogdtInfoGainCutOff = CurrDt.DtreeStatistics.LogdtInfoGainCutOff;
+                    DtreeStatistics.LogdtNodeCriticalMass = CurrDt.DtreeStatistics.LogdtNodeCriticalMass;
+                    DtreeStatistics.LogdtMinSplitOff = CurrDt.DtreeStatistics.LogdtMinSplitOff;
+                    DtreeStatistics.LogdtFractionInMinCluster = CurrDt.DtreeStatistics.LogdtFractionInMinCluster;
+                    DtreeStatistics.LogDtStatNumNodes = CurrDt.DtreeStatistics.LogDtStatNumNodes;
+                    DtreeStatistics.LogDtStatNotCriticalMass = CurrDt.DtreeStatistics.LogDtStatNotCriticalMass;
+                    DtreeStatistics.LogDtStatNotEnoughInfoGain = CurrDt.DtreeStatistics.LogDtStatNotEnoughInfoGain;
+                    DtreeStatistics.LogDtStatNotEnoughSplitOff = CurrDt.DtreeStatistics.LogDtStatNotEnoughSplitOff;
+                    DtreeStatistics.LogDtStatNum3WaySplits = CurrDt.DtreeStatistics.LogDtStatNum3WaySplits;
                     
                     // Read the dtree nodes recursively.
 

@@ -182,6 +182,31 @@ namespace Tests
             AssertSameNodes(tree.RootDTNode, read.Single().DtreeRoot);
         }
 
+        [Fact]
+        public void PreviousReports_ASingleReportIsKeptAndItsSystemTreeFound()
+        {
+            var samples = Enumerable.Range(0, 20).Select(i => new Interval.Sample { timestamp = i * 5, ctrvals = new double[] { 0, 0, i % 2 == 0 ? 10 : 90 } }).ToList();
+            var attribs = new List<dtAttrib> { dtAttrib.dtCtrNetBytesPerSec, dtAttrib.dtCtrDiskBytesPerSec, dtAttrib.dtCtrPercentProcTime };
+            var tree = new GenerateDecisionTree(new List<Interval.filesamples_t> { FileOf("s1.da5", samples) }, out DateTime start, out DateTime end, -1, attribs);
+            // a process tree with elements stands before the system tree
+            var dtrees = new List<dtDtree>
+            {
+                new dtDtree(0, processType.processIgnore, "notepad.exe", "UnkIcon", "notepad", start, end, attribs, tree.RootDTNode) { DtreeStatistics = new dtDtreeStatistics() },
+                new dtDtree(-1, processType.processIgnore, "Whole System", "UnkIcon", "SystemNotProcess", start, end, attribs, tree.RootDTNode) { DtreeStatistics = new dtDtreeStatistics() }
+            };
+            string prevReports = Path.Combine(dir, "PrevReports");
+            Directory.CreateDirectory(prevReports);
+            new DtreeWrite(Path.Combine(prevReports, "DT1.xml")).WriteDtree(dtrees, default(Interval.dtSysInfo), new Interval.dtConfigInfo());
+
+            var writer = new DtreeUserReptWriter(new Interval.dtConfigInfo { DirName = dir, UserReptFileName = "UserRept.xml" });
+            var systemDtrees = new List<dtDtree>();
+            int kept = 0;
+            // one report spans no time, so the spread over its time span has no step
+            Assert.True(System.Threading.Tasks.Task.Run(() => kept = writer.GatherPreviousDtReports(prevReports, systemDtrees, new List<List<dtDtree>>())).Wait(10000));
+            Assert.Equal(1, kept);
+            Assert.Equal("Whole System", systemDtrees.Single().DtMainModuleName);
+        }
+
         private static void AssertSameNodes(dtNode expected, dtNode actual)
         {
             Assert.Equal(expected.NodeName, actual.NodeName);

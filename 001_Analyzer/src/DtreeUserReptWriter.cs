@@ -435,6 +435,9 @@ namespace Analyzer
                         Spot++;
                         Dpass[Hundreds] = true;
                     }
+
+                    // All reports share one start time, so one pass marks the only spot
+                    if (TimeSpan == TimeSpan.Zero) break;
                 }
 
                 // Clean up the list array
@@ -465,7 +468,7 @@ namespace Analyzer
             foreach (List<dtDtree> Dlist in Splay)
             {
                 int dlistJ = 0;
-                while (dlistJ < Dlist.Count && (Dlist[dlistJ].DtProcIdx != -1 && Dlist[dlistJ].DtreeRoot.NumberOfElements == 0))
+                while (dlistJ < Dlist.Count && (Dlist[dlistJ].DtProcIdx != -1 || Dlist[dlistJ].DtreeRoot.NumberOfElements == 0))
                     dlistJ++;
 
                 if (dlistJ < Dlist.Count)
@@ -1964,7 +1967,7 @@ namespace Analyzer
 
                 ImursLevel += WriteIconMessage(GroupId[Balance], LowRangeTopApp, HighRangeTopApp, ScaleAndScore(1.0, ScoreBalance, LowRangeTopApp, HighRangeTopApp));
 
-                MidTopApp += GroupScore[Balance] / GroupCount[Balance];
+                MidTopApp += ScaleAndScore(1.0, ScoreBalance, LowRangeTopApp, HighRangeTopApp);
             }
 
             // Take the average over the number of groups

@@ -94,7 +94,7 @@ namespace Analyzer
                     }
 
                     int sisize = filesamples[i].samples.Count;
-                    if ((Samples + sisize) > 8200)
+                    if (Samples > 0 && (Samples + sisize) > 8200)
                     {
                         break;
                     }
@@ -108,7 +108,7 @@ namespace Analyzer
         /// Right size the generic samples clarify
             if (GenericSamples.Count > 8200)
             {
-                GenericSamples.RemoveRange(0, GenericSamples.Count - Samples);
+                GenericSamples.RemoveRange(0, Math.Max(0, GenericSamples.Count - Samples));
             }
 
             SamplesInDtree = GenericSamples.Count;

@@ -195,7 +195,7 @@ namespace Analyzer
                                         0,
                                         "",
                                         InternalGuid.RegOption.NonVolatile,
-                                        InternalGuid.RegSAM.Write,
+                                        InternalGuid.RegSAM.Write | InternalGuid.RegSAM.WOW64_64Key,
                                             ref securityAttributes,
                                         out reg_key,
                                         out result);              

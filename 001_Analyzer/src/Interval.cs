@@ -1350,7 +1350,7 @@ namespace Analyzer {
 				int[] modtrans = new int[sm.Modules.Length];
 				for (int i = 0; i < sm.Modules.Length; i++) {
 					modinfo_t mi = sm.Modules[i];
-					string fileVersion = utils.cvtversion(mi.version.dwFileVersionMS, mi.version.dwProductVersionLS);
+					string fileVersion = utils.cvtversion(mi.version.dwFileVersionMS, mi.version.dwFileVersionLS);
 					string productVersion = utils.cvtversion(mi.version.dwProductVersionMS, mi.version.dwProductVersionLS);
 					DateTime fileTime = DateTime.FromFileTime(mi.filetime);
 					int modidx;
@@ -1426,7 +1426,7 @@ namespace Analyzer {
 				if (sm.hdr.version >= 6) {
 					for (int i = 0; i < sm.Procs.Length; i++) {
 						procinfo_t pi = sm.Procs[i];
-						pidToModule[pi.pid] = pi.main_module;
+						pidToModule[pi.pid] = i;
 					}
 				}
 
@@ -1446,6 +1446,7 @@ namespace Analyzer {
 							sampidx++;
 						int skipped = sampidx - skipStart;
 						globalData.addmsg("File " + file.path + " sample " + skipStart.ToString() + " not header; skipped " + skipped.ToString());
+						continue;
 					}
 					count = sm.Samples[sampidx].index;
 					timestamp = sm.Samples[sampidx].ival;
@@ -1598,7 +1599,9 @@ namespace Analyzer {
 							}
 						}
 						ctridx = (int)sm.Samples[sampidx].index;
-						if (sm.hdr.version >= 6) {
+						sampleTypes itype = sm.Samples[sampidx].type;
+						if (sm.hdr.version >= 6 && itype != sampleTypes.sampleCtr && itype != sampleTypes.sampleIntCtr &&
+							itype != sampleTypes.sampleString) {
 							ctridx = pidToModule[ctridx];
 						}
 						if (globalData.bScanSamplesForSummary && sm.filename.Contains(".da5")) {
@@ -2243,8 +2246,7 @@ namespace Analyzer {
 				overflow.AddRange(argList);
 				foreach (String arg in argList) {
 					char[] charsToTrim = { ',', ' ' };
-					arg.TrimEnd(charsToTrim);
-					string lowarg = arg.ToLower();
+					string lowarg = arg.TrimEnd(charsToTrim).ToLower();
 
 					if (lowarg.StartsWith(modelToken)) {
 						this.Model = lowarg.Remove(0, modelToken.Length);
@@ -2429,8 +2431,7 @@ namespace Analyzer {
 				overflow.AddRange(argList);
 				foreach (String arg in argList) {
 					char[] charsToTrim = { ',', ' ' };
-					arg.TrimEnd(charsToTrim);
-					string lowarg = arg.ToLower();
+					string lowarg = arg.TrimEnd(charsToTrim).ToLower();
 					if (lowarg.StartsWith(SaveForUploadToken)) {
 						SetFlagYesNo(ref SaveForUpload, lowarg, SaveForUploadToken);
 						overflow.Remove(arg);

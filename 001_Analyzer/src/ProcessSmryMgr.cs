@@ -462,6 +462,7 @@ namespace Analyzer
                     if (oneProc.main_module < 0 || oneProc.main_module >= aSmplFlMgr.Modules.Length)
                     {
                         globalData.addmsg("Bad main_module: " + oneProc.main_module.ToString());
+                        continue;
                     }
 
                     string processName = aSmplFlMgr.Modules[oneProc.main_module].modname.ToLowerInvariant();

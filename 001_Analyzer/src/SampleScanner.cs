@@ -223,12 +223,14 @@ namespace Analyzer
 			private DateTime MetaTimeStamp;
 			private double[] MetaCounters;
 			private bool[] MetaCountersAvail;
+			private int[] BinSampleCounts;
 
 			internal MultiCountersHistogram(HistogramWindowFilter histoWinFil, string yAxisCounterName)
 				: base(histoWinFil)
 			{
 				InitializeHistogram(histoWinFil);
 				MetaCounterNum = 2;
+				BinSampleCounts = new int[BinNums];
 				MetaCounters = new double[MetaCounterNum];
 				MetaCountersAvail = new bool[MetaCounterNum];
 				for (int i = 0; i < MetaCounterNum; ++i)
@@ -287,7 +289,8 @@ namespace Analyzer
 									StartTime = sample.TimeStamp;
 								}
 								EndTime = sample.TimeStamp;
-								HistogramValues[Bucket] = HistogramValues[Bucket] * (nrSamples / (1.0 * (nrSamples + 1))) + MetaCounters[YAxisCounterIndex] * (1.0 / (1.0 * (nrSamples + 1)));
+								HistogramValues[Bucket] = HistogramValues[Bucket] * (BinSampleCounts[Bucket] / (1.0 * (BinSampleCounts[Bucket] + 1))) + MetaCounters[YAxisCounterIndex] * (1.0 / (1.0 * (BinSampleCounts[Bucket] + 1)));
+								BinSampleCounts[Bucket]++;
                                 Average = nrSamples / (1.0 * (nrSamples + 1)) * Average + MetaCounters[1] / (1.0 * (nrSamples + 1));
 								nrSamples++;
 							}

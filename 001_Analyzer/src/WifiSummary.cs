@@ -564,7 +564,7 @@ namespace Analyzer
             {
                 if (Interface_Dict.Count > 0)
                 {
-                    sw = new StreamWriter(new FileStream(wifiFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite), new System.Text.UTF8Encoding());
+                    sw = new StreamWriter(new FileStream(wifiFilename, FileMode.Create, FileAccess.ReadWrite), new System.Text.UTF8Encoding());
                     sw.AutoFlush = true;
                     foreach (var element in Interface_Dict)
                     {
@@ -782,7 +782,7 @@ namespace Analyzer
                 if (fileArray.GetLength(0) < 1)
                     return;
 
-                StreamWriter sw = new StreamWriter(new FileStream(concatTo, FileMode.OpenOrCreate, FileAccess.ReadWrite), new System.Text.UTF8Encoding());
+                StreamWriter sw = new StreamWriter(new FileStream(concatTo, FileMode.Create, FileAccess.ReadWrite), new System.Text.UTF8Encoding());
                 sw.AutoFlush = true;
                 sw.WriteLine("[VersionDate]");
                 sw.WriteLine("{0}", DtConfig.VersionDate.ToString("MM\\/dd\\/yyyy HH\\:mm\\:ss"));

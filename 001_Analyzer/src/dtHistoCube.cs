@@ -375,7 +375,7 @@ namespace Analyzer
       // as a directly computed quantity, determined by the overlay of histocube dimensions
       // onto the dtree.  Or not...
 
-      dtbb RootBB = new dtbb(0, maxbucket, Bottoms, NodeVox);
+      dtbb RootBB = new dtbb(0, nbuckets, Bottoms, NodeVox);
       double[,] RootBBAsCube = new double[3, 2];
       DtreeVox.Viewer(RootBBAsCube);
       int[,] RBBView = new int[3, 2];
@@ -744,7 +744,7 @@ namespace Analyzer
         for (int j = 0; j < OnDiag + 1; j++)
         {
           int k = OnDiag - j;
-          if (j >= nbuckets || k >= nbuckets) break;
+          if (j >= nbuckets || k >= nbuckets) continue;
           Dist = Math.Sqrt(Math.Pow((double)j - CenterI, 2) + Math.Pow((double)k - CenterJ, 2));
           if (Attenuate == YesAttenuate) ProjectedDiagIJ.Vector[OnDiag] += Attenuate / (1 + Dist) * Buckets[j, k, 0];
           else ProjectedDiagIJ.Vector[OnDiag] += Buckets[j, k, 0];
@@ -774,7 +774,7 @@ namespace Analyzer
           {
             int n_k = n - n_i - n_j;
             if (!(n_i < nbuckets && n_j < nbuckets && n_k < nbuckets))
-              break;
+              continue;
             dist = Math.Sqrt(Math.Pow((double)n_i - center_i, 2) + Math.Pow((double)n_j - center_j, 2) + Math.Pow((double)n_k - center_k, 2));
             if (Attenuate != NoAttenuate)
               ProjAttenIJK.Vector[n] = ProjAttenIJK.Vector[n] + Attenuate / (1 + dist) * Buckets[n_i, n_j, n_k];

@@ -40,7 +40,8 @@ namespace Analyzer
         for (int j = 0; j < OnDiag + 1; j++)
         {
           int k = OnDiag - j;
-          if (j >= nbuckets || k >= nbuckets) break;
+          if (j >= nbuckets) break;
+          if (k >= nbuckets) continue;
           Dist = Math.Sqrt(Math.Pow((double)j - CenterI, 2) + Math.Pow((double)k - CenterJ, 2));
           if (Attenuate != NoAttenuate) ProjectedDiagIJ.Vector[OnDiag] += Attenuate / (1 + Dist) * Square[j, k];
           else ProjectedDiagIJ.Vector[OnDiag] += Square[j, k];

@@ -224,7 +224,14 @@ namespace Analyzer
                     s2.path = fi4[i].FullName;
                     s2.starttime = DateTime.MinValue;
                     s2.endtime = DateTime.MinValue;
-                    System.IO.BinaryReader br = new System.IO.BinaryReader(fi4[i].OpenRead());
+                    System.IO.BinaryReader br;
+                    try {
+                        br = new System.IO.BinaryReader(fi4[i].OpenRead());
+                    }
+                    catch (Exception e) {
+                        globalData.addmsg("Warning: Could not open summaryfile:" + fi4[i].Name + " Exception message:" + e.Message);
+                        continue;
+                    }
                     s2.hdr = new filehdr_t();
                     s2.sumhdr = new Summarize.summaryhdr();
                     s2.is_summary_file = true;

@@ -95,6 +95,10 @@ namespace Tests
             scheduler.RegisterTask(new RecordingTask("A", "B"));
             scheduler.RegisterTask(new RecordingTask("B", "A"));
             Assert.False(scheduler.VerifySchedule());
+            // the same cycle, each of its tasks also depended on by a task outside it
+            scheduler.RegisterTask(new RecordingTask("C", "A"));
+            scheduler.RegisterTask(new RecordingTask("D", "B"));
+            Assert.False(scheduler.VerifySchedule());
 
             scheduler.UnregisterAllTasks();
             scheduler.RegisterTask(new RecordingTask("A", "missing"));

@@ -562,7 +562,7 @@ namespace AnalyzerTask
             {
                 var execs = _taskExecutions.Values.Select(t => t.TaskExecution);
 
-                Task.WaitAll(execs.ToArray());
+                Task.WaitAll(execs.ToArray(), millisecondstimeout);
             }
             catch (Exception ex)
             {
@@ -639,13 +639,10 @@ namespace AnalyzerTask
             {
                 if (_tasks == null) return;
 
-                var leafTasks = GetLeafTasks();
-                if (leafTasks != null)
+                // Every task is a start point: a cycle may have no task outside it that depends on it
+                foreach (var task in _tasks.Values)
                 {
-                    foreach (var leafTask in leafTasks)
-                    {
-                        ThrowIfThereIsCycle(leafTask, new HashSet<string>());
-                    }
+                    ThrowIfThereIsCycle(task, new HashSet<string>());
                 }
             }
         }

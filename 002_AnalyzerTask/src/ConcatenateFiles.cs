@@ -170,7 +170,7 @@ namespace AnalyzerTask
                 FileInfo[] myFiles = dirInfo.GetFiles(fromFilenames);
                 if (myFiles.GetLength(0) < 1)
                     return;
-                StreamWriter sw = new StreamWriter(new FileStream(concatTo, FileMode.OpenOrCreate, FileAccess.ReadWrite), new UTF8Encoding());
+                StreamWriter sw = new StreamWriter(new FileStream(concatTo, FileMode.Append, FileAccess.Write), new UTF8Encoding());
                 sw.AutoFlush = true;
 
                 if (!concatTo.ToLower().EndsWith(".v8"))

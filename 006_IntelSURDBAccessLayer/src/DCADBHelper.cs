@@ -183,8 +183,8 @@ namespace Intel.SUR.DBAccessLayer
         public static string[] GetInputNameIDsByInputLibraryName(DCADataContext db, string ilName)
         {
             var result = (from il in db.INPUT_LIBRARIES
-                          join i in db.INPUTS on il.ID_INPUT_LIBRARY equals
-                              i.ID_INPUT_LIBRARY
+                          join i in db.INPUTS on new { il.ID_INPUT_LIBRARY, il.SESSION_ID } equals
+                              new { i.ID_INPUT_LIBRARY, i.SESSION_ID }
                           where il.NAME.ToUpper() == ilName.ToUpper()
                           select i.INPUT_DESCRIPTION
                              ).ToArray();

@@ -15,7 +15,7 @@ namespace DSARestService.ClientModels
         /// <summary>
         /// Update IDs that apply to this device
         /// </summary>
-        public List<int> UpdateIds { get; }
+        public List<int> UpdateIds { get; set; }
 
         /// <summary>
         /// Set to false if there is no update available.

@@ -27,7 +27,7 @@ namespace DSARestService
 
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
-        private readonly HttpListener _listener = new HttpListener();
+        private HttpListener _listener = new HttpListener();
         private readonly IClientSettings _clientSettings;
 
         public RestService(IClientSettings clientSettings)
@@ -55,6 +55,7 @@ namespace DSARestService
                 catch (HttpListenerException ex)
                 {
                     Logging.TraceWarning($"Cannot listen on {prefix}: {ex.Message}", GetType());
+                    _listener = new HttpListener();
                 }
             }
 

@@ -128,7 +128,8 @@ namespace BelleZo.Controllers.Flow
 
                 int installerExitCode = ProcessController.GetInstance().WaitForProcessWithTimeout(helperExitCode / 10, INSTALL_TIMEOUT_MILLISECONDS);
                 Logging.TraceInformation($"Installed {id}: installer exit code {installerExitCode}", GetType(), nameof(Install));
-                return InstallationStatus.Success;
+                // -1: the installer could not be waited for (already gone, or not this process's child)
+                return installerExitCode == 0 || installerExitCode == -1 ? InstallationStatus.Success : InstallationStatus.Failed;
             }
             catch (Exception e)
             {

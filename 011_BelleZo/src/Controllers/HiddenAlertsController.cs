@@ -167,6 +167,7 @@ namespace BelleZo.Controllers
                         }
 
                         // Refresh the file for the active overrides only
+                        hiddenAlerts.Remove(hiddenAlert);
                         hiddenAlerts.Add(new HiddenAlertConfig()
                         {
                             Id = alert.Id,

@@ -85,6 +85,7 @@ namespace BelleZo.Controllers.Network
             }
 
             DownloadState = DownloadState.Cancelled;
+            IsCanceled = true;
             DownloadStopped?.Invoke(this,
                 new DownloadStoppedRestEventArgs(_downloadInfo.Id, DownloadState.Cancelled, 0) {WasQueued = WasQueued});
             TraceMethodEnd();

@@ -151,6 +151,12 @@ namespace BelleZo.Controllers.Network
         private void DownloadThread(object stateInfo)
         {
             TraceMethodStart($"stateInfo: {stateInfo}");
+            if (DownloadState == DownloadState.Cancelled)
+            {
+                DownloadThreadExitedEvent.Set();
+                TraceMethodEnd();
+                return;
+            }
             DownloadState = DownloadState.Downloading;
             WasQueued = false;
             DownloadProgress?.Invoke(this, new DataReceivedRestEventArgs(_update.DownloadCenterRecord.RecordId, 0, 100));

@@ -100,10 +100,18 @@ namespace BelleZo.Controllers
         /// </summary>
         public WmiProperty SearchProperty(string wmiNamespace, string wmiClass, string wmiInstance, string wmiProperty)
         {
-            using (var managementObject = new ManagementObject(new ManagementScope(wmiNamespace ?? DEFAULT_NAMESPACE), new ManagementPath(wmiInstance), null))
+            try
             {
-                managementObject.Get();
-                return new WmiProperty(wmiProperty, managementObject[wmiProperty]);
+                using (var managementObject = new ManagementObject(new ManagementScope(wmiNamespace ?? DEFAULT_NAMESPACE), new ManagementPath(wmiInstance), null))
+                {
+                    managementObject.Get();
+                    return new WmiProperty(wmiProperty, managementObject[wmiProperty]);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError(ex, SuppressLogging);
+                return null;
             }
         }
 

@@ -139,8 +139,11 @@ namespace BelleZo.Models.CustomDetection
         {
             var key = moduleName.ToUpperInvariant();
             if (_data.ContainsKey(key))
+            {
+                _data[key].AddRange(maps);
                 return;
-            _data.Add(key, maps);
+            }
+            _data.Add(key, new List<FirmwareMap>(maps));
         }
 
         public void AddMap(String moduleName, FirmwareMap map)

@@ -19,6 +19,13 @@ namespace BelleZo.Models
 
         public void AddMap(string moduleName, FirmwareMap map)
         {
+            var upperCaseModuleName = moduleName.ToUpperInvariant();
+            if (_data.ContainsKey(upperCaseModuleName))
+            {
+                _data[upperCaseModuleName].Add(map);
+                return;
+            }
+
             this.AddMaps(moduleName, new List<FirmwareMap>() { map });
         }
 

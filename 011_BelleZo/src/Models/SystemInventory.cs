@@ -26,12 +26,12 @@ namespace BelleZo.Models
         {
             SystemInventoryNode clone = new SystemInventoryNode()
             {
-                Name = String.Copy(this.Name),
-                Category = String.Copy(this.Category)
+                Name = this.Name == null ? null : String.Copy(this.Name),
+                Category = this.Category == null ? null : String.Copy(this.Category)
             };
 
             if (!this.NameOnly)
-                clone.Value = String.Copy(this.Value);
+                clone.Value = this.Value == null ? null : String.Copy(this.Value);
 
             clone.NameOnly = this.NameOnly;
             clone.IsValueVariable = this.IsValueVariable;

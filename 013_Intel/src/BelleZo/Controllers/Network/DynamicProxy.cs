@@ -7,10 +7,12 @@ namespace BelleZo.Controllers.Network
     {
         public static IWebProxy Proxy { get { return WebRequest.GetSystemWebProxy(); } }
 
+        private ICredentials credentials;
+
         public ICredentials Credentials
         {
-            get { return Proxy.Credentials; }
-            set { Proxy.Credentials = value; }
+            get { return credentials ?? Proxy.Credentials; }
+            set { credentials = value; }
         }
 
         public Uri GetProxy(Uri destination)

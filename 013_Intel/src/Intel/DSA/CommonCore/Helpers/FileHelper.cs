@@ -107,6 +107,13 @@ namespace Intel.DSA.CommonCore.Helpers
                 }
             }
 
+            // Verify that parent directories are safe as well
+            var parent = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(parent))
+            {
+                return IsDirectorySafe(parent);
+            }
+
             return PathSafetyEnum.SafeDirectory;
         }
 

@@ -136,7 +136,6 @@ namespace Intel.DCA.EventLogCollection.Events
             };
 
             string xml = record.ToXml();
-            xml = WebUtility.HtmlDecode(xml);
             using (var stringReader = new StringReader(Regex.Replace(xml, "xmlns=[^>]+", "")))
             {
                 using (var xmlReader = new XmlTextReader(stringReader))
@@ -158,7 +157,7 @@ namespace Intel.DCA.EventLogCollection.Events
                                 m_Log.Log(SvcLogger.LogLevel.Warning, string.Format("More than one field found for key {0} using query {1}, using the 1st field only", output.Key, output.XPath));
                             }
 
-                            data = elements[0].Value;
+                            data = WebUtility.HtmlDecode(elements[0].Value);
 
                             if (!string.IsNullOrWhiteSpace(output.Pattern))
                             {

@@ -539,7 +539,7 @@ namespace WifiAnalyzer
 									strftime('%Y-%m-%d %H:%M:%S',interval_end_local) as interval_end_local, 
 									strftime('%Y-%m-%d %H:%M:%f',ts) as ts,
 									wifi_state,
-									ap_id||'@'||(select count(distinct full_ap_id) from wifi_ap_summary t2 where t2.ts <= t1.ts and cast(t2.ts as date)=cast(t1.ts as date) and t2.ap_id=t1.ap_id) as ap_id,
+									ap_id||'@'||(select count(distinct full_ap_id) from wifi_ap_summary t2 where t2.ts <= t1.ts and date(t2.ts)=date(t1.ts) and t2.ap_id=t1.ap_id) as ap_id,
 									security, 
 									link_speed, 
 									cypher_algorithm, 

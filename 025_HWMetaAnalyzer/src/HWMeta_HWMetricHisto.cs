@@ -2,6 +2,7 @@ using Intel.SUR.Common;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Linq;
 using System.Data;
 
@@ -58,11 +59,11 @@ namespace HWMetaAnalyzer
                         }
                     }
 
-                    double histMetricBinStep = stats.HistogramMax / num_bins;
+                    double histMetricBinStep = (stats.HistogramMax - stats.HistogramMin) / num_bins;
 
                     for (int i = 0; i < (long)num_bins; i++)
                     {
-                        stats.HistBins[i] = i * histMetricBinStep;
+                        stats.HistBins[i] = stats.HistogramMin + i * histMetricBinStep;
                     }
 
                     DataTable tmp_table = db_conn.RetrieveHistogram(stats);
@@ -78,7 +79,7 @@ namespace HWMetaAnalyzer
                     try
                     {
                         // calculate outliers above the min/max for display in the log.
-                        string outliers_query = string.Format(
+                        string outliers_query = string.Format(CultureInfo.InvariantCulture,
                                     @"SELECT 
                                                                     I.input_description
                                                                     ,count(*) as outlier_count
@@ -120,7 +121,7 @@ namespace HWMetaAnalyzer
 
                 if(ia_all_core_turbo_freq_mhz > 0 && ia_ltl_mhz > 0)
                 {
-                    String query_gen_META_IATS_PERCENT_Histo = String.Format(
+                    String query_gen_META_IATS_PERCENT_Histo = String.Format(CultureInfo.InvariantCulture,
                                 @"
                                 select date(t.MEASUREMENT_TIME) as measurement_time, '{0}' as metric_name, T.PRIVATE_DATA as instance, COUNT(*) as samples, ROUND(AVG(adjusted_value),2) as mean, 
                                 cast(0 as float) as HistMin,100.0 as HistMax,

@@ -31,7 +31,7 @@ namespace HWMetaAnalyzer
                 options.Logger.Log(SvcLogger.LogLevel.Warning, "HW metric stats data policy config not found. HWMetricStats will use default values.");
 
                 var message = String.Join(", ", DefaultKnownHWILMetricsList.Select(metric => metric.MetricName));
-                metricWhitelistLike = BuildMetricQueryCondition(DefaultKnownHWILMetricsList, false);
+                metricWhitelistLike = BuildMetricQueryCondition(DefaultKnownHWILMetricsList, true);
             }
             else
             {
@@ -110,7 +110,7 @@ namespace HWMetaAnalyzer
                     {
                         if (metric.MaxValue > 0)
                         {
-                            queryFilters.Add(String.Format("(I.input_description LIKE ( '{0}' ) AND D.VALUE < {1})", EscapeSqlLiteral(metric.MetricName), metric.MaxValue));
+                            queryFilters.Add(String.Format(System.Globalization.CultureInfo.InvariantCulture, "(I.input_description LIKE ( '{0}' ) AND D.VALUE < {1})", EscapeSqlLiteral(metric.MetricName), metric.MaxValue));
                         }
                         else
                         {
@@ -127,7 +127,7 @@ namespace HWMetaAnalyzer
                 }
             }
 
-            queryCondition = String.Join(" || ", queryFilters);
+            queryCondition = String.Join(whitelist ? " OR " : " AND ", queryFilters);
 
             return queryCondition;
         }

@@ -23,16 +23,11 @@ namespace DSABridge.Managed
             _scanCache = new Scan();
 
             Service = new Service();
-            Service.GetServiceStatus(out bool isInstalled, out bool serviceRunning);
-
-            if (isInstalled && serviceRunning)
-            {
-                RestClient = new RestClient();
-                Graphics = new Graphics();
-                Download = new Download();
-                Install = new Install();
-                SelfUpdate = new SelfUpdate();
-            }
+            RestClient = new RestClient();
+            Graphics = new Graphics();
+            Download = new Download();
+            Install = new Install();
+            SelfUpdate = new SelfUpdate();
         }
 
         #endregion

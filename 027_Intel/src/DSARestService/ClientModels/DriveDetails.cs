@@ -6,7 +6,8 @@ namespace DSARestService.ClientModels
     public class DriveDetails
     {
         public string Caption { get; set; }
-        public List<Dictionary<string, string>> Properties { get; }
+        [JsonInclude]
+        public List<Dictionary<string, string>> Properties { get; private set; }
 
         public DriveDetails()
         {

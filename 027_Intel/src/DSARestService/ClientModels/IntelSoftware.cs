@@ -6,7 +6,7 @@ namespace DSARestService.ClientModels
     public class IntelSoftware
     {
         public string Name { get; set; }
-        public List<int> UpdateIds { get; }
+        public List<int> UpdateIds { get; set; }
         public bool UpdateApplicable { get; set; }
         public bool UpToDate { get; set; }
         public string Version { get; set; }

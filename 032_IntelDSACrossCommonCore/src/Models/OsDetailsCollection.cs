@@ -74,7 +74,7 @@ namespace Intel.DSA.CrossCommonCore.Models
         /// <returns>An OsDetails with the specified DSA ID</returns>
         public OsDetails FindByDsaId (string dsaId)
         {
-            return _osList.SingleOrDefault(o => o.DsaId == dsaId);
+            return _osList.FirstOrDefault(o => o.DsaId == dsaId);
         }
 
         /// <summary>

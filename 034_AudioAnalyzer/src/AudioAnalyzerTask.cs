@@ -445,6 +445,7 @@ namespace AudioAnalyzer
                         if (state == 1)
                         {
                             device.IsCurrentDeviceFormat = true;
+                            device.Ts = ts;
                         }
                         found = true;
                     }

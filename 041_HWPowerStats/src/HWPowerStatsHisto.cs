@@ -83,9 +83,9 @@ namespace HWPowerStats
                                                             SvcLogger logger)
         {
             DataTable result_table = new DataTable();
+            DBQueryEngine db = new DBQueryEngine();
             try
             {
-                DBQueryEngine db = new DBQueryEngine();
                 if (!db.InitDBConnection(dbFileName, logger))
                 {
                     throw  new Exception("Failed to connect to DB");
@@ -190,6 +190,10 @@ namespace HWPowerStats
             catch (Exception e)
             {
                 throw new Exception(String.Format("Exception encountered during GenerateICLInstantFrequencyHistogram. Details: {0}", e.ToString()));
+            }
+            finally
+            {
+                db.CloseDBConnection();
             }
             return result_table;
         }

@@ -312,6 +312,8 @@ namespace ICLSamplerAnalyzerTask
                         where I.INPUT_DESCRIPTION IN('ICL:STS::GT_TEMPERATURE:CENTIGRADE:', 'ICL:STS::GT_FREQ:MHZ:')
                         group by measurement_time, private_data having count(*) > 0
                     )
+                    where {gtTurboFrequency} >= 200
+                    group by MetricType
                 ) results
                 cross join
                 NrsTemp

@@ -32,10 +32,10 @@ namespace SamplerTimeSeriesAnalyzerTask
                 try
                 {
                     // Read all the lines in the file into an array. Split each line around the equals sign (removing the equals sign as we go)
-                    // Populate a dictionary with the key before the equals (trimmed) and the value after the equals (trimmed), for each line.
+                    // Populate a dictionary with the key before the equals (trimmed) and the value after the equals (trimmed), for each line that has an equals sign.
                     // Use InvariantCultureIgnoreCase so that when we query the dictionary we don't need to worry about capitalization.
-                    string[][] parsedLines = File.ReadAllLines(configFileLocation).Select(l => l.Split(new char[] { '=' })).ToArray();
-                    Dictionary<string, string> parsedConfig = parsedLines.ToDictionary(s => s[0].Trim(), s => s[1].Trim(), StringComparer.InvariantCultureIgnoreCase);
+                    string[][] parsedLines = File.ReadAllLines(configFileLocation).Select(l => l.Split(new char[] { '=' })).Where(s => s.Length >= 2).ToArray();
+                    Dictionary<string, string> parsedConfig = parsedLines.GroupBy(s => s[0].Trim(), StringComparer.InvariantCultureIgnoreCase).ToDictionary(g => g.Key, g => g.Last()[1].Trim(), StringComparer.InvariantCultureIgnoreCase);
 
                     // Look in dictionary with our MAX_SAMPLES key for max samples
                     if (!parsedConfig.TryGetValue("max_samples", out MaxSamples))

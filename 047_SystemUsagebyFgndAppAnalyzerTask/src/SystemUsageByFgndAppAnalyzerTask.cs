@@ -116,7 +116,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
                 }
                 
 
-                string filter_query_string = String.Format("DesktopRatio>{0} ",
+                string filter_query_string = String.Format(System.Globalization.CultureInfo.InvariantCulture, "DesktopRatio>{0} ",
                                                             _systemUsagebyFgndAppConfig.AppDesktopOccupancyThreshold);
 
                 string sort_exp = "measurement_time asc";

@@ -17,6 +17,7 @@ namespace TextExtractorAnalyzerTask
 	internal static readonly string DATETIME_FORMAT_ATL = "yyyy-MM-dd HH:mm:ss";
 	private long MAX_TARGET_FILE_SIZE_BYTES = 2000000;
 	private string V8Header = "";
+	private bool outputWritten = false;
 
         public TextExtractorAnalyzerTask(List<string> dependencies, string paramString = null)
             : base(TextExtractorAnalyzerTask.ID, dependencies, paramString)
@@ -153,7 +154,7 @@ namespace TextExtractorAnalyzerTask
                                 string stringToSave = String.Join(System.Environment.NewLine, blackListedompatibleLines.ToArray());
                                 writeOutputFile(destOutputFile,stringToSave,options);
 
-				if (deleteAfterCopy) {
+				if (deleteAfterCopy && outputWritten) {
 				    deleteFile(System.IO.Path.Combine(searchPath, searchFile));					
 				}
 
@@ -227,6 +228,7 @@ namespace TextExtractorAnalyzerTask
 	private void writeOutputFile(string outputFileName, string fileContents, AnalyzerTaskExecutionOptions options)
 	{
 
+	    outputWritten = false;
 	    string starttimestring = options.StartTime.ToString("yyyyMMddHHmmss");
 
 	    // file name is tagged with destination filename, and a timestamp
@@ -261,6 +263,7 @@ namespace TextExtractorAnalyzerTask
 		sw.Write(dataToWrite);
 
 		sw.Close();
+		outputWritten = true;
 	    }
 	    catch (Exception ex)
 	    {

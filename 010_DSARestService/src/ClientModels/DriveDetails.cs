@@ -16,7 +16,8 @@ namespace DSARestService.ClientModels
         /// <summary>
         /// Properties about this drive.
         /// </summary>
-        public List<Dictionary<string, string>> Properties { get; }
+        [JsonInclude]
+        public List<Dictionary<string, string>> Properties { get; private set; }
 
         /// <summary>
         /// Default constructor.

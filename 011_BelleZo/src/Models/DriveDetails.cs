@@ -15,7 +15,8 @@ namespace BelleZo.Models
         /// <summary>
         /// Gets detailed properties of the drive.
         /// </summary>
-        public List<Dictionary<string, string>> Properties { get; }
+        [System.Text.Json.Serialization.JsonInclude]
+        public List<Dictionary<string, string>> Properties { get; private set; }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DriveDetails"/> class.

@@ -15,7 +15,7 @@ namespace BelleZo.Models
         /// <summary>
         /// Gets the list of update IDs referenced by this device.
         /// </summary>
-        public List<int> UpdateIds { get; }
+        public List<int> UpdateIds { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating whether there is an update applicable to this device.

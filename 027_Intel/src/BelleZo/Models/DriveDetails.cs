@@ -9,7 +9,8 @@ namespace BelleZo.Models
     {
         public string Caption { get; set; }
 
-        public List<Dictionary<string, string>> Properties { get; }
+        [JsonInclude]
+        public List<Dictionary<string, string>> Properties { get; private set; }
 
         public DriveDetails()
         {

@@ -10,7 +10,7 @@ namespace BelleZo.Models
     {
         public string Name { get; set; }
 
-        public List<int> UpdateIds { get; }
+        public List<int> UpdateIds { get; set; }
 
         public bool UpdateApplicable { get; set; }
 

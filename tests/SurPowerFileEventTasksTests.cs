@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// SUR analyzers, part 3: the EF6 tasks (018, 044) and the tasks that read files, programs and event logs (046, 048, 004, 015).
+    /// SUR analyzers: the EF6 tasks (018, 044) and the tasks that read files, programs and event logs (046, 048, 004, 015).
     /// </summary>
     public class SurPowerFileEventTasksTests : IDisposable
     {
@@ -33,7 +33,7 @@ INSERT INTO COUNTERS_DOUBLE_TIME_DATA VALUES ('2024-05-06 08:05:00', 10, 5, '', 
   ('2024-05-06 08:05:00', 11, 800, '', 1), ('2024-05-06 08:35:00', 11, 2400, '', 1), ('2024-05-06 09:05:00', 11, 2400, '', 1),
   ('2024-05-06 08:05:00', 12, 1024, '', 1), ('2024-05-06 09:05:00', 12, 2048, '', 1);";
 
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "surtest3_" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "surtest_" + Guid.NewGuid().ToString("N"));
         private readonly string _data;
         private readonly SvcLogger _logger;
 

@@ -28,7 +28,7 @@ namespace DSAService
         private static int Main(string[] args)
         {
             Logging = new LoggingController(true);
-            NetworkLogging = Common.IsProdBuild() ? (Intel.DSA.CommonCore.Interfaces.ILogging)new NoLogging() : Logging;
+            NetworkLogging = Common.IsProdBuild() ? new NoLogging() : Logging;
             Logging.Initialize(DsaApp.Settings.GetDsaServiceLogDirectory(), SERVICE_LOG, false, true);
             Common.DsaVersion = Assembly.GetExecutingAssembly().GetName().Version;
             Common.DsaVersionString = Common.DsaVersion.ToString();

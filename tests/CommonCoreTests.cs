@@ -268,9 +268,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Serves one body on 127.0.0.1, with a Last-Modified date, and answers 304 to If-Modified-Since.
-        /// </summary>
-        /// <summary>
         /// The web-server stand-in, serving one file with the given content on a free loopback port.
         /// </summary>
         private WebServer Serve(string name, string content)

@@ -36,7 +36,7 @@ namespace Tests
         {
             var client = new RestClient();
 
-            Assert.InRange(client.ServicePort.Value, 28385, 28389);
+            Assert.Contains(client.ServicePort.Value, Config.HttpBindingPorts);
             Assert.Equal(client.ServicePort, client.RequestBuilder.Port);
         }
 

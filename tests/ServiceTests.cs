@@ -8,6 +8,8 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using DSACommunicationServiceProxy;
+using DownloadState = BelleZo.Models.DownloadState;
+using InstallationStatus = BelleZo.Models.InstallationStatus;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -52,9 +54,9 @@ namespace Tests
             Assert.Equal(_service.Payload, File.ReadAllBytes(Path.Combine(_service.DownloadFolder, "chipset.exe")));
 
             _service.StartDownload(102);
-            _service.WaitForStatus("download/progress", "Downloads", 102, 3);
+            _service.WaitForStatus("download/progress", "Downloads", 102, (int)DownloadState.Downloading);
             _service.Post("download/cancel", "{\"id\":102}");
-            _service.WaitForStatus("download/progress", "Downloads", 102, 9);
+            _service.WaitForStatus("download/progress", "Downloads", 102, (int)DownloadState.Cancelled);
         }
 
         [Fact]
@@ -64,7 +66,7 @@ namespace Tests
             File.Delete(_service.BiosValues);
 
             _service.PostOnceTaken("install", "{\"ids\":[101],\"mode\":0}");
-            _service.WaitForStatus("install/progress", "Installs", 101, 0);
+            _service.WaitForStatus("install/progress", "Installs", 101, (int)InstallationStatus.Success);
             Assert.True(Service.WaitFor(() => File.Exists(_service.BiosValues)), "the installer did not run");
         }
 
@@ -108,7 +110,7 @@ namespace Tests
                     Assert.Contains(detection.Devices, d => d.UpdatedDriver.Id == 101 && d.UpdatedDriver.IsUpdate);
 
                     external.StartDownload(detection.SessionId, new uint[] { 101 });
-                    Assert.True(Service.WaitFor(() => external.DownloadProgress(detection.SessionId).Any(s => s.Id == 101 && s.Status == 5)));
+                    Assert.True(Service.WaitFor(() => external.DownloadProgress(detection.SessionId).Any(s => s.Id == 101 && s.Status == (int)DownloadState.Downloaded)));
                 }
                 finally
                 {
@@ -247,7 +249,7 @@ namespace Tests
             {
                 Get("detect/getproductsanddownloads");
                 StartDownload(id);
-                WaitForStatus("download/progress", "Downloads", id, 5);
+                WaitForStatus("download/progress", "Downloads", id, (int)DownloadState.Downloaded);
             }
 
             public void StartDownload(int id)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Microsoft.Win32;
+using LanguageSetting = Intel.DSA.CommonCore.Enums.LanguageSetting;
 using Xunit;
 
 namespace Tests
@@ -48,10 +49,10 @@ namespace Tests
         public void UpdateTrayLanguage_ReturnsTheLanguageSetting()
         {
             StartTray();
-            new SettingsSourceController().SaveIntSetting("LanguageSetting", 2);
+            new SettingsSourceController().SaveIntSetting("LanguageSetting", (int)LanguageSetting.De);
             try
             {
-                Assert.Equal(2, RunHelper("updatetraylanguage"));
+                Assert.Equal((int)LanguageSetting.De, RunHelper("updatetraylanguage"));
             }
             finally
             {

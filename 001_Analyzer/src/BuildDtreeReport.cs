@@ -77,7 +77,7 @@ namespace Analyzer
             int procMax = 7;
 
             int i = 0;
-            foreach (SampleProcess sameple_proc_index in sProcArray)
+            foreach (SampleProcess sampleProc in sProcArray)
             {
                 i++;
                 if (i > procMax)
@@ -85,9 +85,9 @@ namespace Analyzer
                     break;
                 }
 
-                int proccessModuleIndex = sameple_proc_index.MainModuleIndex;
+                int processModuleIndex = sampleProc.MainModuleIndex;
                 int j = 0;
-                for (; proc_list[j].MainModuleIndex != proccessModuleIndex && j < proc_list.Count; j++)
+                for (; proc_list[j].MainModuleIndex != processModuleIndex && j < proc_list.Count; j++)
                 {
                 }
 

@@ -40,7 +40,7 @@ namespace Analyzer
             ntUserRept UserRept;
             ntScores Scores;
 
-            List<dtDtree> labmda;
+            List<dtDtree> CurrDtrees;
 
             dtDtree CurrSystemDtree;
             List<dtDtree> ReverseTimeSystemDtrees;
@@ -63,14 +63,14 @@ namespace Analyzer
 
             // Read and return the most recent member of type DT for Dtrees System and Proc
             bool NeedDtreeTime = true;
-            labmda = new List<dtDtree>();
-            ReadRecentDtReport(DtreeDirName, "DT", labmda, NeedDtreeTime, TimestampBeforeBuildDtree, TimestampAfterBuildDtree);
-            UserRept.DtFiles.Curr = labmda.Count;
+            CurrDtrees = new List<dtDtree>();
+            ReadRecentDtReport(DtreeDirName, "DT", CurrDtrees, NeedDtreeTime, TimestampBeforeBuildDtree, TimestampAfterBuildDtree);
+            UserRept.DtFiles.Curr = CurrDtrees.Count;
 
             // Ask for the upload permission again if there was no data
             if (DtConfig.SaveDatForUpload == dtConfigInfo.SaveDatForUploadFlag.Grant)
             {
-                if (labmda.Count == 0) DtConfig.SaveDatForUpload = dtConfigInfo.SaveDatForUploadFlag.Request;
+                if (CurrDtrees.Count == 0) DtConfig.SaveDatForUpload = dtConfigInfo.SaveDatForUploadFlag.Request;
             }
 
 
@@ -100,18 +100,18 @@ namespace Analyzer
             if (UserRept.DtFiles.Curr > 0)
             {
                 int dtIndex = 0;
-                for(; dtIndex < labmda.Count; dtIndex++)
+                for(; dtIndex < CurrDtrees.Count; dtIndex++)
                 {
-                    if (labmda[dtIndex].DtProcIdx != -1) continue;
-                    if (labmda[dtIndex].DtreeRoot.NumberOfElements == 0) continue;
-                    if ((labmda[dtIndex].DtreeRoot.UpperBound == 0.0) && (labmda[dtIndex].DtreeRoot.LowerBound == 0.0)) continue;
+                    if (CurrDtrees[dtIndex].DtProcIdx != -1) continue;
+                    if (CurrDtrees[dtIndex].DtreeRoot.NumberOfElements == 0) continue;
+                    if ((CurrDtrees[dtIndex].DtreeRoot.UpperBound == 0.0) && (CurrDtrees[dtIndex].DtreeRoot.LowerBound == 0.0)) continue;
                     break;   // We found it
                 }
 
-                if(dtIndex < labmda.Count)
+                if(dtIndex < CurrDtrees.Count)
                 {
-                    CurrSystemDtree = labmda[dtIndex];
-                    CurrProcDtrees = labmda;
+                    CurrSystemDtree = CurrDtrees[dtIndex];
+                    CurrProcDtrees = CurrDtrees;
                     CurrProcDtrees.RemoveAt(dtIndex);
                     UserRept.DtFiles.CurrSyst = CurrSystemDtree.DtreeRoot.NumberOfElements;
                     UserRept.DtFiles.CurrProc = CurrProcDtrees.Count;
@@ -119,7 +119,7 @@ namespace Analyzer
                 else
                 {
                     UserRept.DtFiles.CurrSyst = 0;
-                    CurrProcDtrees = labmda;
+                    CurrProcDtrees = CurrDtrees;
                     UserRept.DtFiles.CurrProc = CurrProcDtrees.Count;
                 }
             }
@@ -411,11 +411,11 @@ namespace Analyzer
                     // Find the point in the list of lists whose list member is closest to the 'now' of the list
                     TimeSpan TimeGap = TimeSpan.MaxValue;
                     TimeSpan ThisGap;
-                    int Hundreds = 0;
-                    int Tens = -1;
+                    int Closest = 0;
+                    int ListIdx = -1;
                     foreach (List<dtDtree> List in Splay)
                     {
-                        Tens++;
+                        ListIdx++;
 
                         // ThisGap is negative if list is older
                         ThisGap = FlagTime - List[0].DtIntervalStart;
@@ -425,15 +425,15 @@ namespace Analyzer
                         if (Math.Abs(ThisGap.TotalMinutes) < Math.Abs(TimeGap.TotalMinutes))
                         {
                             TimeGap = ThisGap;
-                            Hundreds = Tens;
+                            Closest = ListIdx;
                         }
                     }
 
                     // mark this list for reinsertion
-                    if (Dpass[Hundreds] == false)
+                    if (Dpass[Closest] == false)
                     {
                         Spot++;
-                        Dpass[Hundreds] = true;
+                        Dpass[Closest] = true;
                     }
 
                     // All reports share one start time, so one pass marks the only spot
@@ -441,22 +441,22 @@ namespace Analyzer
                 }
 
                 // Clean up the list array
-                List<List<dtDtree>> Trash = new List<List<dtDtree>>();
-                int KillList = 0;
+                List<List<dtDtree>> KeptReports = new List<List<dtDtree>>();
+                int ReportIdx = 0;
 
                 // Only pass the files through that are still marked as passed
                 foreach (List<dtDtree> Dlist in Splay)
                 {
-                    if (Dpass[KillList])
-                        Trash.Add(Dlist);
+                    if (Dpass[ReportIdx])
+                        KeptReports.Add(Dlist);
                     else
-                        FilePack[KillList].Delete();
+                        FilePack[ReportIdx].Delete();
 
-                    KillList++;
+                    ReportIdx++;
                 }
 
                 // Assign the cleanup array to the splay array
-                Splay = Trash;
+                Splay = KeptReports;
             }
 
             // Get the number of lists generated in the new split list of lists
@@ -1016,11 +1016,11 @@ namespace Analyzer
                 // Find the Dtree whose start is closest to the flag time
                 TimeSpan TimeGap = TimeSpan.MaxValue;
                 TimeSpan ThisGap;
-                int Hundreds = 0;
-                int Tens = -1;
+                int Closest = 0;
+                int ListIdx = -1;
                 foreach (dtDtree Dtree in ReverseTimeSystemDtrees)
                 {
-                    Tens++;
+                    ListIdx++;
 
                     // ThisGap is negative if Dtree time is older
                     ThisGap = FlagTime - Dtree.DtIntervalStart;
@@ -1030,14 +1030,14 @@ namespace Analyzer
                     if (Math.Abs(ThisGap.TotalMinutes) < Math.Abs(TimeGap.TotalMinutes))
                     {
                         TimeGap = ThisGap;
-                        Hundreds = Tens;
+                        Closest = ListIdx;
                     }
                 }
 
-                if (DtreeCloudCheckbox[Hundreds] == false)
+                if (DtreeCloudCheckbox[Closest] == false)
                 {
                     DtreeCloudCnt++;
-                    DtreeCloudCheckbox[Hundreds] = true;
+                    DtreeCloudCheckbox[Closest] = true;
                 }
 
             }
@@ -1145,26 +1145,26 @@ namespace Analyzer
 
             // The first usage is the overall maximum and we need that for reference
             // The current averages are the computed from the effective maximum image
-            tuple Blimp = new tuple((UsagesMax[0].Proc - Averages.Proc) / UsagesMax[0].Proc, (UsagesMax[0].Disk - Averages.Disk) / UsagesMax[0].Disk, (UsagesMax[0].Net - Averages.Net) / UsagesMax[0].Net, 0.0);
+            tuple Headrooms = new tuple((UsagesMax[0].Proc - Averages.Proc) / UsagesMax[0].Proc, (UsagesMax[0].Disk - Averages.Disk) / UsagesMax[0].Disk, (UsagesMax[0].Net - Averages.Net) / UsagesMax[0].Net, 0.0);
 
             // Compute the max headroom as the min of three headrooms
-            double Headroom = MinOf3(Blimp.Proc, Blimp.Disk, Blimp.Net);
-            Blimp.Syst = Headroom;
+            double Headroom = MinOf3(Headrooms.Proc, Headrooms.Disk, Headrooms.Net);
+            Headrooms.Syst = Headroom;
             double HeadroomPercentage = Math.Round(100.0 * Headroom);
-            tuple LimpDuration = new tuple(0.9 * Blimp.Proc / UsageMax.Proc, 0.9 * Blimp.Disk / UsageMax.Disk, 0.9 * Blimp.Net / UsageMax.Net, 0.0);
+            tuple TimeToFull = new tuple(0.9 * Headrooms.Proc / UsageMax.Proc, 0.9 * Headrooms.Disk / UsageMax.Disk, 0.9 * Headrooms.Net / UsageMax.Net, 0.0);
 
-            double LimpDurationMax = MinOf3(LimpDuration.Proc, LimpDuration.Disk, LimpDuration.Net);
-            LimpDuration.Syst = LimpDurationMax;
+            double TimeToFullMax = MinOf3(TimeToFull.Proc, TimeToFull.Disk, TimeToFull.Net);
+            TimeToFull.Syst = TimeToFullMax;
 
             // Score the time until full on the gauge range
-            int ImursLevel = 0;
+            int UsageNaN = 0;
             double LowRangeUsageTrend = 10.0;
             double HighRangeUsageTrend = 0.0;
             double ScaleUsageTrend = 2.0;
-            tuple UsageTrendScores = new tuple(ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, LimpDuration.Proc, 1.0), LowRangeUsageTrend, HighRangeUsageTrend),
-                                               ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, LimpDuration.Disk, 1.0), LowRangeUsageTrend, HighRangeUsageTrend),
-                                               ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, LimpDuration.Net, 1.0), LowRangeUsageTrend, HighRangeUsageTrend),
-                                               ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, LimpDurationMax, 1.0), LowRangeUsageTrend, HighRangeUsageTrend));
+            tuple UsageTrendScores = new tuple(ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, TimeToFull.Proc, 1.0), LowRangeUsageTrend, HighRangeUsageTrend),
+                                               ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, TimeToFull.Disk, 1.0), LowRangeUsageTrend, HighRangeUsageTrend),
+                                               ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, TimeToFull.Net, 1.0), LowRangeUsageTrend, HighRangeUsageTrend),
+                                               ScaleAndScore(ScaleUsageTrend, ScaleAndBound(0.0, 0.01, TimeToFullMax, 1.0), LowRangeUsageTrend, HighRangeUsageTrend));
 
             // Classify the maximum growth rate
             double UsageGrowth = Select1Of3Outcomes(0.001, UsageMax.Syst, 0.01);
@@ -1182,10 +1182,10 @@ namespace Analyzer
             if (Usages.Count < 2)
             {
                 // If there was only one report then score the headroom alone
-                UsageTrendScores.Proc = Score(ScaleAndBound(0, -10.0, Blimp.Proc, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
-                UsageTrendScores.Disk = Score(ScaleAndBound(0, -10.0, Blimp.Disk, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
-                UsageTrendScores.Net = Score(ScaleAndBound(0, -10.0, Blimp.Net, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
-                UsageTrendScores.Syst = Score(ScaleAndBound(0, -10.0, Blimp.Syst, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
+                UsageTrendScores.Proc = Score(ScaleAndBound(0, -10.0, Headrooms.Proc, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
+                UsageTrendScores.Disk = Score(ScaleAndBound(0, -10.0, Headrooms.Disk, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
+                UsageTrendScores.Net = Score(ScaleAndBound(0, -10.0, Headrooms.Net, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
+                UsageTrendScores.Syst = Score(ScaleAndBound(0, -10.0, Headrooms.Syst, 1.0), LowRangeUsageTrend, HighRangeUsageTrend);
             }
             else
             {
@@ -1193,27 +1193,27 @@ namespace Analyzer
 
                 //  Headroom proc disk net syst
                 double HeadroomScore = 30.0;
-                ImursLevel += WriteValueVar("HeadroomProc", Blimp.Proc, HeadroomScore);
-                ImursLevel += WriteValueVar("HeadroomDisk", Blimp.Disk, HeadroomScore);
-                ImursLevel += WriteValueVar("HeadroomNet", Blimp.Net, HeadroomScore);
-                ImursLevel += WriteValueVar("HeadroomSyst", Blimp.Syst, HeadroomScore);
+                UsageNaN += WriteValueVar("HeadroomProc", Headrooms.Proc, HeadroomScore);
+                UsageNaN += WriteValueVar("HeadroomDisk", Headrooms.Disk, HeadroomScore);
+                UsageNaN += WriteValueVar("HeadroomNet", Headrooms.Net, HeadroomScore);
+                UsageNaN += WriteValueVar("HeadroomSyst", Headrooms.Syst, HeadroomScore);
 
 
                 // TimeToFull proc disk net syst
 
                 double TimeToFullScore = 352.0;
-                ImursLevel += WriteValueVar("TimeToFullProc", LimpDuration.Proc, TimeToFullScore);
-                ImursLevel += WriteValueVar("TimeToFullDisk", LimpDuration.Disk, TimeToFullScore);
-                ImursLevel += WriteValueVar("TimeToFullNet", LimpDuration.Net, TimeToFullScore);
-                ImursLevel += WriteValueVar("TimeToFullSyst", LimpDuration.Syst, TimeToFullScore);
+                UsageNaN += WriteValueVar("TimeToFullProc", TimeToFull.Proc, TimeToFullScore);
+                UsageNaN += WriteValueVar("TimeToFullDisk", TimeToFull.Disk, TimeToFullScore);
+                UsageNaN += WriteValueVar("TimeToFullNet", TimeToFull.Net, TimeToFullScore);
+                UsageNaN += WriteValueVar("TimeToFullSyst", TimeToFull.Syst, TimeToFullScore);
 
 
                 // MaxRate proc disk net syst
                 double MaxRateScore = 0.05;   // do something nonzero because odd things happen at 0
-                ImursLevel += WriteValueVar("MaxRateProc", UsageMax.Proc, MaxRateScore);
-                ImursLevel += WriteValueVar("MaxRateDisk", UsageMax.Disk, MaxRateScore);
-                ImursLevel += WriteValueVar("MaxRateNet", UsageMax.Net, MaxRateScore);
-                ImursLevel += WriteValueVar("MaxRateSyst", UsageMax.Syst, MaxRateScore);
+                UsageNaN += WriteValueVar("MaxRateProc", UsageMax.Proc, MaxRateScore);
+                UsageNaN += WriteValueVar("MaxRateDisk", UsageMax.Disk, MaxRateScore);
+                UsageNaN += WriteValueVar("MaxRateNet", UsageMax.Net, MaxRateScore);
+                UsageNaN += WriteValueVar("MaxRateSyst", UsageMax.Syst, MaxRateScore);
 
 
                 // Growth of the usage
@@ -1221,7 +1221,7 @@ namespace Analyzer
                 WriteCondDataMessage("UsageGrowth", "UsageGrowthMedium", -0.5d, 0.5d, UsageGrowth);
                 WriteCondDataMessage("UsageGrowth", "UsageGrowthFast", 0.5d, 10.0d, UsageGrowth);
 
-                ImursLevel += WriteValueVar("SystemHeadroom", HeadroomPercentage, HeadroomScore);
+                UsageNaN += WriteValueVar("SystemHeadroom", HeadroomPercentage, HeadroomScore);
 
 
                 // Store some historical information about previous systems in a list
@@ -1245,9 +1245,9 @@ namespace Analyzer
             // Save possible icon options grouped by rule even if they are hidden
             ReptXmlWriter.WriteStartElement("IconSection");
             // Single gauge score for the whole report is a collection of all scaled rules
-            ImursLevel += WriteIconMessage("Processor", LowRangeUsageTrend, HighRangeUsageTrend, UsageTrendScores.Proc);
-            ImursLevel += WriteIconMessage("Disk", LowRangeUsageTrend, HighRangeUsageTrend, UsageTrendScores.Disk);
-            ImursLevel += WriteIconMessage("Network", LowRangeUsageTrend, HighRangeUsageTrend, UsageTrendScores.Net);
+            UsageNaN += WriteIconMessage("Processor", LowRangeUsageTrend, HighRangeUsageTrend, UsageTrendScores.Proc);
+            UsageNaN += WriteIconMessage("Disk", LowRangeUsageTrend, HighRangeUsageTrend, UsageTrendScores.Disk);
+            UsageNaN += WriteIconMessage("Network", LowRangeUsageTrend, HighRangeUsageTrend, UsageTrendScores.Net);
             ReptXmlWriter.WriteEndElement();       // /IconSection
 
 
@@ -1266,7 +1266,7 @@ namespace Analyzer
             UsageTrendScore = UsageTrendScores.Syst;
 
             // Return count of NaN error divisions by zero in the UsageTrend rule
-            return ImursLevel;
+            return UsageNaN;
         }
         private tuple GetAverages(dtHistoCube HCube)
         {
@@ -1955,17 +1955,17 @@ namespace Analyzer
 
 
             // Average the score of each group into one score to mark the icon
-            int ImursLevel = 0;
+            int AppNaN = 0;
             double LowRangeTopApp = 1.0;
             double HighRangeTopApp = 9.0;
 
             double MidTopApp = 0.0;
-            for (int Balance = 0; Balance < GroupId.Count; Balance++)
+            for (int GroupIdx = 0; GroupIdx < GroupId.Count; GroupIdx++)
             {
                 // Average the group score into a final score for the MidTopApp value
-                double ScoreBalance = GroupScore[Balance] / GroupCount[Balance];
+                double ScoreBalance = GroupScore[GroupIdx] / GroupCount[GroupIdx];
 
-                ImursLevel += WriteIconMessage(GroupId[Balance], LowRangeTopApp, HighRangeTopApp, ScaleAndScore(1.0, ScoreBalance, LowRangeTopApp, HighRangeTopApp));
+                AppNaN += WriteIconMessage(GroupId[GroupIdx], LowRangeTopApp, HighRangeTopApp, ScaleAndScore(1.0, ScoreBalance, LowRangeTopApp, HighRangeTopApp));
 
                 MidTopApp += ScaleAndScore(1.0, ScoreBalance, LowRangeTopApp, HighRangeTopApp);
             }
@@ -1992,7 +1992,7 @@ namespace Analyzer
             TopAppScore = MidTopApp;
 
             // Return count of NaN error divisions by zero in the TopApp rule
-            return ImursLevel;
+            return AppNaN;
         }
 
         // Scores of all rules and their ranges

@@ -1422,11 +1422,11 @@ namespace Analyzer {
 					foreach (pmodinfo_t pm in pi.modules.Values)
 						_Processes[procidx].addProcMod(modtrans[pm.module]);
 				}
-				Dictionary<int, int> pidToModule = new Dictionary<int, int>(sm.Procs.Length);
+				Dictionary<int, int> pidToProcess = new Dictionary<int, int>(sm.Procs.Length);
 				if (sm.hdr.version >= 6) {
 					for (int i = 0; i < sm.Procs.Length; i++) {
 						procinfo_t pi = sm.Procs[i];
-						pidToModule[pi.pid] = i;
+						pidToProcess[pi.pid] = i;
 					}
 				}
 
@@ -1602,7 +1602,7 @@ namespace Analyzer {
 						sampleTypes itype = sm.Samples[sampidx].type;
 						if (sm.hdr.version >= 6 && itype != sampleTypes.sampleCtr && itype != sampleTypes.sampleIntCtr &&
 							itype != sampleTypes.sampleString) {
-							ctridx = pidToModule[ctridx];
+							ctridx = pidToProcess[ctridx];
 						}
 						if (globalData.bScanSamplesForSummary && sm.filename.Contains(".da5")) {
 							SampleData sd = new SampleData();
@@ -2186,10 +2186,10 @@ namespace Analyzer {
 					SurSerialNum = InternalGuid.GetOrSetGUID();
 				}
 
-				bool paresesd;
+				bool parsed;
 				DateTime dt;
-				paresesd = DateTime.TryParse(systemFirstBootDate, out dt);
-				if (paresesd)
+				parsed = DateTime.TryParse(systemFirstBootDate, out dt);
+				if (parsed)
 					this.systemFirstBootDate = dt;
 				else
 					this.systemFirstBootDate = DateTime.MinValue;

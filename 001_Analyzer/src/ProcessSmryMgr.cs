@@ -320,11 +320,11 @@ namespace Analyzer
         {
             if (directory == null) return TextWriter.Null;
 
-            DateTime serialNum = DateTime.Now;
+            DateTime now = DateTime.Now;
             DirectoryInfo di = new DirectoryInfo(directory);
             if (!di.Exists) return TextWriter.Null;
 
-            pListFileName = serialNum.ToString("yyyy_MM_dd_hh_mm_ss") + (filePostfix != null ? filePostfix : "");
+            pListFileName = now.ToString("yyyy_MM_dd_hh_mm_ss") + (filePostfix != null ? filePostfix : "");
             try
             {
                 TextWriter tw = new StreamWriter(new FileStream(Path.Combine(directory, pListFileName),

@@ -340,14 +340,14 @@ namespace CapiEtlAnalyzer
             ETWHelper _etwHelper = new ETWHelper(options.Logger);
             try
             {
-                string csvFilePrefix = CapiEventsFilePrefix;
+                string rowHeader = CapiEventsFilePrefix;
 
                 //Get the DB details.
                 _dbEngine.InitDBConnection(options.IdcDatabaseFilename, options.Logger);
 
                 // Retrieve the csv file prefix from the DB header row.
-                _dbEngine.GetV8RowHeader(options.SystemGuid, out csvFilePrefix, '\u0001');
-                if (csvFilePrefix == null)
+                _dbEngine.GetV8RowHeader(options.SystemGuid, out rowHeader, '\u0001');
+                if (rowHeader == null)
                 {
                     task.LogAtlMessage(LogLevel.ERROR, AtlErrorCodes.ATL_EINVALIDPARAM, "CapiEtlAnalyzer: Empty db", "CapiEtlAnalyzerTask");
                     return;
@@ -556,7 +556,7 @@ namespace CapiEtlAnalyzer
 
                 /* TASK 5: Write analyzer output CSV */
                 LogQueryResultsConfig queryConfig = new LogQueryResultsConfig();
-                queryConfig.Prefix = csvFilePrefix;
+                queryConfig.Prefix = rowHeader;
                 queryConfig.DirectoryPath = options.CollectorDataLocation;
                 queryConfig.FilenamePrefix = CapiEventsFilePrefix;
 

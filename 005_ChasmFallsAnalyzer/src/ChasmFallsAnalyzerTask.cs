@@ -47,7 +47,7 @@ namespace ChasmFallsAnalyzer
 					 and 
 						strftime( '%s', close_time_utc ) - strftime( '%s', open_time_utc ) > 180";
 
-				string oid_test1 = @"create table tmp_all_session_ids
+				string createTmpAllSessionIds = @"create table tmp_all_session_ids
                                                         (
                                                         	session_id int,
                                                         	open_time_utc datetime,
@@ -56,7 +56,7 @@ namespace ChasmFallsAnalyzer
                                                         	close_time_local datetime
                                                         )";
 
-				string oid_test2 = @"insert into tmp_all_session_ids
+				string insertTmpAllSessionIds = @"insert into tmp_all_session_ids
                                                         select 
                                                         	session_id,
                                                         	max(case	
@@ -77,8 +77,8 @@ namespace ChasmFallsAnalyzer
                                                         	session_id";
 				db_query.RunQuery(createIdSessionTable);
                 db_query.RunQuery(insertSessionToTable);
-				db_query.RunQuery(oid_test1);
-				db_query.RunQuery(oid_test2);
+				db_query.RunQuery(createTmpAllSessionIds);
+				db_query.RunQuery(insertTmpAllSessionIds);
 				
 				string analysisIntervalView = @"create view analysis_interval
                                                     as

@@ -472,7 +472,7 @@ namespace Intel.SUR.DBAccessLayer
 
                         string _name;
 
-                        StringBuilder _sb = new StringBuilder(); // [ V8_16064 / V8_17432 ] Performance Regression
+                        StringBuilder _sb = new StringBuilder(); // one StringBuilder per row, not string concatenation (performance)
 
                         for (int listc = 0; listc < _col_cnt; listc++)
                         {

@@ -814,7 +814,7 @@ namespace Analyzer
             ReptXmlWriter.Flush();
 
             // Emperically we know to return 7.7 so assign it for inline testing
-            BottleneckScore = 7.7;
+            BottleneckScore = ntScores.DefaultBneck;
             return 0;
         }
 
@@ -965,7 +965,7 @@ namespace Analyzer
             ReptXmlWriter.Flush();
 
             // Emperically we know to return 5.7 so assign it for inline testing
-            UsageTrendScore = 5.7;
+            UsageTrendScore = ntScores.DefaultUsageTrend;
             return 0;
         }
 

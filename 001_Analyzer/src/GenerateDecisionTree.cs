@@ -85,7 +85,7 @@ namespace Analyzer
                 EndInterval = filesamples[i].endtime;
                 StartInterval = filesamples[i].endtime;
             
-                while (i >= 0 && Samples < 8200)
+                while (i >= 0 && Samples < BuildDtreeReport.dtMaxDtSamples)
                 {
                     if (filesamples[i].file_is_summary)
                     {
@@ -94,7 +94,7 @@ namespace Analyzer
                     }
 
                     int sisize = filesamples[i].samples.Count;
-                    if (Samples > 0 && (Samples + sisize) > 8200)
+                    if (Samples > 0 && (Samples + sisize) > BuildDtreeReport.dtMaxDtSamples)
                     {
                         break;
                     }
@@ -106,7 +106,7 @@ namespace Analyzer
             }
 
         /// Right size the generic samples clarify
-            if (GenericSamples.Count > 8200)
+            if (GenericSamples.Count > BuildDtreeReport.dtMaxDtSamples)
             {
                 GenericSamples.RemoveRange(0, Math.Max(0, GenericSamples.Count - Samples));
             }

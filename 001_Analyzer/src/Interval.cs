@@ -521,9 +521,9 @@ namespace Analyzer {
 			}
 			rproc = (1 - newload) / (1 - _Statistics.BackgroundLoad);
 			CtrData[] CntrProcs = {
-				new CtrData(1, newdiskbw, diskconf, rdisk, 0.5),
-				new CtrData(0, newnetbw, netconf, rnet, 0.5),
-				new CtrData(2, 100, 3, rproc, 0.9 * (1 - _Statistics.BackgroundLoad)),
+				new CtrData(ctrDisk, newdiskbw, diskconf, rdisk, 0.5),
+				new CtrData(ctrNet, newnetbw, netconf, rnet, 0.5),
+				new CtrData(ctrProc, 100, 3, rproc, 0.9 * (1 - _Statistics.BackgroundLoad)),
 			};
 			ComputeNewTimes cnewtimes = new ComputeNewTimes(CntrProcs);
 			cnewtimes.isamples(SecondInterval.filesamples);
@@ -937,7 +937,7 @@ namespace Analyzer {
 
 		private double GetFileSizeForOneTypeData(string SourceDirectory, string TargetDirectory, string Extension, bool bCheckTime, DateTime StartTime, DateTime EndTime) {
 			double size = 0;
-			double megabyte = 1048576.0;
+			double megabyte = BasicSystemInfo.MegaByte;
 			try {
 				string[] filePaths = Directory.GetFiles(SourceDirectory, Extension);
 				foreach (string filePath in filePaths) {
@@ -962,7 +962,7 @@ namespace Analyzer {
 		}
 		private double GetDriveFreeSpaceFromPath(string TargetDirectory) {
 			double freeSpace = 0;
-			double megabyte = 1048576.0;
+			double megabyte = BasicSystemInfo.MegaByte;
 			try {
 				string root = Path.GetPathRoot(TargetDirectory);
 				if (root != null) {
@@ -1396,7 +1396,7 @@ namespace Analyzer {
 				for (int i = 0; i < sm.Procs.Length; i++) {
 					procinfo_t pi = sm.Procs[i];
 					if ((pi.flags & procBits.bitIdleProc) != 0) {
-						_Statistics.MergeProcessorIdleTime(pi.stats[3] * 1e-07 + pi.stats[4] * 1e-07);
+						_Statistics.MergeProcessorIdleTime(pi.stats[(int)procStats.statProcKernel] * 1e-07 + pi.stats[(int)procStats.statProcUser] * 1e-07);
 						continue;
 					}
 					if ((pi.flags & procBits.bitDummyProc) != 0)
@@ -1472,7 +1472,7 @@ namespace Analyzer {
 									DateTime hotTime = DateTime.FromFileTime(sm.hdr.starttime) + new TimeSpan((long)timestamp);
 									DtConfigInfo.hot_proc_file.Write(hotTime.ToString(AnalyzerStandardDateTimeFormat));
 									dptf_hotprocess_globals.hot_process_index = 0;
-									for (int k = 0; k < 6; k++) {
+									for (int k = 0; k < dptf_hotprocess_globals.nHotProcesses; k++) {
 										dptf_hotprocess_globals.process_blob_type_flag[k] = "Missing";
 										dptf_hotprocess_globals.process_name[k] = "Missing";
 										dptf_hotprocess_globals.process_pid[k] = "Missing";
@@ -1571,7 +1571,7 @@ namespace Analyzer {
 										break;
 									}
 									if (hotCounter && dptf_hotprocess_globals.hot_process_index == 6) {
-										for (int k = 0; k < 6; k++) {
+										for (int k = 0; k < dptf_hotprocess_globals.nHotProcesses; k++) {
 											DtConfigInfo.hot_proc_file.Write(", " + dptf_hotprocess_globals.process_name[k] +
 												", " + dptf_hotprocess_globals.process_pid[k] +
 												", " + dptf_hotprocess_globals.process_io_read_stats[k] +

@@ -486,12 +486,12 @@ namespace Analyzer
                         ? _procListCurrDay.processList[processKey] : new ProcSmryData();
 
                     procSmryData.procType = oneProc.sid;
-                    procSmryData.cpuKernel_Sec += oneProc.stats[3] * 1E-07;
-                    procSmryData.cpuUser_Sec += oneProc.stats[4] * 1E-07;
-                    procSmryData.ioBytesRead += oneProc.stats[0];
-                    procSmryData.ioBytesWrite += oneProc.stats[1];
-                    procSmryData.ioBytesOther += oneProc.stats[2];
-                    procSmryData.pagefaults += oneProc.stats[5];
+                    procSmryData.cpuKernel_Sec += oneProc.stats[(int)procStats.statProcKernel] * 1E-07;
+                    procSmryData.cpuUser_Sec += oneProc.stats[(int)procStats.statProcUser] * 1E-07;
+                    procSmryData.ioBytesRead += oneProc.stats[(int)procStats.statIORead];
+                    procSmryData.ioBytesWrite += oneProc.stats[(int)procStats.statIOWrite];
+                    procSmryData.ioBytesOther += oneProc.stats[(int)procStats.statIOOther];
+                    procSmryData.pagefaults += oneProc.stats[(int)procStats.statProcPF];
 
                     procSmryData.processFileName = fileName == null ? "" : fileName; //fileName from aSmplFlMgr.Modules[oneProc.main_module].filename
 

@@ -59,7 +59,7 @@ namespace Analyzer
 			histogramname = "MemoryAvailPercent";
 			xAxisCounterName = @"\Memory\Available Mbytes";
 			yAxisCounterName = null;
-			XAxisMax = physicalMemoryBytes / 1048576.0;
+			XAxisMax = physicalMemoryBytes / BasicSystemInfo.MegaByte;
 			AddCounter(histogramname, xAxisCounterName, XAxisMin, XAxisMax, yAxisCounterName, Histogram.BinHeaderType.PERCENTAGE, samplingPeriodSeconds);
 
 			histogramname = "MemoryPagesReadPerSec";
@@ -71,7 +71,7 @@ namespace Analyzer
 			histogramname = "MemoryPagesReadPerSecByAvailBin";
 			xAxisCounterName = @"\Memory\Available Mbytes";
 			yAxisCounterName = @"\Memory\Page Reads/sec";
-			XAxisMax = physicalMemoryBytes / 1048576.0;
+			XAxisMax = physicalMemoryBytes / BasicSystemInfo.MegaByte;
 			AddCounter(histogramname, xAxisCounterName, XAxisMin, XAxisMax, yAxisCounterName, Histogram.BinHeaderType.PERCENTAGE, samplingPeriodSeconds);
 
 		}
@@ -272,14 +272,14 @@ namespace Analyzer
 					{
 						MetaCounters[Index] = sample.dval;
 						MetaCountersAvail[Index] = true;
-						if (MetaCountersAvail[0] && MetaCountersAvail[1])
+						if (MetaCountersAvail[XAxisCounterIndex] && MetaCountersAvail[YAxisCounterIndex])
 						{
 							int Bucket = -1;
 							if (MetaCounters[XAxisCounterIndex] > Max)
 								Bucket = BinNums - 1;
 							else
 							{
-								Bucket = (int)Math.Floor((MetaCounters[0] - Min) / BinWidth);
+								Bucket = (int)Math.Floor((MetaCounters[XAxisCounterIndex] - Min) / BinWidth);
 
 							}
 							if (Bucket >= 0)
@@ -291,7 +291,7 @@ namespace Analyzer
 								EndTime = sample.TimeStamp;
 								HistogramValues[Bucket] = HistogramValues[Bucket] * (BinSampleCounts[Bucket] / (1.0 * (BinSampleCounts[Bucket] + 1))) + MetaCounters[YAxisCounterIndex] * (1.0 / (1.0 * (BinSampleCounts[Bucket] + 1)));
 								BinSampleCounts[Bucket]++;
-                                Average = nrSamples / (1.0 * (nrSamples + 1)) * Average + MetaCounters[1] / (1.0 * (nrSamples + 1));
+                                Average = nrSamples / (1.0 * (nrSamples + 1)) * Average + MetaCounters[YAxisCounterIndex] / (1.0 * (nrSamples + 1));
 								nrSamples++;
 							}
 						}

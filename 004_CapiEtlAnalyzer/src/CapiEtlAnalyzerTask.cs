@@ -112,7 +112,7 @@ namespace CapiEtlAnalyzer
         public const string DATETIME_FORMAT_ATL = "yyyy-MM-dd HH:mm:ss";
 
         public CapiEtlAnalyzerTask(List<string> dependencies, string paramString = null)
-            : base("CapiEtlAnalyzerTask", dependencies, paramString)
+            : base(ID, dependencies, paramString)
         {
 
         }

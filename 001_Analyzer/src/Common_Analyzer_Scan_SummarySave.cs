@@ -390,8 +390,8 @@ namespace Analyzer {
                     continue;
 
                 sw.WriteLine("{0},{1},{2},{3},{4}", apData.Value.connectEnd.ToString(dateFormat), apData.Value.apId,
-                               apData.Value.securityEnabled, ApData.AuthAlgoStrings[(int)apData.Value.authAlgo],
-                               ApData.CipherAlgoStrings[(int)apData.Value.cipherAlgo]);
+                               apData.Value.securityEnabled, ApData.AuthAlgoStrings[apData.Value.authAlgo],
+                               ApData.CipherAlgoStrings[apData.Value.cipherAlgo]);
             }
         }
         #endregion utilities

@@ -1270,12 +1270,9 @@ namespace Analyzer
         }
         private tuple GetAverages(dtHistoCube HCube)
         {
-            dtHistoVect PlayPen = HCube.ProjectI(0.0);
-            double ProcessorUsage = PlayPen.Average(0.0);
-            dtHistoVect PlayPen2 = HCube.ProjectJ(0.0);
-            double DiskUsage = PlayPen2.Average(0.0);
-            dtHistoVect PlayPen3 = HCube.ProjectK(0.0);
-            double NetUsage = PlayPen3.Average(0.0);
+            double ProcessorUsage = HCube.ProjectI(0.0).Average(0.0);
+            double DiskUsage = HCube.ProjectJ(0.0).Average(0.0);
+            double NetUsage = HCube.ProjectK(0.0).Average(0.0);
 
             // Target is a useful structure to pass back the processor disk net average usages
             return new tuple(ProcessorUsage, DiskUsage, NetUsage, 0.0);

@@ -432,7 +432,7 @@ namespace Analyzer
                         // find the time of this sample
                         currDt = filesamples[fileIx].starttime;
                         // offset time by the time of this sample
-                        currDt = currDt.AddSeconds((double)s.timestamp);
+                        currDt = currDt.AddSeconds(s.timestamp);
 
                         // Clean bad timestamps, ensure they are monotonically-increasing
                         if (currDt < lastDt)
@@ -472,10 +472,10 @@ namespace Analyzer
                                         state_lastSample.ConnBssid = wifi_sample.wifiString;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnLinkSpeed:
-                                        state_lastSample.ConnLinkSpeed = (int)wifi_sample.val;
+                                        state_lastSample.ConnLinkSpeed = wifi_sample.val;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnLevel:
-                                        state_lastSample.ConnLevel = (int)wifi_sample.val;
+                                        state_lastSample.ConnLevel = wifi_sample.val;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnInterfaceGuid:
                                         state_lastSample.InterfaceGuid = wifi_sample.wifiString;
@@ -484,13 +484,13 @@ namespace Analyzer
                                         state_lastSample.InterfaceCard = wifi_sample.wifiString;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnSecurity:
-                                        state_lastSample.Security = (int)wifi_sample.val;
+                                        state_lastSample.Security = wifi_sample.val;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnCypher:
-                                        state_lastSample.Cypher = (int)wifi_sample.val;
+                                        state_lastSample.Cypher = wifi_sample.val;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnAuthentication:
-                                        state_lastSample.Authentication = (int)wifi_sample.val;
+                                        state_lastSample.Authentication = wifi_sample.val;
                                         break;
                                     case Interval.wifiSampleTypes.wifiConnProfile:
                                         state_lastSample.Profile = wifi_sample.wifiString;

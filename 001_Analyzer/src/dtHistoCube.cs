@@ -590,7 +590,7 @@ namespace Analyzer
       double[,] LeafVoxView = new double[3, 2];
       LeafVox.Viewer(LeafVoxView);
 
-      return (int)ExpandVoxel(LeafVox);
+      return ExpandVoxel(LeafVox);
     }
     internal void Compare(dtHistoCube LeftCube, dtHistoCube RightCube)
     { // resultant Buckets = -1 - both cubes have a value in the cell

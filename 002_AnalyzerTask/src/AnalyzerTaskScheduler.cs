@@ -489,7 +489,7 @@ namespace AnalyzerTask
                 return r.Next(jitter);
             }
             else
-                return Math.Max(offset + (Int32)r.Next(jitter * 2) - jitter, 0);
+                return Math.Max(offset + r.Next(jitter * 2) - jitter, 0);
         }
 
 

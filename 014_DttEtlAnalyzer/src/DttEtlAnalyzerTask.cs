@@ -301,7 +301,7 @@ namespace DttEtlAnalyzer
           
            try
             {
-               String metaloc = DttEtlAnalyzer.DTTEvents.DttEventsFilePrefix_Version;
+               String rowHeader = DttEtlAnalyzer.DTTEvents.DttEventsFilePrefix_Version;
 
                 if(dbQueryEngine == null)
                 {
@@ -317,8 +317,8 @@ namespace DttEtlAnalyzer
                 }
 
                 //Generate file header
-                dbQueryEngine.GetV8RowHeader(options.SystemGuid, out metaloc, '\u0001');
-                if (metaloc == null)
+                dbQueryEngine.GetV8RowHeader(options.SystemGuid, out rowHeader, '\u0001');
+                if (rowHeader == null)
                 {
                     task.LogAtlMessage(SvcLogger.LogLevel.ERROR, SvcLogger.AtlErrorCodes.INPUT_OUTPUT, "DttEtlAnalyzer: Empty db", "DttEtlAnalyzerTask");
                     return;
@@ -394,9 +394,9 @@ namespace DttEtlAnalyzer
                         continue; 
                     }
 
-                    long f_id = new System.IO.FileInfo(strFileName).Length;
+                    long fileSize = new System.IO.FileInfo(strFileName).Length;
 
-                    if ( f_id >= this.dttConfig.MaxETLFileSize )
+                    if ( fileSize >= this.dttConfig.MaxETLFileSize )
                     {
                         file_size_exceed = 1;
                     }
@@ -604,7 +604,7 @@ namespace DttEtlAnalyzer
                     dataTable_EventsLoss.Rows.Add(rowdttVersion);
 
                     LogQueryResultsConfig logquery_version = new LogQueryResultsConfig();
-                    logquery_version.Prefix = metaloc;
+                    logquery_version.Prefix = rowHeader;
                     logquery_version.DirectoryPath = options.CollectorDataLocation;
                     logquery_version.FilenamePrefix = DttEventsFilePrefix_EventInfo;
 
@@ -625,7 +625,7 @@ namespace DttEtlAnalyzer
                 }
 
                 LogQueryResultsConfig logquery1 = new LogQueryResultsConfig();
-                logquery1.Prefix = metaloc;
+                logquery1.Prefix = rowHeader;
                 logquery1.DirectoryPath = options.CollectorDataLocation;
                 logquery1.FilenamePrefix = DttEventsFilePrefix_Version;
 
@@ -644,7 +644,7 @@ namespace DttEtlAnalyzer
                 }
 
                 LogQueryResultsConfig logquery_Policy = new LogQueryResultsConfig();
-                logquery_Policy.Prefix = metaloc;
+                logquery_Policy.Prefix = rowHeader;
                 logquery_Policy.DirectoryPath = options.CollectorDataLocation;
                 logquery_Policy.FilenamePrefix = DttEventsFilePrefix_Policy;
 
@@ -666,7 +666,7 @@ namespace DttEtlAnalyzer
                 }
 
                 LogQueryResultsConfig logquery_Errors = new LogQueryResultsConfig();
-                logquery_Errors.Prefix = metaloc;
+                logquery_Errors.Prefix = rowHeader;
                 logquery_Errors.DirectoryPath = options.CollectorDataLocation;
                 logquery_Errors.FilenamePrefix = DttEventsFilePrefix_Error;
 
@@ -693,7 +693,7 @@ namespace DttEtlAnalyzer
                 }
 
                 LogQueryResultsConfig logquery_Event = new LogQueryResultsConfig();
-                logquery_Event.Prefix = metaloc;
+                logquery_Event.Prefix = rowHeader;
                 logquery_Event.DirectoryPath = options.CollectorDataLocation;
                 logquery_Event.FilenamePrefix = DttEventsFilePrefix_Events;
 
@@ -725,7 +725,7 @@ namespace DttEtlAnalyzer
 				}
 
                 LogQueryResultsConfig logquery_aggregatedData = new LogQueryResultsConfig();
-                logquery_aggregatedData.Prefix = metaloc;
+                logquery_aggregatedData.Prefix = rowHeader;
                 logquery_aggregatedData.DirectoryPath = options.CollectorDataLocation;
                 logquery_aggregatedData.FilenamePrefix = DttEventsFilePrefix_Data;
 

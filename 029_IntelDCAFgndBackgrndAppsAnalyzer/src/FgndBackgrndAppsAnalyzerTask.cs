@@ -26,10 +26,10 @@ namespace Intel.DCA.FgndBackgrndAppsAnalyzerTask
 
         private readonly Dictionary<string, EventFgndConfig> DefaultPnPEventConfig = new Dictionary<string, EventFgndConfig>
         {
-            { "DC_DISPLAY_ON", new EventFgndConfig { MinEventDurationThresholdMs = DefaultMinEventDurationThresholdMs, MinFgndDurationThresholdMs = DefaultPnPMinEventDurationThresholdMs, FilterProcesses = DefaultFilterProcesses} },
+            { "DC_DISPLAY_ON", new EventFgndConfig { MinEventDurationThresholdMs = DefaultMinEventDurationThresholdMs, MinFgndDurationThresholdMs = DefaultPnPMinFgndDurationThresholdMs, FilterProcesses = DefaultFilterProcesses} },
         };
 
-        private const int DefaultPnPMinEventDurationThresholdMs = 60000;
+        private const int DefaultPnPMinFgndDurationThresholdMs = 60000;
         private const int DefaultMinFgndDurationThresholdMs = 60000;
         private const int DefaultMinEventDurationThresholdMs = 120000;
 

@@ -211,10 +211,10 @@ namespace ProcessAnalyzer
                     "                             proc_name,\r\n" +
                     "                             version";
 
-                string systemGUID = null;
+                string rowHeader = null;
                 string fileDriveModified = @"\??\";
 
-                dbQuery.GetV8RowHeader(options.SystemGuid, out systemGUID, '\u0001');
+                dbQuery.GetV8RowHeader(options.SystemGuid, out rowHeader, '\u0001');
                 dt = dbQuery.RetrieveTableData(queryToRunLocal);
 
                 dt.Columns.Add("FileDescription");

@@ -30,8 +30,8 @@ namespace NetworkBandwidthAnalyzer
                 q.InitDBConnection(localdbpath, options.Logger);
 
                 string idcDbPath = options.IdcDatabaseFilename == null ? null : options.IdcDatabaseFilename.Replace("'", "''");
-                string strIDCDb = "ATTACH '" + idcDbPath + "' AS IDC_DATABASE";
-                q.RunQuery(strIDCDb);
+                string attachQuery = "ATTACH '" + idcDbPath + "' AS IDC_DATABASE";
+                q.RunQuery(attachQuery);
 
                 // Create Temporary Interval Table
                 string create_valid_session_table = "create table valid_session_ids (session_id int,open_time_utc datetime,close_time_utc datetime,open_time_local datetime,close_time_local datetime,interval_sec int)";

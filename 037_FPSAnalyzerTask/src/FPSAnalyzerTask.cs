@@ -170,30 +170,30 @@ namespace FPSAnalyzerTask
             DateTime timestamp_rt = Convert.ToDateTime(fgnd_fps_signal_data[j]["measurement_time"]);
             int end_idx = fgnd_fps_signal_data.Length - 1;
             int end_idx_fps_data = fgnd_fps_data.Length - 1;
-            double max_signal = 0.0;
-            double fps_harms = 0.0;
+            double signal = 0.0;
+            double fps_sample = 0.0;
             bStartSessionEval = true;
 
             for (int i = 1; i < (end_idx - 1); i++)
             {
-                max_signal = Convert.ToDouble(fgnd_fps_signal_data[i]["signal"]);
+                signal = Convert.ToDouble(fgnd_fps_signal_data[i]["signal"]);
 
                 if (i < end_idx_fps_data)
-                    fps_harms = Convert.ToDouble(fgnd_fps_data[i]["fps"]);
+                    fps_sample = Convert.ToDouble(fgnd_fps_data[i]["fps"]);
                 else
-                    fps_harms = 0.0;
+                    fps_sample = 0.0;
 
                 if (mode == Mode.NON_GAMEPHASE)
                 {
-                    if ((max_signal > non_game_phase_signal_threshold) && (!bStartSessionEval))
+                    if ((signal > non_game_phase_signal_threshold) && (!bStartSessionEval))
                     {
                         mode = Mode.NON_GAMEPHASE;
                         j++;
                         bStartSessionEval = true;
                     }
-                    else if ((max_signal <= game_phase_signal_detection) && (bStartSessionEval) &&
+                    else if ((signal <= game_phase_signal_detection) && (bStartSessionEval) &&
                         (((end_idx <= (i + signal_lookahead_num_samples)) || (Convert.ToDouble(fgnd_fps_signal_data[i + signal_lookahead_num_samples]["signal"]) <= non_game_phase_signal_threshold)) &&
-                        ((fps_harms <= 0) || (game_phase_fps_threshold <= 0) || (fps_harms <= game_phase_fps_threshold))))
+                        ((fps_sample <= 0) || (game_phase_fps_threshold <= 0) || (fps_sample <= game_phase_fps_threshold))))
                     {
                         if ((start_of_active_session_idx + 2) < j)
                         {
@@ -215,7 +215,7 @@ namespace FPSAnalyzerTask
                 }
                 else if (mode == Mode.GAMEPHASE)
                 {
-                    if ((max_signal <= non_game_phase_signal_threshold) && ((end_idx <= (i + signal_lookahead_num_samples)) ||
+                    if ((signal <= non_game_phase_signal_threshold) && ((end_idx <= (i + signal_lookahead_num_samples)) ||
                         (Convert.ToDouble(fgnd_fps_signal_data[i + signal_lookahead_num_samples]["signal"]) <= non_game_phase_signal_threshold)))
                     {
                         j++;
@@ -259,7 +259,7 @@ namespace FPSAnalyzerTask
 
             int[] bin_fps_count = new int[NumBins];
             int nr_samples = 0;
-            double harmonic_mean = 0.0;
+            double max_fps = 0.0;
             double sum = 0.0;
             int idx_incr = (lb_fps / BinSize) - 1;
             int idx_bin_end = (ub_fps - lb_fps) / BinSize + 1;
@@ -278,8 +278,8 @@ namespace FPSAnalyzerTask
 
                 sum += fps_cur;
 
-                if (harmonic_mean < fps_cur)
-                    harmonic_mean = fps_cur;
+                if (max_fps < fps_cur)
+                    max_fps = fps_cur;
                 
                 if ((fps_cur > 0) && (fps_cur < lb_fps))
                     bin_fps_count[0]++;
@@ -302,7 +302,7 @@ namespace FPSAnalyzerTask
                 string colname = "Bin_" + id.ToString();
                 fps_resultRows[colname] = bin_fps_count[id];
             }
-            fps_resultRows["max_val"] = harmonic_mean;
+            fps_resultRows["max_val"] = max_fps;
 
             fps_reports.Rows.Add(fps_resultRows);
         }

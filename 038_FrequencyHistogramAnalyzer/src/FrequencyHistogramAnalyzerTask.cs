@@ -23,10 +23,10 @@ namespace FrequencyHistogramAnalyzer
             var resultTable = new DataTable();
             try
             {
-                var ttiIdleIntervals = analyzer.GetDisplayACDCIntervals(DateTime.MinValue, options.IdcDatabaseFilename, options.Logger, 0d);
-                var cntPingIntervals = ttiIdleIntervals.Rows.Count;
+                var acdcIntervals = analyzer.GetDisplayACDCIntervals(DateTime.MinValue, options.IdcDatabaseFilename, options.Logger, 0d);
+                var intervalCount = acdcIntervals.Rows.Count;
 
-                if (cntPingIntervals <= 0)
+                if (intervalCount <= 0)
                 {
                     LogAtlMessage(SvcLogger.LogLevel.Warning, SvcLogger.AtlErrorCodes.IntervalScriptNoDataFound, "No ACDC event interval data", FilePrefix);
                     return;
@@ -47,10 +47,10 @@ namespace FrequencyHistogramAnalyzer
                 resultTable.Columns.Add("ia_active_cores", typeof(Int32));
                 resultTable.Columns.Add("nrs", typeof(Int32));
 
-                foreach (DataRow udRow in ttiIdleIntervals.Rows)
+                foreach (DataRow intervalRow in acdcIntervals.Rows)
                 {
-                    var startTime = udRow.Field<DateTime>("ts");
-                    var endTime = startTime.AddSeconds(udRow.Field<double>("duration"));
+                    var startTime = intervalRow.Field<DateTime>("ts");
+                    var endTime = startTime.AddSeconds(intervalRow.Field<double>("duration"));
 
                     var sqlCmdString = string.Format(@"SELECT 
                         {0},
@@ -82,9 +82,9 @@ namespace FrequencyHistogramAnalyzer
                     {
 
                         var datarow = resultTable.NewRow();
-                        datarow.SetField("ts", udRow.Field<DateTime>("ts").ToDCAReportString());
-                        datarow.SetField("event_name", udRow.Field<string>("event_name"));
-                        datarow.SetField("duration", (int)udRow.Field<double>("duration"));
+                        datarow.SetField("ts", intervalRow.Field<DateTime>("ts").ToDCAReportString());
+                        datarow.SetField("event_name", intervalRow.Field<string>("event_name"));
+                        datarow.SetField("duration", (int)intervalRow.Field<double>("duration"));
                         datarow.SetField("ia_freq_mhz", row.Field<Int64>("ia_freq_mhz"));
                         datarow.SetField("ia_active_cores", row.Field<Int64>("ia_active_cores"));
                         datarow.SetField("nrs", row.Field<Int64>("nrs"));

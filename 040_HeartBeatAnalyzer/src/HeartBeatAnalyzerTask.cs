@@ -27,11 +27,11 @@ namespace HeartBeatAnalyzer
 				dbEngine.InitDBConnection(dataAnalysisDbFile, options.Logger);
 
 				string idcDbFileName = options.IdcDatabaseFilename == null ? null : options.IdcDatabaseFilename.Replace("'", "''");
-				string idcDbFile = "ATTACH '" + idcDbFileName + "' AS IDC_DATABASE";
-				dbEngine.RunQuery(idcDbFile);
+				string attachQuery = "ATTACH '" + idcDbFileName + "' AS IDC_DATABASE";
+				dbEngine.RunQuery(attachQuery);
 
-				String systemName;
-				dbEngine.GetV8RowHeader(options.SystemGuid, out systemName, '\u0001');
+				String rowHeader;
+				dbEngine.GetV8RowHeader(options.SystemGuid, out rowHeader, '\u0001');
 
 				string identifyValidSessions = @"create table valid_session_ids (session_id int,open_time_utc datetime,close_time_utc datetime,open_time_local datetime,close_time_local datetime,interval_sec int)";
 				string insertValues = @"insert into valid_session_ids select b.session_id,b.open_time_utc,b.close_time_utc,b.open_time_local,b.close_time_local,
@@ -198,7 +198,7 @@ namespace HeartBeatAnalyzer
 				dbEngine.RunQuery(invalidSessions);
 				dbEngine.RunQuery(insertInvalidSessions);
 
-				string extendFlag = @"create table all_session_ids
+				string createAllSessionIdsTable = @"create table all_session_ids
                                                     (
                                                     	interval_start_utc datetime,
                                                     	interval_end_utc	datetime,
@@ -223,7 +223,7 @@ namespace HeartBeatAnalyzer
                                                             analysis_interval
                                                             )";
 
-				string insertIntervalNew = @"insert into all_session_ids
+				string insertValidSessions = @"insert into all_session_ids
                                                         select interval_start_utc,interval_end_utc,interval_start_local,interval_end_local,session_id,
                                                         open_time_utc,close_time_utc,open_time_local,close_time_local,interval_sec,'valid','' from
                                                         ( 
@@ -232,9 +232,9 @@ namespace HeartBeatAnalyzer
                                                         analysis_interval
                                                         )";
 
-				dbEngine.RunQuery(extendFlag);
+				dbEngine.RunQuery(createAllSessionIdsTable);
 				dbEngine.RunQuery(insertIntervalValid);
-				dbEngine.RunQuery(insertIntervalNew);
+				dbEngine.RunQuery(insertValidSessions);
 
 				string constructTableDatesStart = @"create table tmp_s0_ts
 											(

@@ -178,8 +178,8 @@ namespace HWPowerStats
                 // Measure Histogram and Percentile parameters
                 // Create Options structure to pass HWPowerStats histogram and percentile metrics configuration.
 
-                double MinEventDurationThresholdMsSeconds = Convert.ToDouble(HWPowerStatsConfig.MinEventDurationThresholdMs) / 1000;
-                DataTable intervals = analyzerHelper.GetDisplayACDCIntervals(DateTime.MinValue, options.IdcDatabaseFilename, options.Logger, MinEventDurationThresholdMsSeconds);
+                double minEventDurationThresholdSecs = Convert.ToDouble(HWPowerStatsConfig.MinEventDurationThresholdMs) / 1000;
+                DataTable intervals = analyzerHelper.GetDisplayACDCIntervals(DateTime.MinValue, options.IdcDatabaseFilename, options.Logger, minEventDurationThresholdSecs);
 
                 // Generate HWPowerStats histogram metrics
                 Options task_options = new Options();

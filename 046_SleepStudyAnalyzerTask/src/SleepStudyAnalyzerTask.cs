@@ -43,8 +43,8 @@ namespace SleepStudyAnalyzerTask {
         var rawSleepStudyFile = GenerateSleepStudyFile(options.LastAnalysisTime, options.CollectorDataLocation);
         CommonHelper.RenameNameSpaceInXmlFile(rawSleepStudyFile);
         #region Determine file version
-        var fileVersion = DetermineFileVersion(rawSleepStudyFile);
-        if (string.IsNullOrWhiteSpace(fileVersion)) {
+        var filePrefix = DetermineFilePrefix(rawSleepStudyFile);
+        if (string.IsNullOrWhiteSpace(filePrefix)) {
           LogAtlMessage(SvcLogger.LogLevel.Warning, SvcLogger.AtlErrorCodes.Validation, "Report version does not match.", "");
           return;
         }
@@ -53,7 +53,7 @@ namespace SleepStudyAnalyzerTask {
         RemoveLastStateNode(rawSleepStudyFile);
 
         #region File rename and creation
-        var atlOutFilename = CommonHelper.GenerateDCAStandardFilename((string)fileVersion.ToUpper(), ".V8", "_");
+        var atlOutFilename = CommonHelper.GenerateDCAStandardFilename((string)filePrefix.ToUpper(), ".V8", "_");
         var atlOutFile = Path.Combine(options.CollectorDataLocation, atlOutFilename);
         #endregion
 
@@ -62,7 +62,7 @@ namespace SleepStudyAnalyzerTask {
           PrivacyFilter.RemoveXmlContents(rawSleepStudyFile, PolicyManager.Instance.Policy.SleepStudyConfig.ContentsToRemove, Logger);
           _filter.FilterXmlDoc(PolicyManager.Instance.Policy.SleepStudyConfig.SleepStudyXml, rawSleepStudyFile, atlOutFile);
         } catch (Exception ex) {
-          LogAtlMessage(SvcLogger.LogLevel.Error, SvcLogger.AtlErrorCodes.Runtime, "PII information could not be removed from Sleep Study File. Deleting XML. " + ex.ToString(), fileVersion);
+          LogAtlMessage(SvcLogger.LogLevel.Error, SvcLogger.AtlErrorCodes.Runtime, "PII information could not be removed from Sleep Study File. Deleting XML. " + ex.ToString(), filePrefix);
           CommonHelper.SafeDeleteFile(atlOutFile);
         }
         #endregion
@@ -80,7 +80,7 @@ namespace SleepStudyAnalyzerTask {
     /// The report version is read from /SleepStudy/ReportInformation/ReportVersion and must be a valid one.
     /// The connected standby status is read from /SleepStudy/SystemInformation/ConnectedStandby.
     /// </summary>
-    private string DetermineFileVersion(string rawSleepStudyFile) {
+    private string DetermineFilePrefix(string rawSleepStudyFile) {
       var xmlDoc = new XmlDocument();
       xmlDoc.Load(rawSleepStudyFile);
       var reportVersion = xmlDoc.SelectSingleNode("/SleepStudy/ReportInformation/ReportVersion/text()").Value;

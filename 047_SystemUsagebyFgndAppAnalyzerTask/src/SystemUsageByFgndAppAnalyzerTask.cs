@@ -86,20 +86,20 @@ namespace SystemUsagebyFgndAppAnalyzerTask
                 }
                 DataTable fgnd_filter_data_by_policy = result_.CopyToDataTable();
                 fgnd_filter_data_by_policy.CaseSensitive = false;
-                UInt64 gResult_pixel = 0;
+                UInt64 desktopSurfacePixel = 0;
                 fgnd_filter_data_by_policy.Columns.Add("DesktopRatio", typeof(double));
                 foreach (DataRow row in fgnd_filter_data_by_policy.Rows)
                 {
-                    gResult_pixel = Convert.ToUInt64(row["DesktopSurfacePixel"]);
-                    var gBoxCalPixel = Convert.ToUInt64(row["WindowPixelSize"]);
+                    desktopSurfacePixel = Convert.ToUInt64(row["DesktopSurfacePixel"]);
+                    var windowPixelSize = Convert.ToUInt64(row["WindowPixelSize"]);
 
-                    if (gResult_pixel != 0)
+                    if (desktopSurfacePixel != 0)
                     {
-                        if (gResult_pixel != 0)
-                            row["DesktopRatio"] = Math.Round((gBoxCalPixel * 1.0d) / (gResult_pixel), 2);
+                        if (desktopSurfacePixel != 0)
+                            row["DesktopRatio"] = Math.Round((windowPixelSize * 1.0d) / (desktopSurfacePixel), 2);
                         else
                         {
-                            if (gBoxCalPixel != 0)
+                            if (windowPixelSize != 0)
                                 row["DesktopRatio"] = -1;
                             else
                                 row["DesktopRatio"] = 0;
@@ -107,7 +107,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
                     }
                     else
                     {
-                        if (gBoxCalPixel != 0)
+                        if (windowPixelSize != 0)
                             row["DesktopRatio"] = -1;
                         else
                             row["DesktopRatio"] = 0;
@@ -125,7 +125,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
 
                 if (FilteredRowsbyDesktopOccupancyRatio.Length == 0)
                 {
-                    LogAtlMessage(SvcLogger.LogLevel.Info, SvcLogger.AtlErrorCodes.SYSTEM_INFORMATION, "No Foreground data after filtering by desktop ratio: DesktopSizeInPixels: " + gResult_pixel.ToString(), ID);
+                    LogAtlMessage(SvcLogger.LogLevel.Info, SvcLogger.AtlErrorCodes.SYSTEM_INFORMATION, "No Foreground data after filtering by desktop ratio: DesktopSizeInPixels: " + desktopSurfacePixel.ToString(), ID);
                     return;
                 }
                 int Total_Num_FgndRows = result_.Length;
@@ -215,7 +215,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
 
                 string DCATimeStamp = CommonHelper.ToDCAReportString(Convert.ToDateTime(fgnd_row["measurement_time"]));
                 string foreGroundProc = (fgnd_row["ForegroundAppName"].ToString()).ToLower();
-                int foreGroundDurationMil = (Convert.ToInt32(fgnd_row["duration_millisecs"]) / 1000);
+                int foregroundDurationSecs = (Convert.ToInt32(fgnd_row["duration_millisecs"]) / 1000);
                 int foreGroundPid = (Convert.ToInt32(fgnd_row["PRIVATE_DATA"]));
                 
                 for (int j = 0; j < _systemUsagebyFgndAppConfig.MetricsConfig.Count(); j++)
@@ -273,7 +273,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
                         result_.SetField<int>(result_Pid_index, foreGroundPid);
                         result_.SetField<string>(result_ProcName_index, foreGroundProc);
                         result_.SetField<string>(result_MetricName_index, cfg.Metric);
-                        result_.SetField<int>(result_foregd_duration_index, foreGroundDurationMil);
+                        result_.SetField<int>(result_foregd_duration_index, foregroundDurationSecs);
                         result_.SetField<int>(result_AggregationType_index, _systemUsagebyFgndAppConfig.MetricsConfig[j].AggregationType);
 
 

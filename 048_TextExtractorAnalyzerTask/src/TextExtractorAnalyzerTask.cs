@@ -145,13 +145,13 @@ namespace TextExtractorAnalyzerTask
 			    }
 
                             if (filteredLines.Count > 0) { // are there any filtered lines to save?
-                                List<string> blackListedompatibleLines = new List<string>();
+                                List<string> blacklistCompatibleLines = new List<string>();
                                 if (myCfg.outputBlacklist != null) {
-                                    blackListedompatibleLines = runBlacklistFilter(filteredLines, myCfg);
+                                    blacklistCompatibleLines = runBlacklistFilter(filteredLines, myCfg);
                                 } else {
-                                    blackListedompatibleLines = filteredLines;
+                                    blacklistCompatibleLines = filteredLines;
                                 }
-                                string stringToSave = String.Join(System.Environment.NewLine, blackListedompatibleLines.ToArray());
+                                string stringToSave = String.Join(System.Environment.NewLine, blacklistCompatibleLines.ToArray());
                                 writeOutputFile(destOutputFile,stringToSave,options);
 
 				if (deleteAfterCopy && outputWritten) {

@@ -406,7 +406,7 @@ namespace DttEtlAnalyzer
                     {
                         short retVal = 0;
 
-                        EventRecord record = (EventRecord)reader.ReadEvent();
+                        EventRecord record = reader.ReadEvent();
 
                         if (record != null)
                         {
@@ -500,7 +500,7 @@ namespace DttEtlAnalyzer
                                     }
                                 }
 
-								record = (EventRecord)reader.ReadEvent();
+								record = reader.ReadEvent();
                             }                            
                         }                        
                     }
@@ -600,7 +600,7 @@ namespace DttEtlAnalyzer
                 {
                     dataTable_EventsLoss.Columns.Add("EventLoss", typeof(Int16));
                     System.Data.DataRow rowdttVersion = dataTable_EventsLoss.NewRow();
-                    rowdttVersion[0] = (Int16)EventsLossFlag;
+                    rowdttVersion[0] = EventsLossFlag;
                     dataTable_EventsLoss.Rows.Add(rowdttVersion);
 
                     LogQueryResultsConfig logquery_version = new LogQueryResultsConfig();

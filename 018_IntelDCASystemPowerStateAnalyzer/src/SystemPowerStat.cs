@@ -24,9 +24,7 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
         public DCADBQueryResult ExecuteDBQuery(DCADataContext db, string[] inputs)
         {
             var query = new DCADBQuery(db, inputs);
-            var result = query.ExecuteQuery();
-
-            return result;
+            return query.ExecuteQuery();
         }
 
         public IEnumerable<SystemPowerStatEvent> Transform(DCADBQueryResult queryResult)
@@ -38,9 +36,7 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
                 return null;
             }
 
-            var result = queryResult.UnsignedLongData.OrderBy(d => d.MeasurementTime).AsEnumerable().Select(d => new SystemPowerStatEvent(d, queryResult.Sessions));
-
-            return result;
+            return queryResult.UnsignedLongData.OrderBy(d => d.MeasurementTime).AsEnumerable().Select(d => new SystemPowerStatEvent(d, queryResult.Sessions));
         }
 
         private IEnumerable<SystemPowerStatEvent> GetSStates(IEnumerable<SystemPowerStatEvent> data)
@@ -48,9 +44,7 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
             if (data == null)
                 return null;
 
-            var result = data.Where(d => SystemPowerStatEvent.IsSState(d)).OrderBy(d => d.Timestamp);
-
-            return result;
+            return data.Where(d => SystemPowerStatEvent.IsSState(d)).OrderBy(d => d.Timestamp);
         }
 
         private IEnumerable<SystemPowerStatEvent> GetIdleStates(IEnumerable<SystemPowerStatEvent> data)

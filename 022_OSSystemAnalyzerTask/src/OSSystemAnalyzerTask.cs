@@ -312,7 +312,7 @@ namespace OSSystemAnalyzerTask
                             string attr1 = "OS:QUERY::DISK_STATUS::";
                             for (int i = 0; i < key_values.Length; i++)
                             {
-                                if (key_values[i].Split('=')[0].ToString() == "Caption")
+                                if (key_values[i].Split('=')[0] == "Caption")
                                     iDStatus++;
                                 DataRow newrow = dtNewResults1.NewRow();
                                 newrow[IntervalStartUtcColumn] = rowVar[IntervalStartUtcColumn];
@@ -330,7 +330,7 @@ namespace OSSystemAnalyzerTask
                                 dtNewResults1.Rows.Add(newrow);
                             }
                         }
-                        else if (rowVar.ItemArray[4].ToString().ToString() == "OS:QUERY::MEM_CHIPS::")
+                        else if (rowVar.ItemArray[4].ToString() == "OS:QUERY::MEM_CHIPS::")
                         {
                             string[] key_values = rowVar.ItemArray[5].ToString().Split(ctrlChar);
                             string attr1 = "OS:QUERY::MEM_CHIPS::";
@@ -360,7 +360,7 @@ namespace OSSystemAnalyzerTask
                             string attr1 = "OS:QUERY::DISK_PARTITION::";
                             for (int i = 0; i < key_values.Length; i++)
                             {
-                                if (key_values[i].Split('=')[0].ToString() == "BootPartition")
+                                if (key_values[i].Split('=')[0] == "BootPartition")
                                     iDiskCount++;
                                 DataRow newrow = dtNewResults1.NewRow();
                                 newrow[IntervalStartUtcColumn] = rowVar[IntervalStartUtcColumn];

@@ -124,11 +124,11 @@ namespace FPSAnalyzerTask
                         DateTime measurement_end_time = time_of_oc.AddMilliseconds(duration_in_millisecs);
                         string where = string.Format("measurement_time >= '{0}' and measurement_time <= '{1}'", time_of_oc, measurement_end_time);
                         string sort = "measurement_time asc";
-                        DataRow[] Fgnd_Fps_Data = FPS_Ts_Desc.Select(where, sort).ToList().ToArray();
+                        DataRow[] Fgnd_Fps_Data = FPS_Ts_Desc.Select(where, sort);
                         DataRow[] Fgnd_Fps_Signal_Data = null;
                         if (FPS_Signal_Ts_Desc != null)
                         {
-                            Fgnd_Fps_Signal_Data = FPS_Signal_Ts_Desc.Select(where, sort).ToList().ToArray();
+                            Fgnd_Fps_Signal_Data = FPS_Signal_Ts_Desc.Select(where, sort);
                         }
                         detect_game_sessions(ref fps_sessions_resuts, Fgnd_row, Fgnd_Fps_Data, Fgnd_Fps_Signal_Data);
                     }

@@ -21,8 +21,7 @@ namespace Intel.DCA.OSPerfCounterAnalyzerTasks
             if (db == null) throw new ArgumentNullException("db", "db is null.");
             if (inputs == null || inputs.Count() == 0) throw new ArgumentException("inputs is null or empty.", "input");
             DCADBQuery query = new DCADBQuery(db, inputs);
-            DCADBQueryResult result = query.ExecuteQuery();
-            return result;
+            return query.ExecuteQuery();
         }
 
         public virtual IQueryable<IGrouping<DateTimeGroupByParam, Data<double?>>> Transform(IQueryable<Data<double?>> data)

@@ -53,8 +53,7 @@ namespace Intel.DCA.OSPerfCounterAnalyzerTasks
             {
                 reports.Add(string.Join(CommonHelper.Delimiter, base.Report(), SocketID, CPUID, f.Key, f.Value));
             }
-            string report = String.Join(Environment.NewLine, reports);
-            return report;
+            return String.Join(Environment.NewLine, reports);
         }
 
         public override void Summarize()

@@ -26,8 +26,7 @@ namespace SamplerTimeSeriesAnalyzerTask
             string configFileLocation = System.IO.Path.Combine(options.CollectorInstallLocation, "x64");
             configFileLocation = System.IO.Path.Combine(configFileLocation, configFileName);
             // Read Config file to see if Max_Samples is set.
-            bool fileExists = File.Exists(configFileLocation);
-            if (fileExists)
+            if (File.Exists(configFileLocation))
             {
                 try
                 {

@@ -53,7 +53,7 @@ namespace SleepStudyAnalyzerTask {
         RemoveLastStateNode(rawSleepStudyFile);
 
         #region File rename and creation
-        var atlOutFilename = CommonHelper.GenerateDCAStandardFilename((string)filePrefix.ToUpper(), ".V8", "_");
+        var atlOutFilename = CommonHelper.GenerateDCAStandardFilename(filePrefix.ToUpper(), ".V8", "_");
         var atlOutFile = Path.Combine(options.CollectorDataLocation, atlOutFilename);
         #endregion
 

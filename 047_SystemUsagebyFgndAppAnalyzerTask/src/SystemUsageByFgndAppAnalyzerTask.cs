@@ -77,7 +77,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
                 string filter_query_string_temp = BuildFilterQueryonFgnd( _systemUsagebyFgndAppConfig);
                 string sort_exp_temp = "measurement_time asc";
 
-                DataRow[] result_ = dataTable_fgnd.Select(filter_query_string_temp, sort_exp_temp).ToList().ToArray();
+                DataRow[] result_ = dataTable_fgnd.Select(filter_query_string_temp, sort_exp_temp);
 
                 if (result_.Length == 0)
                 {
@@ -233,7 +233,7 @@ namespace SystemUsagebyFgndAppAnalyzerTask
                     if (_systemUsagebyFgndAppConfig.MetricsConfig[j].AggregationType <= (int)AggregationType.ALL_MetricTotalTime && _systemUsagebyFgndAppConfig.MetricsConfig[j].AggregationType >= 0)
                         cfg.AggregationOverPvtData = (AggregationType)_systemUsagebyFgndAppConfig.MetricsConfig[j].AggregationType;
                     else    //CATCHALL AggregationType
-                        cfg.AggregationOverPvtData = (AggregationType)Convert.ToInt16(AggregationType.USER_Config);
+                        cfg.AggregationOverPvtData = AggregationType.USER_Config;
 
                     DataTable temp_fgnd_result = null;
 

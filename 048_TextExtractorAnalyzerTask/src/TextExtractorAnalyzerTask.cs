@@ -86,8 +86,6 @@ namespace TextExtractorAnalyzerTask
 				destOutputFile = searchFile;
 			    }
 
-			    string[] textLines = outputFiltering;
-                           
                             Logger.Log(SvcLogger.LogLevel.Info,"Trying to open " + fileEncoding + " file: " + searchFile + " in location " + searchPathCfg);
 			    System.IO.FileInfo targetFile = new System.IO.FileInfo(System.IO.Path.Combine(searchPath, searchFile));
 
@@ -115,7 +113,7 @@ namespace TextExtractorAnalyzerTask
 				IEnumerable<string> rawFileLines = System.IO.File.ReadLines(System.IO.Path.Combine(searchPath, searchFile), encoding);
 
 				foreach (string rawLine in rawFileLines){
-				    foreach (string exFilter in textLines){
+				    foreach (string exFilter in outputFiltering){
 				        Regex selectorRE = new Regex(exFilter);
 				        if (selectorRE.IsMatch(rawLine)){
 						filteredLines.Add(rawLine);

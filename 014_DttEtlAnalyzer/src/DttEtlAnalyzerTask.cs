@@ -172,12 +172,12 @@ namespace DttEtlAnalyzer
                                                   {
                                                         new Dictionary<string, int>
                                                         {
-                                                            { "EventId", 4 },
+                                                            { "EventId", (int)Events.EventId_4 },
                                                             { "MaxEventCount", 40000 }
                                                         },
                                                         new Dictionary<string, int>
                                                         {
-                                                            { "EventId", 5 },
+                                                            { "EventId", (int)Events.EventId_5 },
                                                             { "MaxEventCount", 2000 }
                                                         }
                                                     };
@@ -354,7 +354,7 @@ namespace DttEtlAnalyzer
                                                   .FirstOrDefault();
                
                 Guid guid = new Guid(DttGuid);
-                int[] eventIds = { 1, 2, 4, 5 };
+                int[] eventIds = { (int)Events.EventId_1, (int)Events.EventId_2, (int)Events.EventId_4, (int)Events.EventId_5 };
                 string queryPayload=null;
                 
                 ret = etwHelper.CreateEventQuery(guid, eventIds, stopTime.ToUniversalTime().ToString("o"), startTime.ToUniversalTime().ToString("o"), out queryPayload);
@@ -416,7 +416,7 @@ namespace DttEtlAnalyzer
                                 string[] myArray = null;
                                 string[] payload = new string[] { };
                                 
-                                if (record.Id == 1)
+                                if (record.Id == (int)Events.EventId_1)
                                 {
                                     myArray = new string[2];
 
@@ -424,14 +424,14 @@ namespace DttEtlAnalyzer
                                     myArray[1] = "Event/EventData/Data[@Name='Version']";
                                    
                                 }
-                                else if (record.Id == 2)
+                                else if (record.Id == (int)Events.EventId_2)
                                 {
                                     myArray = new string[1];
 
                                     myArray[0] = "Event/EventData/Data[@Name='PolicyName']";
                                    
                                 }
-                                else if (record.Id == 4)
+                                else if (record.Id == (int)Events.EventId_4)
                                 {
                                     myArray = new string[4];
 
@@ -442,7 +442,7 @@ namespace DttEtlAnalyzer
                                     
                                     countId4++;
                                 }
-                                else if (record.Id == 5)
+                                else if (record.Id == (int)Events.EventId_5)
                                 {
                                     myArray = new string[5];
 

@@ -19,7 +19,6 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
                                                       "power_state",
                                                       "details"
                                         };
-        private string Delimeter = '\u0001'.ToString();
         
         private const string filePrefix = "V8SSTATE";
         public string OutputFolder { get; set; }

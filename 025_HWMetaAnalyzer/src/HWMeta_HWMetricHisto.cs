@@ -206,10 +206,10 @@ namespace HWMetaAnalyzer
         private List<MetricHistoConfig> MetricHistoConfigList = new List<MetricHistoConfig>();
         private readonly List<MetricHistoConfig> defaultMetricHistoConfig = new List<MetricHistoConfig>
         {
-            new MetricHistoConfig("HW::CORE:C0:PERCENT:", 100, 0, DefaultTolerancePercent),
-            new MetricHistoConfig("HW:::GT_C0_RESIDENCY::", 100, 0, DefaultTolerancePercent),
+            new MetricHistoConfig("HW::CORE:C0:PERCENT:", DefaultHistogramMax, DefaultHistogramMin, DefaultTolerancePercent),
+            new MetricHistoConfig("HW:::GT_C0_RESIDENCY::", DefaultHistogramMax, DefaultHistogramMin, DefaultTolerancePercent),
             new MetricHistoConfig("HW:::CHIPSET_TEMPERATURE:CENTIGRADE:", 110, 10, DefaultTolerancePercent),
-            new MetricHistoConfig("HW::CORE:TEMPERATURE:CENTIGRADE:", 100, 0, DefaultTolerancePercent, "HW_META:::TJ_MAX::")
+            new MetricHistoConfig("HW::CORE:TEMPERATURE:CENTIGRADE:", DefaultHistogramMax, DefaultHistogramMin, DefaultTolerancePercent, "HW_META:::TJ_MAX::")
         };
 
         private static string EscapeSqlLiteral(string value)

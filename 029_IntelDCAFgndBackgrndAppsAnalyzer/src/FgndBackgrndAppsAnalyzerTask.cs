@@ -411,7 +411,7 @@ namespace Intel.DCA.FgndBackgrndAppsAnalyzerTask
         }
 
         private IList<ForegroundAppInterval> GetTopProcessesByForegroundAppDurations(string dbFilePath, EventFgndConfig config, DateTime eventIntervalStart,
-            DateTime eventIntervalEnd, SvcLogger logger, int numOfProcesses = 10)
+            DateTime eventIntervalEnd, SvcLogger logger, int numOfProcesses = DefaultNumTopProcesses)
         {
             if (string.IsNullOrWhiteSpace(dbFilePath))
                 throw new ArgumentException("dbFilePath is null or empty");

@@ -13,7 +13,7 @@ namespace AudioAnalyzer
         public const string ID = "AudioAnalyzerTask";
         public const string DATETIME_FORMAT_ATL = "yyyy-MM-dd HH:mm:ss";
 
-        public AudioAnalyzerTask (List<string> dependencies, string paramString = null) : base( id: "AudioAnalyzerTask", dependencies: dependencies, paramString: paramString)
+        public AudioAnalyzerTask (List<string> dependencies, string paramString = null) : base( id: ID, dependencies: dependencies, paramString: paramString)
         {
         }
 
@@ -262,11 +262,11 @@ namespace AudioAnalyzer
                     else if (row[KeyDeviceGuid].ToString().Equals(KeyBatteryState.ToString()))
                     {
                         UpdateDurationForAllActiveDevices(batteryMode, ts);
-                        if (state == 0)
+                        if (state == (int)TypeBatteryMode.BatteryDC)
                         {
                             batteryMode = TypeBatteryMode.BatteryDC;
                         }
-                        else if (state == 1)
+                        else if (state == (int)TypeBatteryMode.BatteryAC)
                         {
                             batteryMode = TypeBatteryMode.BatteryAC;
                         }
@@ -633,11 +633,11 @@ namespace AudioAnalyzer
                     else if (row[KeyDeviceGuid].ToString().Equals(KeyBatteryState.ToString()))
                     {
                         UpdateDurationForAllDevices(batteryMode, ts);
-                        if (devChannel == 0)
+                        if (devChannel == (int)TypeBatteryMode.BatteryDC)
                         {
                             batteryMode = TypeBatteryMode.BatteryDC;
                         }
-                        else if (devChannel == 1)
+                        else if (devChannel == (int)TypeBatteryMode.BatteryAC)
                         {
                             batteryMode = TypeBatteryMode.BatteryAC;
                         }

@@ -12,7 +12,7 @@ namespace UPNPAnalyzer
         public const string ID = "UPNPAnalyzerTask";
 
         public UPNPAnalyzerTask(List<string> dependencies, string paramString = null)
-            : base("UPNPAnalyzerTask", dependencies, paramString)
+            : base(ID, dependencies, paramString)
         {            
         }
 

@@ -65,9 +65,9 @@ namespace DSACoreInterop
                 string vendor = ReadHex(folder, "vendor", 4), device = ReadHex(folder, "device", 4);
                 string subsystem = ReadHex(folder, "subsystem_device", 4) + ReadHex(folder, "subsystem_vendor", 4);
                 string revision = ReadHex(folder, "revision", 2), pciClass = ReadHex(folder, "class", 6);
-                string ids = $"PCI\\VEN_{vendor}&DEV_{device}";
-                HardwareIds.AddRange(new[] { $"{ids}&SUBSYS_{subsystem}&REV_{revision}", $"{ids}&SUBSYS_{subsystem}", $"{ids}&CC_{pciClass}", $"{ids}&CC_{pciClass.Substring(0, 4)}" });
-                CompatibleIds.AddRange(new[] { $"{ids}&REV_{revision}", ids, $"PCI\\VEN_{vendor}&CC_{pciClass}", $"PCI\\VEN_{vendor}&CC_{pciClass.Substring(0, 4)}", $"PCI\\VEN_{vendor}", $"PCI\\CC_{pciClass}", $"PCI\\CC_{pciClass.Substring(0, 4)}" });
+                string vendorDeviceId = $"PCI\\VEN_{vendor}&DEV_{device}";
+                HardwareIds.AddRange(new[] { $"{vendorDeviceId}&SUBSYS_{subsystem}&REV_{revision}", $"{vendorDeviceId}&SUBSYS_{subsystem}", $"{vendorDeviceId}&CC_{pciClass}", $"{vendorDeviceId}&CC_{pciClass.Substring(0, 4)}" });
+                CompatibleIds.AddRange(new[] { $"{vendorDeviceId}&REV_{revision}", vendorDeviceId, $"PCI\\VEN_{vendor}&CC_{pciClass}", $"PCI\\VEN_{vendor}&CC_{pciClass.Substring(0, 4)}", $"PCI\\VEN_{vendor}", $"PCI\\CC_{pciClass}", $"PCI\\CC_{pciClass.Substring(0, 4)}" });
                 Type = Convert.ToUInt32(pciClass, 16);
                 Name = Description = $"PCI device {vendor}:{device}";
                 Manufacturer = vendor == "8086" ? "Intel Corporation" : $"VEN_{vendor}";

@@ -314,16 +314,16 @@ namespace DSAExternalService
             try
             {
                 var returnVal = new List<DSARestService.ClientModels.InstallStatus>();
-                Dictionary<int, BelleZo.Models.InstallStatus> downloadStatus = ((List<BelleZo.Models.InstallStatus>)PersistentSession.GetInstance().GetInstallProgress()["Installs"]).ToDictionary(i => i.Id);
+                Dictionary<int, BelleZo.Models.InstallStatus> installStatuses = ((List<BelleZo.Models.InstallStatus>)PersistentSession.GetInstance().GetInstallProgress()["Installs"]).ToDictionary(i => i.Id);
 
-                if (downloadStatus != null)
+                if (installStatuses != null)
                 {
-                    foreach (int key in downloadStatus.Keys)
+                    foreach (int key in installStatuses.Keys)
                     {
                         DSARestService.ClientModels.InstallStatus installStatus = new DSARestService.ClientModels.InstallStatus();
                         installStatus.Id = (uint)key;
 
-                        BelleZo.Models.InstallStatus serviceInstallStatus = downloadStatus[key];
+                        BelleZo.Models.InstallStatus serviceInstallStatus = installStatuses[key];
 
                         installStatus.Status = (int)serviceInstallStatus.Status;
 

@@ -136,7 +136,7 @@ namespace BelleZo.Controllers
                 var hiddenAlerts = GetAndRefreshHiddenAlerts();
                 var hiddenAlertIds = hiddenAlerts.Select((HiddenAlertConfig a) => a.Id).ToList();
 
-                var categorizeAlertsByHiddenStatus = new List<Alert>();
+                var categorizedAlerts = new List<Alert>();
                 foreach (Alert alert in alertsToCategorize)
                 {
                     var isHidden = false;
@@ -180,10 +180,10 @@ namespace BelleZo.Controllers
                     alert.IsHidden = isHidden;
                     alert.HiddenDuration = hiddenDuration;
                     alert.HiddenUntil = hiddenUntil;
-                    categorizeAlertsByHiddenStatus.Add(alert);
+                    categorizedAlerts.Add(alert);
                 }
                 
-                return categorizeAlertsByHiddenStatus;
+                return categorizedAlerts;
             }
             catch (Exception ex)
             {
@@ -208,12 +208,12 @@ namespace BelleZo.Controllers
             var hiddenAlerts = new List<HiddenAlertConfig>();
             try
             {
-                var hiddenAlertsRaw = Path.Combine(_readOnlySettings.GetDsaDataDirectory(), _hiddenAlertsConfigFileName);
+                var hiddenAlertsFilePath = Path.Combine(_readOnlySettings.GetDsaDataDirectory(), _hiddenAlertsConfigFileName);
                 var fileSystemSafetyController = new FileSystemSafetyController(new FileSystemController());
-                if (File.Exists(hiddenAlertsRaw) && 
-                    fileSystemSafetyController.IsFileSafe(hiddenAlertsRaw) == PathSafetyEnum.FileSafe)
+                if (File.Exists(hiddenAlertsFilePath) && 
+                    fileSystemSafetyController.IsFileSafe(hiddenAlertsFilePath) == PathSafetyEnum.FileSafe)
                 {
-                    using (var reader = new StreamReader(hiddenAlertsRaw))
+                    using (var reader = new StreamReader(hiddenAlertsFilePath))
                     {
                         // Remove expired ones... update file if any need to be removed
                         hiddenAlerts = JsonConvert.DeserializeObject<List<HiddenAlertConfig>>(reader.ReadToEnd());

@@ -15,7 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using RebootType = Intel.DSA.CommonCore.Enums.RebootReason;
+using RebootReason = Intel.DSA.CommonCore.Enums.RebootReason;
 using UserLanguage = Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage;
 
 namespace BelleZo.Controllers.Session
@@ -256,9 +256,9 @@ namespace BelleZo.Controllers.Session
             return _sessionController.GetInstallDetail(id);
         }
 
-        public void InstallsComplete(RebootType reboot)
+        public void InstallsComplete(RebootReason reboot)
         {
-            if (reboot != RebootType.None)
+            if (reboot != RebootReason.None)
             {
                 _sessionController.SetState(SessionState.WaitingForReboot);
             }

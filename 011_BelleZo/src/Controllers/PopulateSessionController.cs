@@ -435,9 +435,9 @@ namespace BelleZo.Controllers
             //Localized Property names
             string driverProvider = SystemGatherController.ExecuteResourcesQuery("DriverProviderName");
             string driverName = SystemGatherController.ExecuteResourcesQuery("DriverName");
-            string IfcStrDriverVersion = SystemGatherController.ExecuteResourcesQuery("DriverVersion");
-            string driverdate = SystemGatherController.ExecuteResourcesQuery("DriverDate");
-            List<string> driverPropertyNameList = new List<string>() { driverProvider, driverName, IfcStrDriverVersion, driverdate };
+            string driverVersion = SystemGatherController.ExecuteResourcesQuery("DriverVersion");
+            string driverDate = SystemGatherController.ExecuteResourcesQuery("DriverDate");
+            List<string> driverPropertyNameList = new List<string>() { driverProvider, driverName, driverVersion, driverDate };
             string pnpDeviceIdNameLocalized = SystemGatherController.ExecuteResourcesQuery("PNPDeviceID");
             string manufacturerNameLocalized = SystemGatherController.ExecuteResourcesQuery("Manufacturer");
             foreach (var child in systemInventoryController.SystemInventory.RootNode.Children)

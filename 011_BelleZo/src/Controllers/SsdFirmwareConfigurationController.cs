@@ -100,10 +100,10 @@ namespace BelleZo.Controllers
 
             var xmlController = new XmlController();
             var ssdDriveFirmwareData = new SsdDriveFirmwareData();
-            foreach (XmlNode products in xml.DocumentElement.ChildNodes[0]["Products"])
+            foreach (XmlNode productNode in xml.DocumentElement.ChildNodes[0]["Products"])
             {
                 string name;
-                if (!xmlController.ReadStringAttribute(products, "Name", out name, null))
+                if (!xmlController.ReadStringAttribute(productNode, "Name", out name, null))
                 {
                     continue;
                 }
@@ -113,10 +113,10 @@ namespace BelleZo.Controllers
                     continue;
                 }
 
-                foreach (XmlNode oems in products["OEMS"])
+                foreach (XmlNode oemNode in productNode["OEMS"])
                 {
                     string oemName;
-                    if (!xmlController.ReadStringAttribute(oems, "Name", out oemName, null))
+                    if (!xmlController.ReadStringAttribute(oemNode, "Name", out oemName, null))
                     {
                         continue;
                     }
@@ -126,47 +126,47 @@ namespace BelleZo.Controllers
                         continue;
                     }
 
-                    var all = new Dictionary<string, FirmwareMap>();
-                    FirmwareMap all1 = null;
+                    var firmwareMapsByConfigId = new Dictionary<string, FirmwareMap>();
+                    FirmwareMap singleFirmwareMap = null;
 
-                    foreach (XmlNode firmwareMappings in oems["Firmware_Mappings"])
+                    foreach (XmlNode firmwareMappingNode in oemNode["Firmware_Mappings"])
                     {
                         string fromVersion;
                         string toVersion;
-                        if (xmlController.ReadStringValue(firmwareMappings["From_FW"], out fromVersion) &&
-                            xmlController.ReadStringValue(firmwareMappings["To_FW"], out toVersion))
+                        if (xmlController.ReadStringValue(firmwareMappingNode["From_FW"], out fromVersion) &&
+                            xmlController.ReadStringValue(firmwareMappingNode["To_FW"], out toVersion))
                         {
                             string configId;
-                            if (!xmlController.ReadStringAttribute(firmwareMappings, "configId", out configId, null))
+                            if (!xmlController.ReadStringAttribute(firmwareMappingNode, "configId", out configId, null))
                             {
-                                if (all1 == null)
+                                if (singleFirmwareMap == null)
                                 {
-                                    all1 = new FirmwareMap
+                                    singleFirmwareMap = new FirmwareMap
                                     {
                                         ModuleName = name,
                                         ConfigId = configId,
                                         ToVersion = toVersion
                                     };
-                                    all1.FromVersions.Add(fromVersion);
+                                    singleFirmwareMap.FromVersions.Add(fromVersion);
                                 }
                                 else
                                 {
-                                    if (all1.ToVersion != toVersion)
+                                    if (singleFirmwareMap.ToVersion != toVersion)
                                     {
                                         throw new Exception("Unexpected data");
                                     }
-                                    all1.FromVersions.Add(fromVersion);
+                                    singleFirmwareMap.FromVersions.Add(fromVersion);
                                 }
                             }
                             else
                             {
-                                if (all.ContainsKey(configId))
+                                if (firmwareMapsByConfigId.ContainsKey(configId))
                                 {
-                                    if (all[configId].ToVersion != toVersion)
+                                    if (firmwareMapsByConfigId[configId].ToVersion != toVersion)
                                     {
                                         throw new Exception("Unexpected data");
                                     }
-                                    all[configId].FromVersions.Add(fromVersion);
+                                    firmwareMapsByConfigId[configId].FromVersions.Add(fromVersion);
                                 }
                                 else
                                 {
@@ -177,23 +177,23 @@ namespace BelleZo.Controllers
                                         ToVersion = toVersion
                                     };
                                     firmwareMap.FromVersions.Add(fromVersion);
-                                    all.Add(configId, firmwareMap);
+                                    firmwareMapsByConfigId.Add(configId, firmwareMap);
                                 }
                             }
-                            if (all.Count > 0 && all1 != null)
+                            if (firmwareMapsByConfigId.Count > 0 && singleFirmwareMap != null)
                             {
                                 throw new Exception("Unexpected data");
                             }
                         }
                     }
 
-                    if (all.Count > 0)
+                    if (firmwareMapsByConfigId.Count > 0)
                     {
-                        ssdDriveFirmwareData.AddMaps(name, all.Values.ToList());
+                        ssdDriveFirmwareData.AddMaps(name, firmwareMapsByConfigId.Values.ToList());
                     }
-                    else if (all1 != null)
+                    else if (singleFirmwareMap != null)
                     {
-                        ssdDriveFirmwareData.AddMap(name, all1);
+                        ssdDriveFirmwareData.AddMap(name, singleFirmwareMap);
                     }
                     break;
                 }

@@ -75,13 +75,13 @@ namespace BelleZo.Controllers
             {
                 Logging.TraceError(ex, GetType(), "LoadFromXmlFile");
 
-                Dictionary<TelemetryEventDetail, BaseDetailValue> test = new Dictionary<TelemetryEventDetail, BaseDetailValue>()
+                Dictionary<TelemetryEventDetail, BaseDetailValue> eventDetails = new Dictionary<TelemetryEventDetail, BaseDetailValue>()
                 {
                     { TelemetryEventDetail.TelemetryEventDetail_TypeOfHandledException, new TelemetryStringValue(ex.GetType().ToString()) },
                     { TelemetryEventDetail.TelemetryEventDetail_KindOfHandledException, new TelemetryHandledExceptionKind(TelemetryHandledExceptionKindEnum.TelemetryHandledExceptionKindEnum_SystemGatherControllerLoadFromXmlFile) },
                 };
 
-                Telemetry.RecordEvent(telemetrySessionId, TelemetryEvent.TelemetryEvent_HandledException, test);
+                Telemetry.RecordEvent(telemetrySessionId, TelemetryEvent.TelemetryEvent_HandledException, eventDetails);
 
                 result = false;
             }
@@ -118,8 +118,8 @@ namespace BelleZo.Controllers
                 case SystemGatherQueryType.WmiDriverProperty:
                     if (node.WmiInstance != null)
                     {
-                        var query1Value = ExecuteWmiPropertyQuery(node.WmiNamespace, node.WmiClass, node.WmiInstance, query.WmiProperty);
-                        result = _wmiSearch.GetDriverProperty(query1Value, query.WmiDriverProperty);
+                        var pnpDeviceId = ExecuteWmiPropertyQuery(node.WmiNamespace, node.WmiClass, node.WmiInstance, query.WmiProperty);
+                        result = _wmiSearch.GetDriverProperty(pnpDeviceId, query.WmiDriverProperty);
                     }
                     break;
 
@@ -353,11 +353,11 @@ namespace BelleZo.Controllers
             try
             {
                 result = SystemReport.ResourceManager.GetString(resourceKey);
-                string result_t = SystemReport.ResourceManager.GetString(resourceKey, culture);
+                string englishResult = SystemReport.ResourceManager.GetString(resourceKey, culture);
 
-                if (result != result_t)
+                if (result != englishResult)
                 {
-                    result += " (" + result_t + ")";
+                    result += " (" + englishResult + ")";
                 }
             }
             catch (Exception ex)
@@ -503,9 +503,9 @@ namespace BelleZo.Controllers
                                 result = false; // Some reports may reasonability tolerate failures here
                             break;
                         case "Children":
-                            foreach (XmlNode cchildXmlNode in childXmlNode.ChildNodes)
+                            foreach (XmlNode grandchildXmlNode in childXmlNode.ChildNodes)
                             {
-                                if (!ParseNodeXml(cchildXmlNode, systemGatherNode, telemetrySessionId))
+                                if (!ParseNodeXml(grandchildXmlNode, systemGatherNode, telemetrySessionId))
                                     result = false; // Some reports may reasonability tolerate failures here
                             }
                             break;
@@ -516,13 +516,13 @@ namespace BelleZo.Controllers
             {
                 Logging.TraceError(ex, GetType(), "ParseNodeXml");
 
-                Dictionary<TelemetryEventDetail, BaseDetailValue> test = new Dictionary<TelemetryEventDetail, BaseDetailValue>()
+                Dictionary<TelemetryEventDetail, BaseDetailValue> eventDetails = new Dictionary<TelemetryEventDetail, BaseDetailValue>()
                 {
                     { TelemetryEventDetail.TelemetryEventDetail_TypeOfHandledException, new TelemetryStringValue(ex.GetType().ToString()) },
                     { TelemetryEventDetail.TelemetryEventDetail_KindOfHandledException, new TelemetryHandledExceptionKind(TelemetryHandledExceptionKindEnum.TelemetryHandledExceptionKindEnum_SystemGatherControllerParseNodeXml) },
                 };
 
-                Telemetry.RecordEvent(telemetrySessionId, TelemetryEvent.TelemetryEvent_HandledException, test);
+                Telemetry.RecordEvent(telemetrySessionId, TelemetryEvent.TelemetryEvent_HandledException, eventDetails);
 
                 result = false;
             }
@@ -555,13 +555,13 @@ namespace BelleZo.Controllers
             {
                 Logging.TraceError(ex, GetType(), "ParseQueryXml");
 
-                Dictionary<TelemetryEventDetail, BaseDetailValue> test = new Dictionary<TelemetryEventDetail, BaseDetailValue>()
+                Dictionary<TelemetryEventDetail, BaseDetailValue> eventDetails = new Dictionary<TelemetryEventDetail, BaseDetailValue>()
                 {
                     { TelemetryEventDetail.TelemetryEventDetail_TypeOfHandledException, new TelemetryStringValue(ex.GetType().ToString()) },
                     { TelemetryEventDetail.TelemetryEventDetail_KindOfHandledException, new TelemetryHandledExceptionKind(TelemetryHandledExceptionKindEnum.TelemetryHandledExceptionKindEnum_SystemGatherControllerParseQueryXml) },
                 };
 
-                Telemetry.RecordEvent(telemetrySessionId, TelemetryEvent.TelemetryEvent_HandledException, test);
+                Telemetry.RecordEvent(telemetrySessionId, TelemetryEvent.TelemetryEvent_HandledException, eventDetails);
 
                 // Some reports may reasonability tolerate failures here
             }
@@ -618,8 +618,8 @@ namespace BelleZo.Controllers
                                 Logging.TraceWarning($"Expected one instance of WMI class {node.WmiClass}, but found {filteredClass.Instances.Count} instances", GetType(), nameof(ExpandNodes));
                             }
                             // Pick the first instance one
-                            var cwiInstance = filteredClass.Instances[filteredClass.Instances.Keys.First()];
-                            node.WmiInstance = cwiInstance.Name;
+                            var firstInstance = filteredClass.Instances[filteredClass.Instances.Keys.First()];
+                            node.WmiInstance = firstInstance.Name;
                         }
                         break;
                     }
@@ -965,8 +965,8 @@ namespace BelleZo.Controllers
                     {
                         foreach (var startMenuInternet in subKeyNames)
                         {
-                            var versionKey = startMenuInternetKey.OpenSubKey(startMenuInternet);
-                            var value = ((string)versionKey?.GetValue(""))?.Trim();
+                            var browserKey = startMenuInternetKey.OpenSubKey(startMenuInternet);
+                            var value = ((string)browserKey?.GetValue(""))?.Trim();
                             if (!string.IsNullOrWhiteSpace(value))
                             {
                                 if (value == INTERNET_EXPLORER_VALUE)

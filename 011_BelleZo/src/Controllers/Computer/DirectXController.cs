@@ -23,9 +23,9 @@ namespace BelleZo.Controllers.Computer
       try
       {
         string dxReportPath = DxReportPath();
-        FileHelper fhelp = new FileHelper();
-        var tmpPath = fhelp.IsFileSafe(dxReportPath);
-        if (tmpPath != FileHelper.PathSafetyEnum.SafeFullFile)
+        FileHelper fileHelper = new FileHelper();
+        var reportSafety = fileHelper.IsFileSafe(dxReportPath);
+        if (reportSafety != FileHelper.PathSafetyEnum.SafeFullFile)
         {
           throw new Exception(dxReportPath + " is not safe");
         }

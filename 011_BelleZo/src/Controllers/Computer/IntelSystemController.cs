@@ -62,10 +62,10 @@ namespace BelleZo.Controllers.Computer
       // Get product id
       int? intelSystemId = null;
 
-      ProductLookupController calcProductProvider = new ProductLookupController();
+      ProductLookupController productLookupController = new ProductLookupController();
       try
       {
-        intelSystemId = await calcProductProvider.GetProductId(detectedBoardModel, this._cachedSettings);
+        intelSystemId = await productLookupController.GetProductId(detectedBoardModel, this._cachedSettings);
         DsaSharedCore.Logging.TraceInformation($"Intel System Id = {intelSystemId}", this.GetType());
       }
       catch (ArgumentOutOfRangeException)
@@ -96,13 +96,13 @@ namespace BelleZo.Controllers.Computer
     private string GetMotherboardManufacturer()
     {
       this.TraceMethodStart();
-      var rv = NOT_FOUND;
+      var manufacturer = NOT_FOUND;
       try
       {
         var baseboardClass = this.WmiSearch.SearchClass("Win32_BaseBoard");
         if (baseboardClass != null)
         {
-          rv = this.WmiSearch.SearchProperty("Win32_BaseBoard", baseboardClass.Instances.Values.First().Name, "Manufacturer").Value.ToString();
+          manufacturer = this.WmiSearch.SearchProperty("Win32_BaseBoard", baseboardClass.Instances.Values.First().Name, "Manufacturer").Value.ToString();
         }
       }
       catch (Exception ex)
@@ -110,8 +110,8 @@ namespace BelleZo.Controllers.Computer
         DsaSharedCore.Logging.TraceError(ex, this.GetType());
       }
 
-      this.TraceMethodEnd(rv ?? string.Empty);
-      return rv;
+      this.TraceMethodEnd(manufacturer ?? string.Empty);
+      return manufacturer;
     }
 
     /// <summary>

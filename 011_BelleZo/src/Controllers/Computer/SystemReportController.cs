@@ -75,10 +75,10 @@ namespace BelleZo.Controllers.Computer
             var dataDir = _readOnlySettings.GetDsaDataDirectory();
 
             var safetyController = new FileSystemSafetyController(new FileSystemController());
-            var isDataDirSafe = safetyController.IsDirectorySafe(dataDir, false);
-            if (isDataDirSafe != PathSafetyEnum.Safe)
+            var dataDirSafety = safetyController.IsDirectorySafe(dataDir, false);
+            if (dataDirSafety != PathSafetyEnum.Safe)
             {
-                Logging.TraceError($"Failed to generate report because {dataDir} is not safe: {isDataDirSafe}", GetType(), nameof(SaveReport));
+                Logging.TraceError($"Failed to generate report because {dataDir} is not safe: {dataDirSafety}", GetType(), nameof(SaveReport));
                 return;
             }
 
@@ -88,15 +88,15 @@ namespace BelleZo.Controllers.Computer
                 return;
             }
 
-            var reportFolder = Path.Combine(dataDir, reportFilename);
-            var isReportFolderSafe = safetyController.IsFileSafe(reportFolder, false);
-            if (isReportFolderSafe != PathSafetyEnum.FileSafe)
+            var reportFilePath = Path.Combine(dataDir, reportFilename);
+            var reportFileSafety = safetyController.IsFileSafe(reportFilePath, false);
+            if (reportFileSafety != PathSafetyEnum.FileSafe)
             {
-                Logging.TraceError($"{reportFolder} not safe {isReportFolderSafe}", GetType(), nameof(SaveReport));
+                Logging.TraceError($"{reportFilePath} not safe {reportFileSafety}", GetType(), nameof(SaveReport));
                 return;
             }
 
-            File.WriteAllText(reportFolder, report);
+            File.WriteAllText(reportFilePath, report);
         }
 
         internal string GenerateHtmlReport(ScanResults scanResults, string reportTemplate)

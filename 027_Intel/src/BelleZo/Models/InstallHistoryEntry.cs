@@ -59,23 +59,23 @@ namespace BelleZo.Models
         internal static string GetDisplayTimestamp(DateTime utcDateTime, UserLanguage userLanguage, System.Globalization.CultureInfo cultureInfo)
         {
             DateTime localTime = _getLocalTime(utcDateTime);
-            var timestamp = localTime.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var date = localTime.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
-            string timestampString = localTime.ToString("t", cultureInfo);
+            string time = localTime.ToString("t", cultureInfo);
             switch (userLanguage)
             {
                 case UserLanguage.Vi:
                 case UserLanguage.Id:
-                    timestampString = localTime.ToString("tt h:mm", cultureInfo);
+                    time = localTime.ToString("tt h:mm", cultureInfo);
                     break;
                 case UserLanguage.Th:
-                    timestampString = $"{localTime:H:mm} น";
+                    time = $"{localTime:H:mm} น";
                     break;
                 default:
                     //No overrides needed for the default
                     break;
             }
-            return timestamp + " " + timestampString;
+            return date + " " + time;
         }
 
         private DateTime GetLocalTime(DateTime dateTime)

@@ -158,10 +158,10 @@ namespace DSABridge.Managed
         {
              foreach (var port in Config.HttpBindingPorts)
             {
-                var pingUri = new RestClientRequestBuilder(port);
+                var requestBuilder = new RestClientRequestBuilder(port);
                 try
                 {
-                    string response = await GetUriAsString(pingUri.GetPingRequest());
+                    string response = await GetUriAsString(requestBuilder.GetPingRequest());
                     var pingResponse = PingResponse.FromJson(response);
                     if (pingResponse?.id == 200)
                     {

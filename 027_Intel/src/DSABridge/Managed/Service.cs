@@ -5,8 +5,6 @@ namespace DSABridge.Managed
 {
     public class Service
     {
-        private const string SdaServiceName = "DSAService";
-
         /// <summary>
         /// Gets the service status.
         /// </summary>
@@ -19,7 +17,7 @@ namespace DSABridge.Managed
 
             try
             {
-                var controller = new ServiceController(SdaServiceName);
+                var controller = new ServiceController(Config.ServiceName);
                 switch (controller.Status)
                 {
                     case ServiceControllerStatus.Running:

@@ -149,7 +149,7 @@ namespace BelleZo.Controllers.Network
             return new List<PersistentDownloadCacheItem>();
         }
 
-        private void SavePersistentDownloadCacheToFile(List<PersistentDownloadCacheItem> peristentDownloadCache) {
+        private void SavePersistentDownloadCacheToFile(List<PersistentDownloadCacheItem> persistentDownloadCache) {
             try {
                 var fileSystemSafetyController = new FileSystemSafetyController(new FileSystemController());
                 string directoryPath = _readOnlySettings.GetDsaDataDirectory();
@@ -170,7 +170,7 @@ namespace BelleZo.Controllers.Network
                     return;
                 }
 
-                foreach (PersistentDownloadCacheItem persistentDownloadCacheItem in peristentDownloadCache) {
+                foreach (PersistentDownloadCacheItem persistentDownloadCacheItem in persistentDownloadCache) {
                     var cachePath = Path.Combine(directoryPath, persistentDownloadCacheItem.FileName);
                     fileSafety = fileSystemSafetyController.IsFileSafe(cachePath);
                     if (fileSafety != PathSafetyEnum.SafeFile) {
@@ -187,7 +187,7 @@ namespace BelleZo.Controllers.Network
                     };
                     // Serialize the list to JSON
                     string jsonArray = JsonSerializer.Serialize(
-                        peristentDownloadCache.Select(x => x as PersistentDownloadCacheInfo), // send only the info and get rid of payloadid and contents
+                        persistentDownloadCache.Select(x => x as PersistentDownloadCacheInfo), // send only the info and get rid of payloadid and contents
                         options);
                     // Write the JSON string to StreamWriter
                     writer.Write(jsonArray);

@@ -132,7 +132,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             }
         }
 
-        private void SetPersistentDownloadCache(List<PersistentDownloadCacheItem> peristentDownloadCache)
+        private void SetPersistentDownloadCache(List<PersistentDownloadCacheItem> persistentDownloadCache)
         {
             try
             {
@@ -162,7 +162,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
 
                 using (StreamWriter writer = new StreamWriter(file))
                 {
-                    var jsonStr = JsonConvert.SerializeObject(peristentDownloadCache, Newtonsoft.Json.Formatting.Indented);
+                    var jsonStr = JsonConvert.SerializeObject(persistentDownloadCache, Newtonsoft.Json.Formatting.Indented);
                     writer.Write(jsonStr);
                 }
             }
@@ -176,12 +176,12 @@ namespace Intel.DSA.CommonCore.Controllers.Network
         {
             try
             {
-                PersistentDownloadCacheItem soughtItem = new PersistentDownloadCacheItem();
-                soughtItem.Uri = uri;
-                soughtItem.ContentType = contentType;
-                soughtItem.Content = content;
-                soughtItem.LastModified = lastModified;
-                Global.Logging.TraceInformation($"Cached item: {soughtItem.Uri}, type: {soughtItem.ContentType}", GetType(), nameof(UpdatePersistentDownloadCache));
+                PersistentDownloadCacheItem newItem = new PersistentDownloadCacheItem();
+                newItem.Uri = uri;
+                newItem.ContentType = contentType;
+                newItem.Content = content;
+                newItem.LastModified = lastModified;
+                Global.Logging.TraceInformation($"Cached item: {newItem.Uri}, type: {newItem.ContentType}", GetType(), nameof(UpdatePersistentDownloadCache));
 
                 // Remove any duplicates, then add the new cache item
                 var persistentDownloadCache = GetPersistentDownloadCache();
@@ -193,7 +193,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                     }
                 }
 
-                persistentDownloadCache.Add(soughtItem);
+                persistentDownloadCache.Add(newItem);
 
                 SetPersistentDownloadCache(persistentDownloadCache);
             }

@@ -350,8 +350,8 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                         throw new Exception($"Sizes don't match: expected size {expectedSize} != Content-Length {actualFileSize}");
                     }
                     // check if file name is within installation directory
-                    FileSystemSafetyController fileHelper = new FileSystemSafetyController(new FileSystemController());
-                    if (fileHelper.IsFileSafe(filename) != PathSafetyEnum.SafeFile)
+                    FileSystemSafetyController fileSafety = new FileSystemSafetyController(new FileSystemController());
+                    if (fileSafety.IsFileSafe(filename) != PathSafetyEnum.SafeFile)
                     {
                         throw new Exception($"{filename} is not safe");
                     }
@@ -406,7 +406,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                                 {
                                     try
                                     {
-                                        fileHelper.SafeFileDelete(filename);
+                                        fileSafety.SafeFileDelete(filename);
                                     }
                                     catch
                                     {
@@ -419,7 +419,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                                 {
                                     try
                                     {
-                                        fileHelper.SafeFileDelete(filename);
+                                        fileSafety.SafeFileDelete(filename);
                                     }
                                     catch
                                     {
@@ -435,7 +435,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                                     {
                                         try
                                         {
-                                            fileHelper.SafeFileDelete(filename);
+                                            fileSafety.SafeFileDelete(filename);
                                         }
                                         catch
                                         {

@@ -276,14 +276,14 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
         public void CreateKeyIfNotExist(RegistryHive hive, string registrySubKey)
         {
-            using (var bit64key = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                if (bit64key.OpenSubKey(registrySubKey) != null)
+                if (baseKey.OpenSubKey(registrySubKey) != null)
                 {
                     return;
                 }
 
-                bit64key.CreateSubKey(registrySubKey);
+                baseKey.CreateSubKey(registrySubKey);
             }
         }
 

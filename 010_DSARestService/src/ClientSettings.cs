@@ -502,11 +502,11 @@ namespace DSARestService
         {
             if (opt)
             {
-                ((BaseRegistryController)global::Intel.DSA.CommonCore.Global.Registry).SetIntvalue(RegistryHive.LocalMachine, "SOFTWARE\\Intel\\SUR\\ICIP", "Consent", 1);
+                global::Intel.DSA.CommonCore.Global.Registry.SetIntvalue(RegistryHive.LocalMachine, "SOFTWARE\\Intel\\SUR\\ICIP", "Consent", 1);
             }
             else
             {
-                ((BaseRegistryController)global::Intel.DSA.CommonCore.Global.Registry).SetIntvalue(RegistryHive.LocalMachine, "SOFTWARE\\Intel\\SUR\\ICIP", "Consent", 0);
+                global::Intel.DSA.CommonCore.Global.Registry.SetIntvalue(RegistryHive.LocalMachine, "SOFTWARE\\Intel\\SUR\\ICIP", "Consent", 0);
             }
         }
 

@@ -876,7 +876,6 @@ namespace BelleZo.Controllers
                 {
                     if (potentialUpdate.MatchedComponent.Type == ComponentType.GenericGraphics && !IsUpdatableGraphics(potentialUpdate))
                     {
-                        var driverController = new DriverController();
                         potentialUpdate.CustomGraphicsDriverVersion = null;
                         Logging.TraceInformation($"Skipping {potentialUpdate.Configuration.RecordId} as update. Graphics driver not updatable.");
                         continue;
@@ -920,7 +919,6 @@ namespace BelleZo.Controllers
                         string customGraphicsDriverVersion = null;
                         if (potentialUpdate.MatchedComponent.Type == ComponentType.GenericGraphics)
                         {
-                            var driverController = new DriverController();
                             potentialUpdate.CustomGraphicsDriverVersion = null;
                             if (potentialUpdate.CustomGraphicsDriverVersion != null)
                             {

@@ -389,7 +389,7 @@ namespace BelleZo.Controllers.Flow
                             continue;
                         }
 
-                        string downloadDirectory = _downloadDirectory ?? ((ISettingsRead)new SettingsReadController()).GetDsaDownloadDirectory();
+                        string downloadDirectory = _downloadDirectory ?? new SettingsReadController().GetDsaDownloadDirectory();
                         
                         if (IsUpdateAlreadyDownloaded(updateToDownload.Id, updateToDownload.FileName, updateToDownload.Size, updateToDownload.Hash, downloadDirectory, isTelemetryInitiated))
                         {
@@ -459,7 +459,7 @@ namespace BelleZo.Controllers.Flow
                     SourceDate = update.TelemetryReleaseDate,
                     ComponentType = update.TelemetryComponentType,
                     FileName = update.FileName,
-                    FileSize = (long)update.Size,
+                    FileSize = update.Size,
                     PreviousVersion = update.TelemetryInstalledVersion,
                     PreviousDate = update.TelemetryInstalledDate,
                     Action = ((int)update.TelemetryDownloadAction).ToString(),

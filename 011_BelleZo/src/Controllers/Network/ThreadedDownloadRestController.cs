@@ -359,11 +359,9 @@ namespace BelleZo.Controllers.Network
                                             using (MD5 mD5 = MD5.Create())
                                             {
                                                 StringBuilder sBuilder = new StringBuilder();
-                                                byte hashByte;
                                                 foreach (byte singleByte in mD5.ComputeHash(fileStream))
                                                 {
-                                                    hashByte = singleByte;
-                                                    sBuilder.Append(hashByte.ToString("x2"));
+                                                    sBuilder.Append(singleByte.ToString("x2"));
                                                 }
                                                 hash = sBuilder.ToString();
                                             }

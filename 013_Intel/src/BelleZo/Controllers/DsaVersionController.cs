@@ -35,7 +35,6 @@ namespace BelleZo.Controllers
             {
                 throw new ArgumentNullException();
             }
-            var releaseDate = latestVersion.ReleaseDate;
             if (latestVersion.ReleaseDate == DateTime.MinValue)
             {
                 throw new ArgumentNullException();

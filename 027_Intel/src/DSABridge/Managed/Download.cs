@@ -14,7 +14,7 @@ namespace DSABridge.Managed
             try
             {
                 var uri = restClient.RequestBuilder.GetDownloadRequest(updateId, out var content);
-                var response = restClient.PostResponseFromService(uri, content);
+                restClient.PostResponseFromService(uri, content);
 
                 return Result.Success;
             }
@@ -29,7 +29,7 @@ namespace DSABridge.Managed
             try
             {
                 var uri = restClient.RequestBuilder.GetCancelDownloadRequest(updateId, out var content);
-                var response = restClient.PostResponseFromService(uri, content);
+                restClient.PostResponseFromService(uri, content);
 
                 return Result.Success;
             }

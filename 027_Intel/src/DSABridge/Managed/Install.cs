@@ -20,7 +20,7 @@ namespace DSABridge.Managed
             try
             {
                 var request = restClient.RequestBuilder.GetInstallRequest(updateId, installMode, out var requestBody);
-                var response = restClient.PostResponseFromService(request, requestBody);
+                restClient.PostResponseFromService(request, requestBody);
 
                 return Models.Result.Success;
             }

@@ -18,8 +18,7 @@ namespace DSABridge.Managed
         {
             InitHttpClient();
 
-            var found = FindServicePort().Result;
-            if (found)
+            if (FindServicePort().Result)
             {
                 RequestBuilder = new RestClientRequestBuilder(ServicePort.Value);
             }

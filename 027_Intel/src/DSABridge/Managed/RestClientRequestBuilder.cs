@@ -42,8 +42,7 @@ namespace DSABridge.Managed
 
         public Uri GetDownloadRequest(uint updateId, out string requestBody)
         {
-            var r = new UpdateIdsRequest(updateId);
-            requestBody = r.ToJson();
+            requestBody = new UpdateIdsRequest(updateId).ToJson();
 
             string address = $@"http://127.0.0.1:{Port}/intel/v1.0/download?{GetSourceParameter()}";
             return new Uri(address);
@@ -58,8 +57,7 @@ namespace DSABridge.Managed
 
         public Uri GetCancelDownloadRequest(uint updateId, out string requestBody)
         {
-            var r = new UpdateIdRequest(updateId);
-            requestBody = r.ToJson();
+            requestBody = new UpdateIdRequest(updateId).ToJson();
 
             string address = $@"http://127.0.0.1:{Port}/intel/v1.0/download/cancel?" +
                              GetSourceParameter();
@@ -68,8 +66,7 @@ namespace DSABridge.Managed
 
         public Uri GetInstallRequest(uint updateId, InstallMode installMode, out string requestBody)
         {
-            var r = new UpdateIdsRequest(updateId, installMode);
-            requestBody = r.ToJson();
+            requestBody = new UpdateIdsRequest(updateId, installMode).ToJson();
 
             string address = $@"http://127.0.0.1:{Port}/intel/v1.0/install?{GetSourceParameter()}";
             return new Uri(address);

@@ -14,7 +14,7 @@ namespace DSABridge.Managed
             try
             {
                 var request = restClient.RequestBuilder.GetSelfUpdateRequest();
-                var response = restClient.PostResponseFromService(request, string.Empty);
+                restClient.PostResponseFromService(request, string.Empty);
 
                 return Models.Result.Success;
             }

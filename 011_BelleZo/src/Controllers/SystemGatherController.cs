@@ -879,7 +879,7 @@ namespace BelleZo.Controllers
 
             try
             {
-                using (RegistryKey ndpKey = RegistryController.GetInstance().GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+                using (RegistryKey ndpKey = RegistryController.GetInstance().GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, BaseRegistryController.DOT_NET_FRAMEWORK_VERSIONS_SUBKEY))
                 {
                     if (ndpKey?.GetSubKeyNames() is string[] subKeyNames)
                     {
@@ -957,7 +957,7 @@ namespace BelleZo.Controllers
             defaultBrowserKey = null;
             try
             {
-                using (var startMenuInternetKey = RegistryController.GetInstance().GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, @"SOFTWARE\Clients\StartMenuInternet\"))
+                using (var startMenuInternetKey = RegistryController.GetInstance().GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, BaseRegistryController.INTERNET_BROWSERS_SUBKEY))
                 {
                     defaultBrowserKey = (string)startMenuInternetKey?.GetValue("");
                     var subKeyNames = startMenuInternetKey?.GetSubKeyNames();
@@ -998,7 +998,7 @@ namespace BelleZo.Controllers
             string version = string.Empty;
             try
             {
-                using (var registryInternetExplorerKey = RegistryController.GetInstance().GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Internet Explorer"))
+                using (var registryInternetExplorerKey = RegistryController.GetInstance().GetRegistryKeyNo32BitOn64Bit(RegistryHive.LocalMachine, BaseRegistryController.INTERNET_EXPLORE_VERSION_SUBKEY))
                 {
                     version = (string)registryInternetExplorerKey?.GetValue("svcVersion");
                     if (string.IsNullOrWhiteSpace(version))

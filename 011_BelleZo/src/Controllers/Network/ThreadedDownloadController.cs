@@ -181,7 +181,7 @@ namespace BelleZo.Controllers.Network
         void Download(int retryCount, Exception lastException)
         {
             // function with recursive retries
-            const int timeoutIncrementMillis = 100000;
+            const int timeoutIncrementMillis = DownloadController.RESPONSE_TIMEOUT;
             int timeoutMillis = timeoutIncrementMillis;
             if (retryCount < MAX_DOWNLOAD_ATTEMPTS)
             {

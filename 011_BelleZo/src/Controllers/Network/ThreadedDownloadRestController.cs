@@ -211,14 +211,14 @@ namespace BelleZo.Controllers.Network
 
         private void Download(int retryCount, Exception lastException)
         {
-            int downloadTimeOutInMilliseconds = 0x00186A0;
+            int downloadTimeOutInMilliseconds = DownloadController.RESPONSE_TIMEOUT;
             if (retryCount < MAX_DOWNLOAD_ATTEMPTS)
             {
                 if (retryCount > 0)
                 {
                     //Every time we retry, we will wait longer to download and the download timeout will be even longer
                     int sleepTime = (1000 + (retryCount - 1) * 2000);
-                    downloadTimeOutInMilliseconds += retryCount * 100000;
+                    downloadTimeOutInMilliseconds += retryCount * DownloadController.RESPONSE_TIMEOUT;
                     Logging.TraceInformation($"Waiting {sleepTime / 1000} seconds before retrying download of {_update.File.Url} with {downloadTimeOutInMilliseconds}ms timeout", GetType(), "", nameof(Download));
                     Thread.Sleep(sleepTime);
                 }

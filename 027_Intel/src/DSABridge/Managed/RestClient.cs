@@ -140,7 +140,7 @@ namespace DSABridge.Managed
 
                 _httpClient = new HttpClient(httpClientHandler)
                 {
-                    Timeout = TimeSpan.FromMilliseconds(100000),
+                    Timeout = TimeSpan.FromMilliseconds(Config.ResponseTimeout),
                 };
 
                 _httpClient.DefaultRequestHeaders.Add("Origin", "https://www.intel.com/");
@@ -162,7 +162,7 @@ namespace DSABridge.Managed
                 {
                     string response = await GetUriAsString(requestBuilder.GetPingRequest());
                     var pingResponse = PingResponse.FromJson(response);
-                    if (pingResponse?.id == 200)
+                    if (pingResponse?.id == Config.pingReturnValue)
                     {
                         ServicePort = port;
                         return true;

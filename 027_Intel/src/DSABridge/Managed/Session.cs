@@ -330,7 +330,7 @@ namespace DSABridge.Managed
                 {
                     if (_scanCache?.LastScan == null ||
                         (DateTime.Now - _scanCache.LastScan.Value).TotalSeconds >
-                        300)
+                        Config.ScanCacheSeconds)
                     {
                         _scanCache.GetProductsAndDownloads(RestClient,
                             Localization.GetUserLanguageFromLanguageSetting(languageSetting,

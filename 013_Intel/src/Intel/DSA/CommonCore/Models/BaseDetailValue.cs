@@ -191,7 +191,7 @@ namespace Intel.DSA.CommonCore.Models
 
         public override string GetValue()
         {
-            return _value.ToString("yyyy-MM-dd");
+            return _value.ToString(Controllers.Telemetry.TelemetryController.XML_DATE_FORMAT);
         }
 
         public TelemetryDateTimeValue(System.DateTime value)

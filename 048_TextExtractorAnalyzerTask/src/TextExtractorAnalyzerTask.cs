@@ -17,7 +17,6 @@ namespace TextExtractorAnalyzerTask
 	internal static readonly string DATETIME_FORMAT_ATL = "yyyy-MM-dd HH:mm:ss";
 	private long MAX_TARGET_FILE_SIZE_BYTES = 2000000;
 	private string V8Header = "";
-	private bool outputWritten = false;
 
         public TextExtractorAnalyzerTask(List<string> dependencies, string paramString = null)
             : base(TextExtractorAnalyzerTask.ID, dependencies, paramString)
@@ -150,9 +149,7 @@ namespace TextExtractorAnalyzerTask
                                     blacklistCompatibleLines = filteredLines;
                                 }
                                 string stringToSave = String.Join(System.Environment.NewLine, blacklistCompatibleLines.ToArray());
-                                writeOutputFile(destOutputFile,stringToSave,options);
-
-				if (deleteAfterCopy && outputWritten) {
+				if (writeOutputFile(destOutputFile,stringToSave,options) && deleteAfterCopy) {
 				    deleteFile(System.IO.Path.Combine(searchPath, searchFile));					
 				}
 
@@ -223,10 +220,9 @@ namespace TextExtractorAnalyzerTask
 	    return result;
 	} 
 	
-	private void writeOutputFile(string outputFileName, string fileContents, AnalyzerTaskExecutionOptions options)
+	private bool writeOutputFile(string outputFileName, string fileContents, AnalyzerTaskExecutionOptions options)
 	{
 
-	    outputWritten = false;
 	    string starttimestring = options.StartTime.ToString("yyyyMMddHHmmss");
 
 	    // file name is tagged with destination filename, and a timestamp
@@ -244,7 +240,7 @@ namespace TextExtractorAnalyzerTask
 		} catch(Exception x)
 		{
                     options.Logger.Log(SvcLogger.LogLevel.Error, "couldnt delete existing data file" + x.ToString());
-		    return;
+		    return false;
 		}
 	    }
 
@@ -261,7 +257,7 @@ namespace TextExtractorAnalyzerTask
 		sw.Write(dataToWrite);
 
 		sw.Close();
-		outputWritten = true;
+		return true;
 	    }
 	    catch (Exception ex)
 	    {
@@ -274,6 +270,7 @@ namespace TextExtractorAnalyzerTask
 	    {
 		if (sw != null) sw.Close();
 	    }
+	    return false;
 	}
     }
 }

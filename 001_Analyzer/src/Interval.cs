@@ -1599,9 +1599,9 @@ namespace Analyzer {
 							}
 						}
 						ctridx = (int)sm.Samples[sampidx].index;
-						sampleTypes itype = sm.Samples[sampidx].type;
-						if (sm.hdr.version >= 6 && itype != sampleTypes.sampleCtr && itype != sampleTypes.sampleIntCtr &&
-							itype != sampleTypes.sampleString) {
+						sampleTypes stype = sm.Samples[sampidx].type;
+						if (sm.hdr.version >= 6 && stype != sampleTypes.sampleCtr && stype != sampleTypes.sampleIntCtr &&
+							stype != sampleTypes.sampleString) {
 							ctridx = pidToProcess[ctridx];
 						}
 						if (globalData.bScanSamplesForSummary && sm.filename.Contains(".da5")) {
@@ -1623,7 +1623,6 @@ namespace Analyzer {
 								sampleEventDetector.FeedInSampleLikeDataStreamForHistograms(sd);
 							}
 						}
-						sampleTypes stype = sm.Samples[sampidx].type;
 						if (stype == sampleTypes.sampleCtr || stype == sampleTypes.sampleIntCtr || stype == sampleTypes.sampleString) {
 							if (ctridx >= fs.ctrpaths.Length)
 								continue;

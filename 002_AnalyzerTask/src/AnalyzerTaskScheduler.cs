@@ -415,38 +415,6 @@ namespace AnalyzerTask
             }
         }
 
-        private List<AnalyzerTaskBase> GetLeafTasks()
-        {
-            if (_tasks == null)
-            {
-                return null;
-            }
-
-            VerifyUnresolvedDependencies();
-
-            var dependentCounters = new Dictionary<string, int>();
-
-            lock (_lock)
-            {
-                foreach (var task in _tasks.Values)
-                {
-                    foreach (var d in task.Dependencies)
-                    {
-                        if (dependentCounters.ContainsKey(d))
-                        {
-                            dependentCounters[d]++;
-                        }
-                        else
-                        {
-                            dependentCounters[d] = 0;
-                        }
-                    }
-                }
-
-                return dependentCounters.Where(c => c.Value == 0).Select(c => GetTask(c.Key)).ToList();
-            }
-        }
-
         private List<AnalyzerTaskBase> GetRootTasks()
         {
             if (_tasks == null)

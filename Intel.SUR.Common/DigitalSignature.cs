@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
+using Mono.Security.Authenticode;
 
 namespace Intel.SUR.Common
 {
@@ -9,14 +10,21 @@ namespace Intel.SUR.Common
     public static class DigitalSignature
     {
         private const string ExpectedSigner = "Intel Corporation";
+        private const int HashMismatch = 2; // AuthenticodeDeformatter.Reason: the file is not the one that was signed
 
         /// <summary>
-        /// True when the file carries an Authenticode signature by Intel whose certificate chain is valid.
+        /// True when the file carries an Authenticode signature by Intel whose certificate chain is valid and whose
+        /// hash is the file's own.
         /// </summary>
         public static bool GetSignerInfo(string filePath, SvcLogger logger)
         {
             try
             {
+                if (new AuthenticodeDeformatter(filePath).Reason == HashMismatch)
+                {
+                    logger.Log(SvcLogger.LogLevel.Warning, filePath + " is not the file its signature was made for");
+                    return false;
+                }
                 var signer = new X509Certificate2(X509Certificate.CreateFromSignedFile(filePath));
                 bool chainValid = new X509Chain().Build(signer);
                 logger.Log(SvcLogger.LogLevel.Verbose, "Signer of " + filePath + ": " + signer.Subject + ", chain valid: " + chainValid);

@@ -108,7 +108,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Download_RefusesAWrongHashAndCanBeCancelled()
+        public void Download_RefusesAWrongHashOrHostAndCanBeCancelled()
         {
             byte[] payload = Payload(300000);
             var wrongHash = StartDownload(8, payload, Sha1(new byte[] { 1 }), null);
@@ -124,6 +124,9 @@ namespace Tests
             });
             Assert.Equal(DownloadState.Cancelled, cancelled.Status);
             Assert.False(File.Exists(Path.Combine(_downloads, "driver-9.zip")));
+
+            SetSetting("DataSourceDirectory", "https://localhost/config/"); // the payload's server is no data source now
+            Assert.Equal(DownloadState.Failed, StartDownload(10, payload, Sha1(payload), null).Status);
         }
 
         [Fact]

@@ -68,6 +68,8 @@ namespace Tests
             _service.PostOnceTaken("install", "{\"ids\":[101],\"mode\":0}");
             _service.WaitForStatus("install/progress", "Installs", 101, (int)InstallationStatus.Success);
             Assert.True(Service.WaitFor(() => File.Exists(_service.BiosValues)), "the installer did not run");
+            _service.Post("install/cancel", "{\"id\":101}"); // too late for this one, but answered
+            _service.WaitForStatus("install/progress", "Installs", 101, (int)InstallationStatus.Success);
         }
 
         [Fact]

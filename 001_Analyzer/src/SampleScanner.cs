@@ -424,7 +424,12 @@ namespace Analyzer
 				{
 					return;
 				}
-				var counterWindow = SampleEventDictionary[sample.CounterName].windowFilter;
+				SampleEvent counterEvent;
+				if (!SampleEventDictionary.TryGetValue(sample.CounterName, out counterEvent))
+				{
+					return;
+				}
+				var counterWindow = counterEvent.windowFilter;
 				double val = sample.dval;
 				if (sample.dval >= counterWindow.Min && sample.dval <= counterWindow.Max)
 				{

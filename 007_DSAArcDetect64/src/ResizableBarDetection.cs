@@ -20,6 +20,11 @@ namespace DSAArcDetect64
             }
         }
 
+        public ResizableBarDetection(Config config)
+        {
+            Config = config;
+        }
+
         public void Detect(out Intel.DSA.CommonCore.Rules.Models.ArcOutput output, string oemName)
         {
             output = new Intel.DSA.CommonCore.Rules.Models.ArcOutput();

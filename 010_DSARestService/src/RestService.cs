@@ -137,6 +137,9 @@ namespace DSARestService
                 case "install":
                     await new Install().Start(Ids(body), body.TryGetProperty("mode", out var mode) ? (InstallMode)mode.GetInt32() : InstallMode.Default);
                     return Ok(null);
+                case "install/cancel":
+                    await new Install().Cancel(Id(body));
+                    return Ok(null);
                 case "install/progress":
                     return Ok(PersistentSession.GetInstance().GetInstallProgress());
                 case "selfupdate/update":

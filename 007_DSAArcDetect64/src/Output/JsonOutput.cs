@@ -9,7 +9,9 @@ namespace DSAArcDetect64.Output
 
         public override void RunDetection()
         {
-            ResizableBarDetection rebarDetect = new ResizableBarDetection();
+            LoadConfig();
+
+            ResizableBarDetection rebarDetect = new ResizableBarDetection(Config);
             rebarDetect.Detect(out ArcOutput arcResults, OemName);
 
             Console.WriteLine(arcResults.SerializeToJson());

@@ -51,7 +51,7 @@ namespace BITSReference1_5
 
     /* BG Copy Error(s) Interface */
     [ComImport]
-    [Guid("3D60C32F-227F-47CD-8032-CEB2EEC74C37")]
+    [Guid("19C613A0-FCB8-4F28-81AE-897C3D078F81")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBackgroundCopyError
     {
@@ -83,15 +83,33 @@ namespace BITSReference1_5
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IBackgroundCopyJob
     {
+        // Every method of the native interface up to the last one used, in its order: COM calls them by slot
+        void AddFileSet([In] uint cFileCount, [In] IntPtr pFileSet);
         void AddFile([In, MarshalAs(UnmanagedType.LPWStr)] string RemoteUrl, [In, MarshalAs(UnmanagedType.LPWStr)] string LocalName);
+        void EnumFiles([Out, MarshalAs(UnmanagedType.IUnknown)] out object pEnum);
+        void Suspend();
         void Resume();
         void Cancel();
         void Complete();
+        void GetId(out Guid pVal);
+        void GetType(out int pVal);
         void GetProgress(out _BG_JOB_PROGRESS pVal);
+        void GetTimes(out IntPtr pVal);
         void GetState(out BG_JOB_STATE pVal);
         void GetError([Out, MarshalAs(UnmanagedType.Interface)] out IBackgroundCopyError ppError);
+        void GetOwner(out IntPtr pVal);
+        void SetDisplayName([In, MarshalAs(UnmanagedType.LPWStr)] string Val);
+        void GetDisplayName(out IntPtr pVal);
+        void SetDescription([In, MarshalAs(UnmanagedType.LPWStr)] string Val);
+        void GetDescription(out IntPtr pVal);
         void SetPriority([In] BG_JOB_PRIORITY Val);
-
+        void GetPriority(out BG_JOB_PRIORITY pVal);
+        void SetNotifyFlags([In] uint Val);
+        void GetNotifyFlags(out uint pVal);
+        void SetNotifyInterface([In, MarshalAs(UnmanagedType.IUnknown)] object Val);
+        void GetNotifyInterface([Out, MarshalAs(UnmanagedType.IUnknown)] out object pVal);
+        void SetMinimumRetryDelay([In] uint Seconds);
+        void GetMinimumRetryDelay(out uint Seconds);
         void SetNoProgressTimeout([In] uint Seconds);
     };
 

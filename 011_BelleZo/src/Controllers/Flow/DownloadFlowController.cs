@@ -413,9 +413,6 @@ namespace BelleZo.Controllers.Flow
                         // Start the download if not already downloaded
                         if (!currentDownloadJobController.IsDownloaded)
                         {
-                            // Start the download
-                            currentDownloadJobController.StartDownload(isTelemetryInitiated);
-
                             lock (_currentNumberOfJobsLock)
                             {
                                 _currentNumberOfJobs++;
@@ -426,6 +423,9 @@ namespace BelleZo.Controllers.Flow
 
                                 }
                             }
+
+                            // Start the download (counted first: a quick failure gives its slot back at once)
+                            currentDownloadJobController.StartDownload(isTelemetryInitiated);
                         }
 
                         // Wait for a free slot without the lock that the running downloads report their progress under

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
+using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Enums;
 using Intel.DSA.CommonCore.Helpers;
 
@@ -12,6 +13,8 @@ namespace Intel.DSA.CommonCore.Controllers.Network
     /// </summary>
     public static class SecurityController
     {
+        private const string DownloadMirrorHost = "downloadmirror.example";
+
         /// <summary>
         /// An address DSA may download from: absolute and HTTPS; plain HTTP only in a dev or beta build.
         /// </summary>
@@ -27,11 +30,15 @@ namespace Intel.DSA.CommonCore.Controllers.Network
         }
 
         /// <summary>
-        /// A download address from the configuration data of the given source environment.
+        /// A download address from the configuration data of the given source environment: on Intel's download mirror
+        /// (one for every environment), or on the server that the DataSourceDirectory setting names in place of Intel's.
         /// </summary>
         public static bool VerifyDownloadUrl(string url, SourceEnvironment sourceEnvironment)
         {
-            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && ValidateUri(uri);
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && ValidateUri(uri) &&
+                   (uri.Host.Equals(DownloadMirrorHost, StringComparison.OrdinalIgnoreCase) ||
+                    (Uri.TryCreate(new SettingsReadController().GetDataSourceDirectory(), UriKind.Absolute, out Uri dataSource) && !dataSource.IsFile &&
+                     uri.Host.Equals(dataSource.Host, StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>
